@@ -1,0 +1,29 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "defaultAvatar")]
+public class Avatar : AvatarBase {
+
+    [Header("Player Specific Settings")]
+    public Sprite[] AvatarIcons;
+
+    //Cores and Enhancements vars
+    public CoreType[] ActionSlots;
+
+    public AvatarEnhancement[] Enhancements;
+
+    public int AvatarIndex
+    {
+        get
+        {
+            int AvIndex = System.Array.IndexOf(AvatarHolder.instance.avatars, this);
+            return AvIndex;
+        }
+    }
+
+    public int[] BrawlEnhancements;
+
+    public string GetAvatarName(ItemRarity rarity)
+    {
+        return RarityNames[StaticFunctions.GetRarityIndex(this, rarity)];
+    }
+}

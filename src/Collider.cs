@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void ColliderDelegate(Collider collider);

@@ -1,0 +1,7 @@
+using UnityEngine;
+using PELDADOR.Networking2;
+
+public class ExampleFloaty : NetworkObject
+{
+    public NFFloat Created;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ExampleRenderedFloaty
+{ 
+    public GameObject FloatyGameObject;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FiringPosition : MonoBehaviour
+{
+    public Animation[] Animations;
+}

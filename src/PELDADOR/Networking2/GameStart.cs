@@ -1,0 +1,119 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.PostProcessing;
+
+namespace PELDADOR.Networking2
+{
+    public class GameStart : NetworkBehaviour
+    {
+        public GameObject DefaultCamera;
+        public Context DefaultContext;
+        public GameObject MainMenuScene;
+        public List<Camera> cameras = new List<Camera>();
+        public List<Context> contexts = new List<Context>();
+        int processCount;
+        int nextGameId;
+
+        void Start()
+        {
+            AddScreen();
+            foreach (Process proc in Process.GetProcesses())
+            {
+                try
+                {
+                    if (proc.ProcessName == "Unity" || proc.ProcessName == "tanx")
+                    {
+                        processCount++;
+                    }
+                }
+                catch (System.Exception e)
+                {
+                    UnityEngine.Debug.Log(e.Message);
+                    UnityEngine.Debug.Log(e.StackTrace);
+                }
+            }
+        }
+
+        public void AddScreen()
+        {
+            SetUpCamera();
+            Context context = Instantiate(DefaultContext);
+            context.GameStart = this;
+            context.GameId = nextGameId++;
+            context.SaveId = (processCount * 100) + context.GameId;
+        }
+
+        public IEnumerator ResetContext(Context context)
+        {
+            yield return new WaitForEndOfFrame();
+            int gameId = context.GameId;
+            if (context.Connector != null)
+            {
+                NetworkTransport.RemoveHost(context.Connector.HostId);
+            }
+            Destroy(context.gameObject);
+
+           
+            Context newContext = Instantiate(DefaultContext);
+            newContext.GameStart = this;
+            newContext.GameId = gameId;
+
+           
+        }
+
+        void Update()
+        {
+            if (Input.GetKey(KeyCode.RightShift) && Input.GetKeyDown(KeyCode.N) && GlobalSettings.Instance.NetworkWindowMode)
+            {
+                AddScreen();
+            }
+        }
+
+        Camera SetUpCamera()
+        {
+            GameObject camera = Instantiate(DefaultCamera);
+            Camera actualCamera = camera.transform.GetChild(0).GetComponent<Camera>();
+            Camera UICamera = camera.transform.GetChild(1).GetComponent<Camera>();
+
+ 
+            if (QualitySettings.GetQualityLevel() < 3)
+            {
+                actualCamera.renderingPath = RenderingPath.Forward;
+                actualCamera.GetComponent<PostProcessingBehaviour>().enabled = false;
+            }
+
+            camera.transform.position = new Vector3(0, 10, 0);
+            camera.transform.rotation = Quaternion.Euler(new Vector3(65, 0, 0));
+
+            int layerNumber = LayerMask.NameToLayer(cameras.Count.ToString());
+            int layer = LayerMask.NameToLayer("UI" + cameras.Count.ToString());
+            int ragdollLayer = LayerMask.NameToLayer("Ragdoll Part");
+            int mapLayer = LayerMask.NameToLayer("Map Objects " + cameras.Count.ToString());
+
+            camera.name = "Camera" + cameras.Count.ToString();
+            actualCamera.cullingMask = (1 << layerNumber) | (1 << ragdollLayer) | (1 << mapLayer);
+            UICamera.cullingMask = 1 << layer;
+
+            if (GlobalSettings.Instance.TrailerMode)
+            {
+                actualCamera.clearFlags = CameraClearFlags.SolidColor;
+            }
+
+            cameras.Add(actualCamera);
+            float height = 1.0f / cameras.Count;
+            for (int i = 0; i < cameras.Count; i++)
+            {
+                Camera c = cameras[i];
+                Camera UIC = cameras[i].transform.parent.GetChild(1).GetComponent<Camera>();
+
+                c.rect = new Rect(0, height * (cameras.Count - i - 1), 1, height);
+                UIC.rect = c.rect;
+            }
+
+            return actualCamera;
+        }
+    }
+}

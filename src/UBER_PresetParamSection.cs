@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum UBER_PresetParamSection
+{
+    All,
+    Wetness,
+    Glitter,
+    Translucency,
+    Snow
+}

@@ -1,0 +1,12 @@
+namespace UnityEngine.UI
+{
+    public enum UIWindowID
+    {
+        None,
+        Custom,
+        Character,
+        Spellbook,
+        Settings,
+        GameMenu
+    }
+}
