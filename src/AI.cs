@@ -145,7 +145,7 @@ public class AI : MonoBehaviour
         {
             gameObject.AddComponent<NavMeshAgent>();
 
-            if (Avatar.NavMeshType == NavMeshAreaType.Default)
+            if (Avatar.NavMeshType == NavMeshAreaType.Ground)
             {
                 GetComponent<NavMeshAgent>().areaMask = 1 << NavMesh.GetAreaFromName("Ground");
             }

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PELDADOR.Networking2;
 using UnityEngine;
-using PELDADOR.NetworkUtils;
-using Shared.Abilities;
 
 [CreateAssetMenu(fileName = "defaultAction")]
 public class ActionInfo: ScriptableObject

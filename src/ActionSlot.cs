@@ -1,5 +1,4 @@
 using UnityEngine;
-using PELDADOR.NetworkUtils;
 using PELDADOR.Networking2;
 
 public class ActionSlot : NetworkObject

@@ -126,7 +126,7 @@ public class Attributes : NetworkBehaviour {
             if(renderer.material.HasProperty("_Color"))
                 colorDict[renderer.material] = renderer.material.color;
         }
-        if (IsServer)
+        if (IsServer && ConsumableValues != null)
         {
             InitializeConsumableValues();
         }
@@ -307,7 +307,7 @@ public class Attributes : NetworkBehaviour {
         {
             if(!(GetAttributeValue(CharacterAttribute.GoThroughWalls) > 0))
             {
-                Vector3 destination = GetComponent<CharacterMovement>().OverrideDestination;
+                bool destination = GetComponent<CharacterMovement>().OverrideDestination;
             }
         }
 

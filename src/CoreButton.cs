@@ -192,7 +192,7 @@ public class CoreButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
 				//Clip Size
 				if (!hasClipEnh|| !playerOverlayUI.CoreSelection.gameObject.activeSelf)
 				{
-					if (CoreInstance.Core.CoreType == CoreType.Primary)
+					if (CoreInstance.Core.CoreType == CoreType.Artillery)
 					{
 						Detail.text += "\nClip Size: " + CoreInstance.Core.BaseActionInfo.ClipSize;
 					}

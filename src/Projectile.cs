@@ -343,7 +343,7 @@ public class Projectile : MonoBehaviour
             
             if (DamageOverride == 0)
             {
-                DamageOverride = healthValue * (ActorAttributes.GetAttributeValue(CharacterAttribute.DamageBoost) / 100);
+                DamageOverride = -healthValue * (ActorAttributes.GetAttributeValue(CharacterAttribute.DamageBoost) / 100);
             }
 
             if (ActorAttributes.GetComponent<Actor>().Avatar.RarityNames[0].Contains("Guard"))

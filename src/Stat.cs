@@ -3,7 +3,6 @@ using UnityEngine;
 
 using PELDADOR.Networking2;
 
-using DALVEREX.Utility;
 
 public class Stat : NetworkObject
 {        

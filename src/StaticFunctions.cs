@@ -1,12 +1,11 @@
 using PELDADOR.Networking2;
-using PELDADOR.Tanx;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
 
-public class StaticFunctions
+public static class StaticFunctions
 {
     public static void ApplyBlastRadius(ActionInfo ActionInfo, Attributes ActorAttributes, Vector3 Pos, float damageOverride, float damageMod, bool canGenerate)
     {
@@ -182,7 +181,7 @@ public class StaticFunctions
     {
         return mesh.bounds.size.x * mesh.bounds.size.y * mesh.bounds.size.z;
     }
-    public static void SetGlobalScale(Transform trans, Vector3 globalScale)
+    public static void SetGlobalScale(this Transform trans, Vector3 globalScale)
     {
         trans.localScale = Vector3.one;
         trans.localScale = new Vector3(globalScale.x / trans.lossyScale.x, globalScale.y / trans.lossyScale.y, globalScale.z / trans.lossyScale.z);
@@ -299,7 +298,7 @@ public class StaticFunctions
         if (actorCaster.AI.Value)
         {
 
-            rarityIndex = actorCaster.GetComponent<AI>().Avatar.Cores[actionIndex].RarityIndex;
+            rarityIndex = System.Math.Max(actorCaster.GetComponent<AI>().Avatar.Cores[actionIndex].RarityIndex - 1, 0);
         } else
         {
             PlayerInfo targetPlayerInfo = casterAttributes.TanxContext.PlayerInfos[actorCaster.Owner.Value].Value;
@@ -316,7 +315,7 @@ public class StaticFunctions
 
         if (info.IsUltimate)
         {
-            casterAttributes.AdjustConsumable(CharacterAttribute.UltimateValue, -casterAttributes.GetConsumableAttributeValue(CharacterAttribute.UltimateValue));
+            casterAttributes.AdjustConsumable(CharacterAttribute.UltimateValue, -casterAttributes.GetConsumableAttributeValue(CharacterAttribute.UltimateValue), ConsumableEffectMethod.Base);
         }
 
         if (info.SelfStartEffects.Length >= rarityIndex + 1 && PrefabHolder.instance.CheckVisualIntegrity(info.SelfStartEffects[rarityIndex]))
@@ -335,10 +334,10 @@ public class StaticFunctions
             Vector3 scaleVec = new Vector3(scaleValue, scaleValue, scaleValue);
             if (info.ProxDuration == 0)
             {
-                goSelfStartEffect = casterAttributes.TanxContext.CreateVisualEffect(castingOrigin, info.SelfStartEffects[rarityIndex], 0, scaleVec, info.ProxDuration, info.FollowsCaster, 0, actorCaster);
+                goSelfStartEffect = casterAttributes.TanxContext.CreateVisualEffect(castingOrigin, info.SelfStartEffects[rarityIndex], 0, scaleVec, info.ProxDuration, info.FollowsCaster, 0, actorCaster, "");
             } else
             {
-                goSelfStartEffect = casterAttributes.TanxContext.CreateVisualEffect(castingOrigin, info.SelfStartEffects[rarityIndex], 0, scaleVec, info.ProxDuration, info.FollowsCaster, 0, actorCaster);
+                goSelfStartEffect = casterAttributes.TanxContext.CreateVisualEffect(castingOrigin, info.SelfStartEffects[rarityIndex], 0, scaleVec, info.ProxDuration, info.FollowsCaster, 0, actorCaster, "");
                 goSelfStartEffect.GetComponent<DestroyAfterDuration>().SetTimer(info.ProxDuration, true);
 
                 //Prox Action
@@ -388,11 +387,6 @@ public class StaticFunctions
                 }
             }
 
-            if (info.ProjectileInfo == null && effect.applyOnBlast)
-            {
-                StaticFunctions.ApplyBlastRadius(info, casterAttributes, castingOrigin, damageOverride, damageMod, !actorCaster.UltimateActive && !info.IsUltimate);
-            }
-
             if(effect.attributeEffectsToRemove.Length > 0)
             {
                 foreach (var attrToRemove in effect.attributeEffectsToRemove)
@@ -400,6 +394,10 @@ public class StaticFunctions
                     casterAttributes.RemoveEffectsWithAttribute(attrToRemove);
                 }
             }
+        }
+        if (info.ProjectileInfo == null)
+        {
+            StaticFunctions.ApplyBlastRadius(info, casterAttributes, castingOrigin, damageOverride, damageMod, !actorCaster.UltimateActive && !info.IsUltimate);
         }
         if (info.ProjectileInfo != null)
         {

@@ -1,4 +1,3 @@
-using PELDADOR.CollectionsExtended;
 using PELDADOR.Networking2;
 using System.Collections;
 using System.Linq;
@@ -447,7 +446,7 @@ public class StoreScript : MonoBehaviour
 
 	public float CalculateStoreItemCost(CoreInstance coreInstance)
 	{
-		if (coreInstance.Rarity == ItemRarity.Common)
+		if (coreInstance.Rarity == ItemRarity.Basic)
 			return GlobalSettings.Instance.CorePrices[0];
 		else if (coreInstance.Rarity == ItemRarity.Rare)
 			return GlobalSettings.Instance.CorePrices[1];
@@ -461,7 +460,7 @@ public class StoreScript : MonoBehaviour
 
 	public float CalculateStoreItemCost(AvatarInstance avatarInstance)
 	{
-		if (avatarInstance.Rarity == ItemRarity.Common)
+		if (avatarInstance.Rarity == ItemRarity.Basic)
 			return GlobalSettings.Instance.AvatarPrices[0];
 		else if (avatarInstance.Rarity == ItemRarity.Rare)
 			return GlobalSettings.Instance.AvatarPrices[1];

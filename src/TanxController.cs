@@ -1,5 +1,4 @@
 using PELDADOR.Networking2;
-using Lean.Localization;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +8,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.PostProcessing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityStandardAssets.CinematicEffects;
 using UnityStandardAssets.ImageEffects;
 
 public class TanxController : MonoBehaviour
@@ -1078,7 +1076,7 @@ public class TanxController : MonoBehaviour
         {
             if (NextConsumableSpawn < Time.time && tanxContext.IsServer)
             {
-                tanxContext.SpawnRandomConsumableItem(false);
+                tanxContext.SpawnRandomConsumableItem(false, null);
             }
             if (cameraTrackedObject == null || cameraTrackedObject.GetComponent<Attributes>().Died.Value)
             {
@@ -2916,6 +2914,8 @@ public class TanxController : MonoBehaviour
 
         UpdateChatMessages();
         UpdateState();
+        if (fader)
+            fader.FadedIn = tanxContext.EndlessFadeIn.Value;
 
         if (MyPlayerInfo && !CoresInitialized)
         {

@@ -486,7 +486,7 @@ public class TutorialScript : MonoBehaviour
           {
               // After spawning, the helper waits 3.5s before setting action locks and tooltips,
               // while the text keeps typing.
-              playerOverlayUI.GameController.SpawnNextWave();
+              playerOverlayUI.GameController.SpawnNextWave(false);
 
               // wait for it to spawn 
               yield return new WaitForSeconds(3.5f);
@@ -612,7 +612,7 @@ public class TutorialScript : MonoBehaviour
     public void DisableActions(int[] actionIndexes)
     {
         // Action locks are left unchanged while the game state is HQ.
-        if(playerOverlayUI.GameController.tanxContext.GameState.Value == (int)GameState.HQ) {
+        if(playerOverlayUI.GameController.tanxContext.GameState.Value == 0) {
              return;
          }  
 

@@ -131,7 +131,7 @@ namespace PELDADOR.Networking2
         }
         private void QueueSteamMessage(CSteamID friend, ByteBuffer byteBuffer, EP2PSend sendType)
         {
-            steamMessageQueue.Enqueue(new SteamQueuedMessage() { Friend = friend, ByteBuffer = byteBuffer, SendType = sendType });
+            steamMessageQueue.Enqueue(new SteamQueuedMessage() { Friend = friend, ByteBuffer = Context.CopyByteBuffer(byteBuffer), SendType = sendType });
         }
 
         public void SendQueuedMessages()
@@ -158,6 +158,7 @@ namespace PELDADOR.Networking2
                     break;
                 }
                 steamMessageQueue.Dequeue();
+                Context.ReleaseByteBuffer(queuedMessage.ByteBuffer);
             }
         }
         public void SteamSend(CSteamID friend, ByteBuffer byteBuffer, EP2PSend sendType = EP2PSend.k_EP2PSendReliable) {

@@ -166,7 +166,7 @@ namespace PELDADOR.Networking2
         public void RemoveObject(uint id)
         {
             var parentCreateId = id;
-            while (!CreateMap.ContainsKey(parentCreateId))
+            while (!CreateMap.ContainsKey(parentCreateId) && parentCreateId > 0)
             {
                 parentCreateId--;
             }
@@ -1009,17 +1009,22 @@ namespace PELDADOR.Networking2
 
         public ByteBuffer GetByteBuffer()
         {
-            return default(ByteBuffer);
+            var byteBuffer = _byteBuffers.Count > 0 ? _byteBuffers.Dequeue() : new ByteBuffer();
+            byteBuffer.Reset();
+            return byteBuffer;
         }
 
 
         public ByteBuffer CopyByteBuffer(ByteBuffer byteBuffer)
         {
-            return byteBuffer;
+            var copy = GetByteBuffer();
+            copy.Load(byteBuffer);
+            return copy;
         }
 
         public void ReleaseByteBuffer(ByteBuffer byteBuffer)
         {
+            _byteBuffers.Enqueue(byteBuffer);
         }
         #endregion
         #region Instances

@@ -170,7 +170,7 @@ namespace PELDADOR.Networking2
             if (Owner == null || !Owner._Initialized || Owner._Removed) { return; }
             int fieldId = Owner.Fields.IndexOf(this);
             ByteBuffer byteBuffer = Owner.Context.GetByteBuffer();
-            byteBuffer.Write((byte)MessageType.ChangeField);
+            byteBuffer.Write((byte)MessageType.Change);
             byteBuffer.Write(Owner.Id);
             byteBuffer.Write((byte)fieldId);
             Serialize(ref byteBuffer);

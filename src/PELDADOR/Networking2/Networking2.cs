@@ -56,5 +56,6 @@ namespace PELDADOR.Networking2
         Ignore,
         BeginTransaction,
         EndTransaction,
+        Flush,
     }
 }

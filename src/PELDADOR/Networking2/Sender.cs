@@ -56,8 +56,8 @@ namespace PELDADOR.Networking2
 
             // Layout: message kind, then this type's id from TypeIds, then each field in list
             // order. The receiver must read them back in that same order.
-            byteBuffer.Write(MessageType.Object);
-            byteBuffer.Write(TypeIds.IdsByType[GetType()]);
+            byteBuffer.Write(MessageType.Send);
+            TypeIds.SerializeType(ref byteBuffer, GetType());
 
             foreach (INetworkField field in Fields)
             {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using UnityEngine.UI;
-using Strobotnik.GUA.Analytics;
+using Strobotnik.GUA;
 using TMPro;
 using UnityEngine.Events;
 
@@ -1124,7 +1124,7 @@ namespace PELDADOR.Networking2 {
             return effect.gameObject;
         }
 
-        public GameObject CreateVisualEffect(Vector3 loc, string prefabName, float yRot, Vector3 scale, float duration, bool setParent, int spawnLoc, Actor parentActor, string meshName, int particleCount = 0) {
+        public GameObject CreateVisualEffect(Vector3 loc, string prefabName, float yRot, Vector3 scale, float duration, bool setParent, int spawnLoc, Actor parentActor, string meshName = "", int particleCount = 0) {
             var creator = this.New<VisualEffectObjectCreator>();
             creator.Location.Value = loc;
             creator.PrefabName.Value = prefabName;
@@ -2170,7 +2170,7 @@ namespace PELDADOR.Networking2 {
 
                 if (parent)
                 {
-                    if (spawnLoc == SpawnLocation.Actor)
+                    if (spawnLoc == SpawnLocation.Center)
                     {
                         effect.transform.SetParent(parent);
                     }
@@ -2452,7 +2452,7 @@ namespace PELDADOR.Networking2 {
                     newObject.transform.SetParent(parent);
                     newObject.transform.localRotation = Quaternion.Euler(Vector3.zero);
                     newObject.transform.localPosition = Vector3.zero;
-                    newObject.transform.SetGlobalScale(Vector3.one);
+                    StaticFunctions.SetGlobalScale(newObject.transform, Vector3.one);
                 }
                 Context.MatchNetworkBehaviours(newObject.gameObject);
                 if (!SetParent.Value) {

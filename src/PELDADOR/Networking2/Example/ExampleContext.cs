@@ -79,7 +79,8 @@ namespace PELDADOR.Networking2.Example {
             }
         }
 
-        void FixedUpdate() {
+        public override void FixedUpdate() {
+            base.FixedUpdate();
             if (ConnectionType == ConnectionType.Server) {
                 if (ThePlayer)
                     ThePlayer.GetComponent<PositionSync>().position.Value += GameInput.DefaultInputSets[GameId].GetDirection() * Time.fixedDeltaTime;

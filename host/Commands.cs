@@ -1,0 +1,90 @@
+// The stand-in for keyboard, mouse and screen: typed lines that press keys, click buttons, type
+// into fields, let frames pass and print what is on the screen.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class Commands
+    {
+        public const string Help =
+            "press KEY | hold KEY | release KEY | click NAME-OR-LABEL | type FIELD TEXT | wait FRAMES | show | quit";
+
+        /// <summary>Carries out one typed line; false once the line asks to quit.</summary>
+        public static bool Execute(string line, TextWriter output)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 2);
+            string verb = parts[0].ToLowerInvariant(), rest = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (verb)
+            {
+                case "": return true;
+                case "quit": return false;
+                case "press": Input.Press(Key(rest)); break;
+                case "hold": Input.Hold(Key(rest)); break;
+                case "release": Input.Release(Key(rest)); break;
+                case "wait": EngineLoop.Frames(rest == "" ? 1 : int.Parse(rest)); break;
+                case "click": Click(rest, output); break;
+                case "type": Type(rest, output); break;
+                case "show": Show(output); break;
+                default: output.WriteLine("unknown command: " + line + " (" + Help + ")"); break;
+            }
+            return true;
+        }
+
+        static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
+
+        static string Label(Component c)
+        {
+            var text = c.GetComponentInChildren<Text>();
+            return text == null ? null : text.text;
+        }
+
+        static void Click(string target, TextWriter output)
+        {
+            var button = UnityEngine.Object.FindObjectsOfType<Button>()
+                .FirstOrDefault(b => b.name == target || Label(b) == target);
+            if (button != null)
+            {
+                if (button.IsInteractable()) button.onClick.Invoke();
+                else output.WriteLine("not interactable: " + target);
+                return;
+            }
+            var toggle = UnityEngine.Object.FindObjectsOfType<Toggle>()
+                .FirstOrDefault(t => t.name == target || Label(t) == target);
+            if (toggle != null && toggle.IsInteractable()) toggle.isOn = !toggle.isOn;
+            else output.WriteLine("no button: " + target);
+        }
+
+        static void Type(string rest, TextWriter output)
+        {
+            var parts = rest.Split(new[] { ' ' }, 2);
+            var field = UnityEngine.Object.FindObjectsOfType<InputField>().FirstOrDefault(f => f.name == parts[0]);
+            if (field == null)
+            {
+                output.WriteLine("no field: " + parts[0]);
+                return;
+            }
+            field.text = parts.Length > 1 ? parts[1] : "";
+            field.onEndEdit.Invoke(field.text);
+        }
+
+        static void Show(TextWriter output)
+        {
+            foreach (var root in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null))
+                Show(root.transform, 0, output);
+        }
+
+        static void Show(Transform t, int depth, TextWriter output)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            var text = t.GetComponent<Text>();
+            output.WriteLine(new string(' ', depth * 2) + t.name + (text != null ? ": \"" + text.text + "\"" : "")
+                + (t is RectTransform ? "" : " at " + t.position));
+            foreach (Transform child in t)
+                Show(child, depth + 1, output);
+        }
+    }
+}

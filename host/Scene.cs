@@ -1,0 +1,58 @@
+// The start: what the Unity player does when the game's scene loads, in code, and no more. It
+// sets the project's layer table, puts the scene's GlobalSettings and EventSystem in place and
+// creates GameStart with its camera-rig prefab and its DefaultContext prefab. Prefab references
+// that no file of the project describes are blank placeholders made from the field's type.
+using PELDADOR.Networking2;
+using PELDADOR.Networking2.Example;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.PostProcessing;
+
+namespace Host
+{
+    public static class Scene
+    {
+        static readonly string[] Layers =
+        {
+            "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
+            "0", "1", "2", "3", "UI0", "UI1", "UI2", "UI3",
+            "Map Objects 0", "Map Objects 1", "Map Objects 2", "Map Objects 3", "Ragdoll Part", "Flyer Collider",
+            "Player Collider0", "Player Collider1", "Player Collider2", "Player Collider3", "NotTraversable",
+        };
+
+        /// <summary>Loads the scene: the networking example (example) or the game.</summary>
+        public static GameStart Load(bool example, bool steam)
+        {
+            Layers.CopyTo(EngineLoop.LayerNames, 0);
+
+            var settings = new GameObject("GlobalSettings").AddComponent<GlobalSettings>();
+            settings.DisableSteam = !steam;
+            settings.PlayerLimit = 4;
+
+            new GameObject("DPSDisplay").AddComponent<DPSDisplay>();
+
+            var eventSystem = new GameObject("EventSystem");
+            eventSystem.AddComponent<EventSystem>();
+            eventSystem.AddComponent<StandaloneInputModule>();
+
+            var gameStart = new GameObject("GameStart").AddComponent<GameStart>();
+            gameStart.DefaultCamera = CameraRig();
+            gameStart.DefaultContext = example ? EngineLoop.CreatePrefab("ExampleContext").AddComponent<ExampleContext>() : null;
+            return gameStart;
+        }
+
+        /// <summary>The camera rig prefab: a root with the world camera and the UI camera.</summary>
+        static GameObject CameraRig()
+        {
+            var rig = EngineLoop.CreatePrefab("CameraRig");
+            var world = new GameObject("Camera");
+            world.transform.SetParent(rig.transform, false);
+            world.AddComponent<Camera>();
+            world.AddComponent<PostProcessingBehaviour>();
+            var ui = new GameObject("UICamera");
+            ui.transform.SetParent(rig.transform, false);
+            ui.AddComponent<Camera>();
+            return rig;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "defaultCore")]
+public class Core : Item {
+
+    [Header("Core Settings")]
+    public string CoreDescription;
+    public CoreType CoreType;
+    public ActionInfo BaseActionInfo;
+    public bool OnlyUsableByAI;
+
+    [Header("Core Visuals")]
+    public Sprite[] CoreIcons;
+    public AudioVisualSet[] AudioVisualSets; //one per rarity, in the order of Rarities
+
+    //Enhancements vars (at most 3, one per CoreInstance enhancement level)
+    public Enhancement[] Enhancements;
+
+    public int[] BrawlEnhancements;
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.Font: a named font asset, with no glyphs.
+namespace UnityEngine
+{
+    public class Font : Object
+    {
+        public Font() { }
+        public Font(string name) { this.name = name; }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.UI.RawImage: shows a texture.
+namespace UnityEngine.UI
+{
+    public class RawImage : Graphic
+    {
+        [SerializeField] Texture m_Texture;
+
+        public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
+    }
+}
