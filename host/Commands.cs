@@ -18,18 +18,26 @@ namespace Host
         {
             var parts = line.Trim().Split(new[] { ' ' }, 2);
             string verb = parts[0].ToLowerInvariant(), rest = parts.Length > 1 ? parts[1].Trim() : "";
-            switch (verb)
+            try
             {
-                case "": return true;
-                case "quit": return false;
-                case "press": Input.Press(Key(rest)); break;
-                case "hold": Input.Hold(Key(rest)); break;
-                case "release": Input.Release(Key(rest)); break;
-                case "wait": EngineLoop.Frames(rest == "" ? 1 : int.Parse(rest)); break;
-                case "click": Click(rest, output); break;
-                case "type": Type(rest, output); break;
-                case "show": Show(output); break;
-                default: output.WriteLine("unknown command: " + line + " (" + Help + ")"); break;
+                switch (verb)
+                {
+                    case "": return true;
+                    case "quit": return false;
+                    case "press": Input.Press(Key(rest)); break;
+                    case "hold": Input.Hold(Key(rest)); break;
+                    case "release": Input.Release(Key(rest)); break;
+                    case "wait": EngineLoop.Frames(rest == "" ? 1 : int.Parse(rest)); break;
+                    case "click": Click(rest, output); break;
+                    case "type": Type(rest, output); break;
+                    case "show": Show(output); break;
+                    default: output.WriteLine("unknown command: " + line + " (" + Help + ")"); break;
+                }
+            }
+            catch (Exception e)
+            {
+                // What the clicked or typed-into object's code throws is logged, as Unity's event system does.
+                Debug.LogException(e is System.Reflection.TargetInvocationException ? e.InnerException : e);
             }
             return true;
         }
@@ -42,10 +50,17 @@ namespace Host
             return text == null ? null : text.text;
         }
 
+        // By its object's name or its label; "ROOT/LABEL" picks the one under that root object, e.g.
+        // "UI 1/Connect Client" on the second screen.
+        static bool Matches(Component c, string target)
+        {
+            return c.name == target || Label(c) == target || c.transform.root.name + "/" + Label(c) == target;
+        }
+
         static void Click(string target, TextWriter output)
         {
             var button = UnityEngine.Object.FindObjectsOfType<Button>()
-                .FirstOrDefault(b => b.name == target || Label(b) == target);
+                .FirstOrDefault(b => Matches(b, target));
             if (button != null)
             {
                 if (button.IsInteractable()) button.onClick.Invoke();
@@ -53,7 +68,7 @@ namespace Host
                 return;
             }
             var toggle = UnityEngine.Object.FindObjectsOfType<Toggle>()
-                .FirstOrDefault(t => t.name == target || Label(t) == target);
+                .FirstOrDefault(t => Matches(t, target));
             if (toggle != null && toggle.IsInteractable()) toggle.isOn = !toggle.isOn;
             else output.WriteLine("no button: " + target);
         }

@@ -14,11 +14,6 @@ namespace Host
         {
             bool example = Array.IndexOf(args, "--example") >= 0;
             bool steam = Array.IndexOf(args, "--steam") >= 0;
-            if (!example)
-            {
-                Console.Error.WriteLine("The game's context is not in the build yet; start with --example.");
-                return 2;
-            }
             Scene.Load(example, steam);
 
             var lines = new BlockingCollection<string>();

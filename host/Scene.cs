@@ -1,5 +1,6 @@
 // The start: what the Unity player does when the game's scene loads, in code, and no more. It
-// sets the project's layer table, puts the scene's GlobalSettings and EventSystem in place and
+// sets the project's layer table, puts the scene's GlobalSettings (with Steam, the SteamManager
+// that starts the client and pumps its callbacks) and EventSystem in place and
 // creates GameStart with its camera-rig prefab and its DefaultContext prefab. Prefab references
 // that no file of the project describes are blank placeholders made from the field's type.
 using PELDADOR.Networking2;
@@ -28,6 +29,9 @@ namespace Host
             var settings = new GameObject("GlobalSettings").AddComponent<GlobalSettings>();
             settings.DisableSteam = !steam;
             settings.PlayerLimit = 4;
+            settings.NetworkWindowMode = true;
+            if (steam)
+                new GameObject("SteamManager").AddComponent<SteamManager>();
 
             new GameObject("DPSDisplay").AddComponent<DPSDisplay>();
 
@@ -37,7 +41,7 @@ namespace Host
 
             var gameStart = new GameObject("GameStart").AddComponent<GameStart>();
             gameStart.DefaultCamera = CameraRig();
-            gameStart.DefaultContext = example ? EngineLoop.CreatePrefab("ExampleContext").AddComponent<ExampleContext>() : null;
+            gameStart.DefaultContext = example ? EngineLoop.CreatePrefab("ExampleContext").AddComponent<ExampleContext>() : (Context)GameScene.Load(settings);
             return gameStart;
         }
 
@@ -49,6 +53,7 @@ namespace Host
             world.transform.SetParent(rig.transform, false);
             world.AddComponent<Camera>();
             world.AddComponent<PostProcessingBehaviour>();
+            world.AddComponent<ScreenShaker>();
             var ui = new GameObject("UICamera");
             ui.transform.SetParent(rig.transform, false);
             ui.AddComponent<Camera>();

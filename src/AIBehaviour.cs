@@ -7,5 +7,5 @@ using UnityEngine;
 [CreateAssetMenu(fileName = "defaultAIBehaviour")]
 public class AIBehaviour : ScriptableObject
 {
-    public List<AIBehaviourChain> behaviourChains;
+    public List<AIBehaviourChain> behaviourChains = new List<AIBehaviourChain>();
 }

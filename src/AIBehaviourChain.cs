@@ -4,7 +4,7 @@ using System.Collections.Generic;
 [Serializable]
 public class AIBehaviourChain
 {
-    public List<AICondition> conditions;
-    public AIMovementChain movementChain;
+    public List<AICondition> conditions = new List<AICondition>();
+    public AIMovementChain movementChain = new AIMovementChain();
     public bool randomizeMovementChain;
 }

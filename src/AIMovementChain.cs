@@ -4,5 +4,5 @@ using System.Collections.Generic;
 [Serializable]
 public class AIMovementChain
 {
-    public List<AIMovement> movements;
+    public List<AIMovement> movements = new List<AIMovement>();
 }

@@ -16,8 +16,6 @@ public class AllocationTester : MonoBehaviour
     {
         obj = new NetworkObject();
         field = new NFInt();
-        // The owner is set before any serialization runs.
-        field.Owner = obj;
     }
 
     // Update is called once per frame

@@ -10,11 +10,11 @@ public class Core : Item {
     public bool OnlyUsableByAI;
 
     [Header("Core Visuals")]
-    public Sprite[] CoreIcons;
-    public AudioVisualSet[] AudioVisualSets; //one per rarity, in the order of Rarities
+    public Sprite[] CoreIcons = new Sprite[0];
+    public AudioVisualSet[] AudioVisualSets = new AudioVisualSet[0]; //one per rarity, in the order of Rarities
 
     //Enhancements vars (at most 3, one per CoreInstance enhancement level)
-    public Enhancement[] Enhancements;
+    public Enhancement[] Enhancements = new Enhancement[0];
 
-    public int[] BrawlEnhancements;
+    public int[] BrawlEnhancements = new int[0];
 }

@@ -8,7 +8,7 @@ public class CoreAiSet
     /// Which of the core's Rarities the AI uses, counted from 1 (0 also gives the first)
     /// </summary>
     public int RarityIndex;
-    public int[] CoreEnhancementLevels;
+    public int[] CoreEnhancementLevels = new int[0];
     /// <summary>
     /// Damage of one hit, used in place of the core's own damage when above 0
     /// </summary>

@@ -73,7 +73,7 @@ public class SendPanel : MonoBehaviour
         {
             if (allPlayerInfo[i] != tanxController.MyPlayerInfo)
             {
-                playerIndexes.Add(i);
+                playerIndexes.Add(tanxController.tanxContext.PlayerInfos.IndexOf(allPlayerInfo[i]));
                 sendToButtons[buttonIndex].interactable = true;
                 sendToButtons[buttonIndex].GetComponentInChildren<Text>().text = allPlayerInfo[i].Name.Value;
                 buttonIndex++;

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
 
-public static class StaticFunctions
+public class StaticFunctions
 {
     public static void ApplyBlastRadius(ActionInfo ActionInfo, Attributes ActorAttributes, Vector3 Pos, float damageOverride, float damageMod, bool canGenerate)
     {
@@ -181,7 +181,7 @@ public static class StaticFunctions
     {
         return mesh.bounds.size.x * mesh.bounds.size.y * mesh.bounds.size.z;
     }
-    public static void SetGlobalScale(this Transform trans, Vector3 globalScale)
+    public static void SetGlobalScale(Transform trans, Vector3 globalScale)
     {
         trans.localScale = Vector3.one;
         trans.localScale = new Vector3(globalScale.x / trans.lossyScale.x, globalScale.y / trans.lossyScale.y, globalScale.z / trans.lossyScale.z);

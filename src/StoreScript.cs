@@ -487,11 +487,11 @@ public class StoreScript : MonoBehaviour
 
 		if (SelectedStoreCore != null)
 		{
-			CoreInstance copyCInstance = TanxController.AddCoreInstance(MyPlayerInfo, SelectedStoreCore.Core, SelectedStoreCore.Rarity, true);
-			float price = CalculateStoreItemCost(copyCInstance);
+			float price = CalculateStoreItemCost(SelectedStoreCore);
 
 			if (!CheckSufficientFunds(price))
 				return;
+			CoreInstance copyCInstance = TanxController.AddCoreInstance(MyPlayerInfo, SelectedStoreCore.Core, SelectedStoreCore.Rarity, true);
 
 			for (int i = 0; i < TanxController.SelectedAvatar.Avatar.ActionSlots.Length; i++)
 			{
@@ -507,10 +507,10 @@ public class StoreScript : MonoBehaviour
 		}
 		if (SelectedStoreAvatar != null)
 		{
-			AvatarInstance copyAInstance = TanxController.AddAvatarInstance(MyPlayerInfo, SelectedStoreAvatar.Avatar, SelectedStoreAvatar.Rarity, true);
-			float price = CalculateStoreItemCost(copyAInstance);
+			float price = CalculateStoreItemCost(SelectedStoreAvatar);
 			if (!CheckSufficientFunds(price))
 				return;
+			AvatarInstance copyAInstance = TanxController.AddAvatarInstance(MyPlayerInfo, SelectedStoreAvatar.Avatar, SelectedStoreAvatar.Rarity, true);
 			TanxController.playerOverlayUI.SelectAvatar(copyAInstance);
 			TanxController.playerOverlayUI.AcceptAvatarChanges(false);
 			RefreshStoreItem(SelectedStoreAvatar);

@@ -1248,7 +1248,7 @@ public class TanxController : MonoBehaviour
                 bool failed = false;
                 if (!tanxContext.tanxController.BrawlMode)
                 {
-                    if (!tanxContext.AllPlayerObjects.Where(po => po.Value.GetComponent<Attributes>().Team.Value == 1 &&
+                    if (!tanxContext.AllPlayerObjects.Where(po => po.Value.GetComponent<Attributes>().Team.Value == 0 &&
                     !po.Value.GetComponent<Attributes>().Died.Value && !po.Value.IsSummon.Value).Any())
                     {
                         if (!tanxContext.endlessMode.Value)
@@ -1898,6 +1898,7 @@ public class TanxController : MonoBehaviour
     {
         tanxContext.EndlessFadeIn.Value = true;
         yield return new WaitForSeconds(4.0f);
+        StartGame();
         tanxContext.EndlessFadeIn.Value = false;
 
     }

@@ -1,6 +1,6 @@
 // Stands in for the Steam client API (Steamworks): Callback<T>, a handler registered for one kind of
 // callback record. Every registered handler of that kind gets each record that SteamAPI.RunCallbacks
-// raises; a registration stays for the life of the process, as with Steam.
+// raises; a registration stays until SteamAPI.Shutdown, which ends the client it was made for.
 using System.Collections.Generic;
 
 namespace Steamworks
@@ -11,6 +11,8 @@ namespace Steamworks
 
         private static readonly List<Callback<T>> registered = new List<Callback<T>>();
         private readonly DispatchDelegate func;
+
+        static Callback() { StandInClient.Stopped += () => { lock (registered) registered.Clear(); }; }
 
         private Callback(DispatchDelegate func) { this.func = func; }
 

@@ -42,6 +42,8 @@ namespace Steamworks
         public static bool Running { get; private set; }
         public static StandInUser Me;
         public static string Folder;
+        /// <summary>Raised when the client stops: the callback registrations end with it.</summary>
+        public static event Action Stopped;
 
         private static readonly Queue<Action> posted = new Queue<Action>();
         private static readonly Dictionary<ulong, string> names = new Dictionary<ulong, string>();
@@ -91,6 +93,7 @@ namespace Steamworks
             SteamUserStats.Unload();
             lock (posted) posted.Clear();
             names.Clear();
+            Stopped?.Invoke();
             try { File.Delete(UserPath(Me.Id)); } catch (IOException) { }
         }
 

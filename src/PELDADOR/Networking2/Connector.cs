@@ -32,8 +32,8 @@ namespace PELDADOR.Networking2
         private Dictionary<CSteamID, bool> SteamDisconnects = new Dictionary<CSteamID, bool>();
 
         public const int port = 8000;
-        protected byte[] ReceiveArray = new byte[100];
-        protected byte[] SendArray = new byte[100];
+        protected byte[] ReceiveArray = new byte[ushort.MaxValue];
+        protected byte[] SendArray = new byte[ushort.MaxValue];
         protected HostTopology HostTopology;
         public const byte SteamConnectByte = 255;
         protected CSteamID LobbyId = CSteamID.Nil;
@@ -120,6 +120,7 @@ namespace PELDADOR.Networking2
                 ByteBuffer buffer = Context.GetByteBuffer();
                 buffer.Write(MessageType.Disconnect);
                 SteamSend(keyValue.Key, buffer, EP2PSend.k_EP2PSendReliable);
+                SendQueuedSteamMessages();
                 SteamNetworking.CloseP2PSessionWithUser(keyValue.Key);
             }
             SteamConnections.Clear();

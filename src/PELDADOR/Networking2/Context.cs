@@ -77,7 +77,7 @@ namespace PELDADOR.Networking2
         {
             get
             {
-                return ServerTimeCalculators.First().Value;
+                return ServerTimeCalculators[0];
             }
         }
 
@@ -298,6 +298,7 @@ namespace PELDADOR.Networking2
             {
                 Connector.ReceiveMessages();
             }
+            Render();
         }
 
         public virtual void LateUpdate()
@@ -537,7 +538,10 @@ namespace PELDADOR.Networking2
                 connection.Receive(CreateBeginTransactionMessage());
             }
 
-            connection.Receive(CreateTimeBuffer());
+            if (ConnectionType == ConnectionType.Server)
+            {
+                connection.Receive(CreateTimeBuffer());
+            }
             OnClientConnection(connection.Id);
             foreach (var create in Creates.OrderBy(x => CreatesOrder[x.Key]))
             {
@@ -667,6 +671,10 @@ namespace PELDADOR.Networking2
             }
             messageRecords.Add(new MessageRecord(byteBuffer, this));
             Debug.Log("Received " + connectionId + " to " + ConnectionId + " " + messageRecords.Last());
+            if (!SentMessageRecords.ContainsKey(connectionId) || !SentMessageRecords[connectionId].ContainsKey(ConnectionId))
+            {
+                return;
+            }
             var sentMessagesRecords = SentMessageRecords[connectionId][ConnectionId];
             if (sentMessagesRecords.Count < messageRecords.Count)
             {
@@ -913,7 +921,7 @@ namespace PELDADOR.Networking2
             {
                 target.Remove(true);
             }
-            Relay(connection, byteBuffer);
+            Relay(ConnectionType == ConnectionType.Server ? null : connection, byteBuffer);
         }
 
         private void ReceiveChange(ContextConnection connection, ByteBuffer byteBuffer)
@@ -971,6 +979,7 @@ namespace PELDADOR.Networking2
             if (ConnectionType != ConnectionType.Server)
             {
                 _NextId = range.Min;
+                SendTime();
             }
             OnConnectedToServer();
         }

@@ -10,6 +10,7 @@ namespace PELDADOR.Networking2
         {
             Context.CreatorStack.Push(this);
             T networkObject;
+            uint initializeFrom = 0, initializeTo = 0;
             try
             {
                 if (!Context._DescendantCreate)
@@ -25,6 +26,8 @@ namespace PELDADOR.Networking2
                         Context.Objects[i]._Initialized = true;
                         Context.CreateMap[id].Add(i, true);
                     }
+                    initializeFrom = id;
+                    initializeTo = Context.NextCreatingId;
 
                     if (!Context._ReceivingCreate)
                     { 
@@ -65,6 +68,8 @@ namespace PELDADOR.Networking2
                 throw e;
             }
             Context.CreatorStack.Pop();
+            for (uint i = initializeFrom; i < initializeTo; i++)
+                (Context.Objects[i] as NetworkBehaviour)?.Initialize();
 
             return networkObject;
         }

@@ -43,6 +43,7 @@ namespace PELDADOR.Networking2
             Context context = Instantiate(DefaultContext);
             context.GameStart = this;
             context.GameId = nextGameId++;
+            context.GlobalNetworkInitiation(context.gameObject);
             context.SaveId = (processCount * 100) + context.GameId;
         }
 
@@ -60,6 +61,7 @@ namespace PELDADOR.Networking2
             Context newContext = Instantiate(DefaultContext);
             newContext.GameStart = this;
             newContext.GameId = gameId;
+            newContext.GlobalNetworkInitiation(newContext.gameObject);
 
            
         }

@@ -2,8 +2,8 @@
  * Unity component form of a network object: it shares the same defaults as NetworkObject but ties
  * removal to the GameObject's lifetime. Remove destroys the GameObject on the server or when a
  * create is received, and otherwise sends a remove message. The local bookkeeping in SingleRemove
- * then runs from OnDestroy, so destruction by any route reaches it. Initialize is an empty hook
- * that subclasses may override.
+ * then runs from OnDestroy, so destruction by any route reaches it. Initialize is a hook that
+ * subclasses may override; Creator calls it once a whole create is made.
  */
 using System.Collections.Generic;
 using UnityEngine;

@@ -11,7 +11,7 @@ namespace PELDADOR.Networking2
         public override void DeserializeField(int fieldIndex, ref ByteBuffer byteBuffer)
         {
             MatchCount();
-            while (fieldIndex >= Fields.Count - 1)
+            while (fieldIndex >= Fields.Count)
             {
                 T field = new T();
                 field.Initialize(this);
@@ -103,6 +103,7 @@ namespace PELDADOR.Networking2
         
         public IEnumerator<T> GetEnumerator()
         {
+            MatchCount();
             for (int i = 1; i < Count.Value + 1; i++)
             {
                 if (i >= Fields.Count)

@@ -2,9 +2,9 @@
 // enums: navigation is state only. There is no baked navigation mesh, so NavMesh.CalculatePath
 // finds no path (false, and the path is marked invalid) and an agent never moves by itself: it
 // keeps its destination, speed and stop flag, its velocity stays zero unless set, Warp puts it
-// (its transform) where asked, and its remaining distance is the straight line to its
-// destination. Area names come from the project's area table below (Unity keeps it in the
-// project settings); unknown names give -1, as in Unity.
+// (its transform) where asked, and SetDestination takes the straight line to its destination as
+// a complete path, so its remaining distance is that line. Area names come from the project's
+// area table below (Unity keeps it in the project settings); unknown names give -1, as in Unity.
 using System;
 
 namespace UnityEngine.AI
@@ -54,6 +54,7 @@ namespace UnityEngine.AI
         public bool SetDestination(Vector3 target)
         {
             this.target = target;
+            pathStatus = NavMeshPathStatus.PathComplete;
             return true;
         }
 

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Physics, Ray and RaycastHit. There is no physics world: every query
-// (Raycast, RaycastAll, SphereCastAll, SphereCastNonAlloc, OverlapSphere) finds nothing. Which
-// colliders and layers are set to ignore each other is kept as state.
+// Stand-in for UnityEngine.Physics, Ray and RaycastHit. There is no physics world: Raycast hits
+// the nearest bounding box of the enabled colliders in the scene; the other queries (RaycastAll,
+// SphereCastAll, SphereCastNonAlloc, OverlapSphere) find nothing. Which colliders and layers are
+// set to ignore each other is kept as state.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -21,7 +22,7 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Collider collider { get; }
+        public Collider collider { get; internal set; }
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
@@ -37,7 +38,35 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
             hitInfo = default(RaycastHit);
-            return false;
+            foreach (Collider c in EngineLoop.FindObjects(typeof(Collider), false))
+            {
+                float distance;
+                if (c.enabled && (DefaultRaycastLayers & 1 << c.gameObject.layer) != 0 && Enter(ray, c.bounds, out distance)
+                    && (hitInfo.collider == null || distance < hitInfo.distance))
+                    hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(distance), distance = distance };
+            }
+            return hitInfo.collider != null;
+        }
+
+        /// <summary>Whether the ray enters the box ahead of its origin, and how far along (slab test).</summary>
+        static bool Enter(Ray ray, Bounds box, out float distance)
+        {
+            float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+            float[] min = { box.min.x, box.min.y, box.min.z }, max = { box.max.x, box.max.y, box.max.z };
+            float near = 0f, far = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                if (d[i] == 0f)
+                {
+                    if (o[i] < min[i] || o[i] > max[i]) { distance = 0f; return false; }
+                    continue;
+                }
+                float a = (min[i] - o[i]) / d[i], b = (max[i] - o[i]) / d[i];
+                near = System.Math.Max(near, System.Math.Min(a, b));
+                far = System.Math.Min(far, System.Math.Max(a, b));
+            }
+            distance = near;
+            return near <= far;
         }
 
         public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray, float.PositiveInfinity, DefaultRaycastLayers); }

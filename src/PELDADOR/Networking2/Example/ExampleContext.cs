@@ -1,7 +1,7 @@
 /*
  * Builds a per-game start panel and drives the demo each frame. Start puts three buttons and a
  * text label on a canvas rendered by this GameId's camera. Update makes that camera follow
- * ThePlayer, which CreatePlayer assigns, and destroys the player on fire button 1. FixedUpdate
+ * ThePlayer, which CreatePlayer assigns, and removes the player on fire button 1. FixedUpdate
  * runs only in server mode: it moves the player's synced position by input and writes the fixed
  * time into timer. StartGame enters server mode and then creates the player, the map and the
  * projectile.
@@ -47,11 +47,11 @@ namespace PELDADOR.Networking2.Example {
 
             startServerButton = CreateButton().AddTo(startPanel);
             startServerButton.GetComponentInChildren<Text>().text = "Start Server";
-            startServerButton.onClick.AddListener(StartServer);
+            startServerButton.onClick.AddListener(() => { ConnectionId = 0; StartServer(); ConnectionType = ConnectionType.Server; });
 
             connectClientButton = CreateButton().AddTo(startPanel);
             connectClientButton.GetComponentInChildren<Text>().text = "Connect Client";
-            connectClientButton.onClick.AddListener(() => { ConnectToServer("127.0.0.1"); });
+            connectClientButton.onClick.AddListener(() => { ConnectToServer("127.0.0.1"); ConnectionType = ConnectionType.Client; });
 
             timerText = CreateText().AddTo(startPanel);
 
@@ -66,6 +66,7 @@ namespace PELDADOR.Networking2.Example {
 
         public override void Update() {
             base.Update();
+            timerText.text = timer.Value.ToString();
             // Unity treats a destroyed object as false, so following stops after the Destroy
             // below.
             if (ThePlayer) {
@@ -75,7 +76,7 @@ namespace PELDADOR.Networking2.Example {
                 ContextCamera.transform.LookAt(ThePlayer.transform);
 
                 if (GameInput.DefaultInputSets[GameId].GetFire(1))
-                    Destroy(ThePlayer.gameObject);
+                    ThePlayer.Remove();
             }
         }
 

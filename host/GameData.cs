@@ -1,0 +1,99 @@
+// The game's data as the inspector would hold it, in its plainest working form: one avatar, one
+// core with its action, one enemy, and one planet with the two maps the lobby shows, each with one
+// wave set of one wave; one achievement entry for each achievement. Art (icons, thumbnails) is blank.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Host
+{
+    public static class GameData
+    {
+        static readonly List<ItemRarity> AllRarities = Enum.GetValues(typeof(ItemRarity)).Cast<ItemRarity>().ToList();
+
+        public static Avatar Avatar()
+        {
+            var avatar = Placeholders.Asset<Avatar>("Tank");
+            avatar.Guid = "avatar-tank";
+            avatar.Rarities = AllRarities;
+            avatar.RarityNames = AllRarities.Select(r => r + " Tank").ToArray();
+            avatar.AvatarIcons = AllRarities.Select(r => new Sprite()).ToArray();
+            avatar.AvatarDescription = "A plain tank.";
+            avatar.ActionSlots = new[] { CoreType.Artillery, CoreType.Hull, CoreType.Tech, CoreType.Ultimate };
+            avatar.Enhancements = new[]
+            {
+                new AvatarEnhancement { EnhancementName = "Health", Attribute = CharacterAttribute.Health, PerLevelValue = 10, StartingCost = 100, NumOfLevels = 5 },
+                new AvatarEnhancement { EnhancementName = "Damage", Attribute = CharacterAttribute.DamageBoost, PerLevelValue = 5, StartingCost = 100, NumOfLevels = 5 },
+                new AvatarEnhancement { EnhancementName = "Speed", Attribute = CharacterAttribute.Speed, PerLevelValue = 0.2f, StartingCost = 100, NumOfLevels = 5 },
+            };
+            avatar.BrawlEnhancements = new[] { 0, 0, 0 };
+            return avatar;
+        }
+
+        public static Core Core()
+        {
+            var action = Placeholders.Asset<ActionInfo>("Cannon");
+            action.ActionName = "Cannon";
+            action.ProjectileInfo = Placeholders.Asset<ProjectileInfo>("Cannon Shell");
+            action.Effects = new List<Effect>();
+
+            var core = Placeholders.Asset<Core>("Cannon");
+            core.Guid = "core-cannon";
+            core.Rarities = AllRarities;
+            core.RarityNames = AllRarities.Select(r => r + " Cannon").ToArray();
+            core.CoreIcons = AllRarities.Select(r => new Sprite()).ToArray();
+            core.CoreDescription = "Fires one shell.";
+            core.CoreType = CoreType.Artillery;
+            core.BaseActionInfo = action;
+            core.Enhancements = new[]
+            {
+                new Enhancement { EnhancementName = "Damage", EnhancementType = EnhancementType.Damage, PerLevelValue = 5, StartingCost = 100, CostMultiplier = 1.5f, NumOfLevels = 5 },
+                new Enhancement { EnhancementName = "Clip Size", EnhancementType = EnhancementType.ClipSize, PerLevelValue = 1, StartingCost = 100, CostMultiplier = 1.5f, NumOfLevels = 3 },
+                new Enhancement { EnhancementName = "Cooldown", EnhancementType = EnhancementType.Cooldown, PerLevelValue = -0.02f, StartingCost = 100, CostMultiplier = 1.5f, NumOfLevels = 3 },
+            };
+            core.BrawlEnhancements = new[] { 0, 0, 0 };
+            return core;
+        }
+
+        public static AvatarAI Enemy(Core core)
+        {
+            var enemy = Placeholders.Asset<AvatarAI>("Drone");
+            enemy.Guid = "enemy-drone";
+            enemy.Rarities = new List<ItemRarity> { ItemRarity.Basic };
+            enemy.RarityNames = new[] { "Drone" };
+            enemy.Cores = new[] { new CoreAiSet { Core = core, RarityIndex = 1, CoreEnhancementLevels = new[] { 0, 0, 0 }, Damage = 10 } };
+            enemy.ActionReloadModifiers = new[] { 1f, 1f, 1f, 1f };
+            enemy.ActionCooldownModifiers = new[] { 1f, 1f, 1f, 1f };
+            return enemy;
+        }
+
+        public static Planet Planet(AvatarAI enemy)
+        {
+            var planet = Placeholders.Asset<Planet>("Planet 1");
+            planet.PlanetName = "Planet 1";
+            planet.Maps = new[] { Map("Map 1", enemy), Map("Map 2", enemy) };
+            return planet;
+        }
+
+        static Map Map(string name, AvatarAI enemy)
+        {
+            var map = Placeholders.Prefab<Map>(name);
+            map.Name = name;
+            Placeholders.Children(map.SpawnPointHolder, 4);
+            Placeholders.Children(map.PlayerSpawnPointHolder, 4);
+            Placeholders.Children(map.ConsumableSpawnPoints, 1);
+            map.WaveSets = new[]
+            {
+                new WaveSet { Waves = new[] { new Wave { Enemies = new[] { new EnemySpawn { Avatar = enemy, SpawnIndex = 0 } } } } },
+            };
+            return map;
+        }
+
+        public static AchievementSet[] Achievements()
+        {
+            return Enum.GetValues(typeof(Achievement)).Cast<Achievement>()
+                .Select(a => new AchievementSet { achievement = a, achievedIcon = new Sprite(), unachievedIcon = new Sprite() }).ToArray();
+        }
+    }
+}

@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Host;
+using PELDADOR.Networking2;
+using PELDADOR.Networking2.Example;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Steam jobs between stand-in users: this process is user 2 ("Joiner"); a host that another
+    /// user runs is the host program in a second process as user 1 ("Hosty").
+    /// </summary>
+    public class SteamTests : EngineTest
+    {
+        static readonly CSteamID HostUser = new CSteamID(1);
+        readonly string folder = Path.Combine(Path.GetTempPath(), "steam-tests-" + Guid.NewGuid().ToString("N"));
+        readonly StringBuilder hostOutput = new StringBuilder();
+        Process host;
+        Context[] hosted = new Context[0];
+
+        public SteamTests()
+        {
+            Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", folder);
+            Environment.SetEnvironmentVariable("STEAM_STANDIN_ID", "2");
+            Environment.SetEnvironmentVariable("STEAM_STANDIN_NAME", "Joiner");
+        }
+
+        public override void Dispose()
+        {
+            foreach (var context in hosted) NetworkTransport.RemoveHost(context.Connector.HostId);
+            base.Dispose();
+            SteamAPI.Shutdown();
+            if (host != null && !host.HasExited) host.Kill();
+            host?.WaitForExit(5000);
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
+
+        /// <summary>Starts `host --example --steam` as user 1 and types the lines into it.</summary>
+        void StartHost(params string[] lines)
+        {
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "host.dll") + " --example --steam")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+            };
+            start.Environment["STEAM_STANDIN_ID"] = "1";
+            start.Environment["STEAM_STANDIN_NAME"] = "Hosty";
+            start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(folder, "host-data");
+            host = Process.Start(start);
+            host.OutputDataReceived += (sender, e) => { lock (hostOutput) hostOutput.AppendLine(e.Data); };
+            host.BeginOutputReadLine();
+            foreach (var line in lines) host.StandardInput.WriteLine(line);
+        }
+
+        bool HostPrinted(string text) { lock (hostOutput) return hostOutput.ToString().Contains(text); }
+
+        /// <summary>Runs frames (with the other process running alongside) until the condition holds, for at most 15 s.</summary>
+        static bool Until(Func<bool> condition)
+        {
+            for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromSeconds(15); Thread.Sleep(2))
+            {
+                if (condition()) return true;
+                EngineLoop.Frame();
+            }
+            return false;
+        }
+
+        [Fact]
+        public void HostWithSteamMakesAFriendsLobbyWithItsIdAndNameAndAcceptsAP2PSession()
+        {
+            StartHost("wait 2", "click Start Server");
+            new GameObject("SteamManager").AddComponent<SteamManager>();
+            FriendGameInfo_t game = default;
+            Assert.True(Until(() => SteamFriends.GetFriendGamePlayed(HostUser, out game) && SteamMatchmaking.GetLobbyData(game.m_steamIDLobby, "name") != ""));
+            Assert.Equal("1", SteamMatchmaking.GetLobbyData(game.m_steamIDLobby, "id"));
+            Assert.Equal("Hosty", SteamMatchmaking.GetLobbyData(game.m_steamIDLobby, "name"));
+
+            SteamNetworking.SendP2PPacket(HostUser, new[] { Connector.SteamConnectByte }, 1, EP2PSend.k_EP2PSendReliable);
+            var reply = new byte[16];
+            Assert.True(Until(() => SteamNetworking.ReadP2PPacket(reply, 16, out _, out _)));
+            Assert.Equal((byte)MessageType.Connect, reply[0]);
+        }
+
+        [Fact]
+        public void JoinPanelListsTheHostingFriendAndTheJoinReplicatesOverP2PUntilTheJoinerLeaves()
+        {
+            StartHost("wait 2", "click Start Server", "click Start Game");
+            Scene.Load(example: true, steam: true);
+            var panel = new GameObject("SteamJoinPanel").AddComponent<SteamJoinPanel>();
+            panel.FriendsPlayingTitle = UIHelper.CreateText();
+            panel.ButtonTemplate = UIHelper.CreateButton();
+            Assert.True(Until(() => panel.FriendsPlayingTitle.text == "Friends Playing (1 found)"));
+            Assert.NotNull(panel.transform.Find("Join Hosty"));
+
+            // What the panel's Join button does, on the example scene's context (the button's
+            // TanxScreenStart needs the game's start screen).
+            var context = UnityEngine.Object.FindObjectOfType<ExampleContext>();
+            context.ConnectionType = ConnectionType.Client;
+            context.SteamConnectToServer(HostUser);
+            Assert.True(Until(() => context.ThePlayer != null && context.timer.Value > 0f));
+            Assert.Equal(1, context.ConnectionId);
+            Assert.Equal(2, UnityEngine.Object.FindObjectOfType<PELDADOR.Networking2.Example.Map>().transform.childCount);
+
+            UnityEngine.Object.Destroy(context.gameObject);
+            Assert.True(Until(() => HostPrinted("Really Disconnecting the friend")));
+        }
+
+        static AchievementSet Set(Achievement achievement)
+        {
+            return new AchievementSet { achievement = achievement, achievedIcon = new Sprite(), unachievedIcon = new Sprite() };
+        }
+
+        /// <summary>A session of the example server with the stats object, the holder and the toast
+        /// panel (a 1 s animation): the game's sender raises the kills; gives the titles shown, in turn.</summary>
+        static List<string> PlayAndCountKills(int kills)
+        {
+            Scene.Load(example: true, steam: true);
+            EngineLoop.Frames(2);
+            Commands.Execute("click Start Game", TextWriter.Null);
+            new GameObject("SteamStatsAndAchievements").AddComponent(typeof(GlobalSettings).Assembly.GetType("SteamStatsAndAchievements"));
+            var holder = new GameObject("AchievementHolder").AddComponent<AchievementHolder>();
+            holder.achievements = new[] { Set(Achievement.TOTAL_KILLS_100), Set(Achievement.TOTAL_KILLS_1000), Set(Achievement.TOTAL_KILLS_10000) };
+            holder.achievementsToUnlockVisually = new List<string>();
+            var panel = new GameObject("AchievementPanel").AddComponent<AchievementPanel>();
+            panel.gameObject.AddComponent<AudioSource>();
+            panel.TitleText = UIHelper.CreateText();
+            panel.DescriptionText = UIHelper.CreateText();
+            panel.Icon = UIHelper.CreateImage();
+            var animation = new GameObject("Animation").AddComponent<Animation>();
+            animation.transform.SetParent(panel.transform, false);
+            animation.clip = new AnimationClip { length = 1f };
+            EngineLoop.Frames(3);
+
+            var sender = UnityEngine.Object.FindObjectOfType<ExampleContext>().New<TanxContext.SteamStatChangeSender>();
+            sender.stat.Value = "Total Kills";
+            sender.amount.Value = kills;
+            sender.sendToAll.Value = true;
+            sender.SendToServer();
+            var shown = new List<string>();
+            for (string title = ""; Time.time < 4f; EngineLoop.Frame())
+                if (panel.TitleText.text != title)
+                    shown.Add((title = panel.TitleText.text) + " at " + (int)Time.time);
+            return shown;
+        }
+
+        static AchievementObj Row(Achievement achievement)
+        {
+            var row = new GameObject("AchievementObj").AddComponent<AchievementObj>();
+            row.icon = UIHelper.CreateImage();
+            row.achievementName = UIHelper.CreateText();
+            row.description = UIHelper.CreateText();
+            row.activeBG = new GameObject("activeBG");
+            row.Achievement = achievement;
+            return row;
+        }
+
+        [Fact]
+        public void KillsRaisedByTheGameUnlockAchievementsShownInTurnAndStoredForTheNextSession()
+        {
+            Assert.Equal(new[] { "TOTAL_KILLS_100 at 0", "TOTAL_KILLS_1000 at 1" }, PlayAndCountKills(1000));
+            var done = Row(Achievement.TOTAL_KILLS_1000);
+            var notYet = Row(Achievement.TOTAL_KILLS_10000);
+            Assert.True(done.activeBG.activeSelf);
+            Assert.Same(AchievementHolder.instance.achievements[1].achievedIcon, done.icon.sprite);
+            Assert.False(notYet.activeBG.activeSelf);
+            Assert.Same(AchievementHolder.instance.achievements[2].unachievedIcon, notYet.icon.sprite);
+
+            EngineLoop.Reset();
+            Assert.Equal(new[] { "TOTAL_KILLS_10000 at 0" }, PlayAndCountKills(9000));
+        }
+
+        [Fact]
+        public void WithSteamDisabledHostingAndJoiningByAddressStartNoSteamClient()
+        {
+            Scene.Load(example: true, steam: false);
+            EngineLoop.Frames(1);
+            Input.Hold(KeyCode.RightShift);
+            Input.Press(KeyCode.N);
+            EngineLoop.Frames(2);
+            Commands.Execute("click UI 0/Start Server", TextWriter.Null);
+            Commands.Execute("click UI 1/Connect Client", TextWriter.Null);
+            hosted = UnityEngine.Object.FindObjectsOfType<ExampleContext>().OrderBy(c => c.GameId).ToArray();
+            Assert.True(Until(() => hosted[1].ConnectionId == 1));
+            Assert.False(Directory.Exists(folder));
+        }
+    }
+}
