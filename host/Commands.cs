@@ -1,5 +1,6 @@
 // The stand-in for keyboard, mouse and screen: typed lines that press keys, click buttons, type
-// into fields, let frames pass and print what is on the screen.
+// into fields (or set a slider's value or a dropdown's option number), set the scene's settings,
+// let frames pass and print what is on the screen.
 using System;
 using System.IO;
 using System.Linq;
@@ -11,7 +12,7 @@ namespace Host
     public static class Commands
     {
         public const string Help =
-            "press KEY | hold KEY | release KEY | click NAME-OR-LABEL | type FIELD TEXT | wait FRAMES | show | quit";
+            "press KEY | hold KEY | release KEY | click NAME-OR-LABEL | type FIELD TEXT-OR-VALUE | set SETTING VALUE | wait FRAMES | show | quit";
 
         /// <summary>Carries out one typed line; false once the line asks to quit.</summary>
         public static bool Execute(string line, TextWriter output)
@@ -31,6 +32,7 @@ namespace Host
                     case "click": Click(rest, output); break;
                     case "type": Type(rest, output); break;
                     case "show": Show(output); break;
+                    case "set": Set(rest, output); break;
                     default: output.WriteLine("unknown command: " + line + " (" + Help + ")"); break;
                 }
             }
@@ -76,14 +78,27 @@ namespace Host
         static void Type(string rest, TextWriter output)
         {
             var parts = rest.Split(new[] { ' ' }, 2);
+            string text = parts.Length > 1 ? parts[1] : "";
             var field = UnityEngine.Object.FindObjectsOfType<InputField>().FirstOrDefault(f => f.name == parts[0]);
-            if (field == null)
+            var slider = UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(f => f.name == parts[0]);
+            var dropdown = UnityEngine.Object.FindObjectsOfType<Dropdown>().FirstOrDefault(f => f.name == parts[0]);
+            if (field != null)
             {
-                output.WriteLine("no field: " + parts[0]);
-                return;
+                field.text = text;
+                field.onEndEdit.Invoke(field.text);
             }
-            field.text = parts.Length > 1 ? parts[1] : "";
-            field.onEndEdit.Invoke(field.text);
+            else if (slider != null) slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+            else if (dropdown != null) dropdown.value = int.Parse(text);
+            else output.WriteLine("no field: " + parts[0]);
+        }
+
+        // Sets a field of the scene's GlobalSettings, as its inspector would: "set PlayerLimit 2".
+        static void Set(string rest, TextWriter output)
+        {
+            var parts = rest.Split(new[] { ' ' }, 2);
+            var field = typeof(GlobalSettings).GetField(parts[0]);
+            if (field == null || parts.Length < 2) output.WriteLine("no setting: " + rest);
+            else field.SetValue(GlobalSettings.Instance, Convert.ChangeType(parts[1], field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         static void Show(TextWriter output)
@@ -96,8 +111,14 @@ namespace Host
         {
             if (!t.gameObject.activeInHierarchy) return;
             var text = t.GetComponent<Text>();
+            var field = t.GetComponent<InputField>();
+            var slider = t.GetComponent<Slider>();
+            var toggle = t.GetComponent<Toggle>();
+            var dropdown = t.GetComponent<Dropdown>();
             output.WriteLine(new string(' ', depth * 2) + t.name + (text != null ? ": \"" + text.text + "\"" : "")
-                + (t is RectTransform ? "" : " at " + t.position));
+                + (field != null ? " [\"" + field.text + "\"]" : "") + (slider != null ? " [" + slider.value + "]" : "")
+                + (toggle != null ? (toggle.isOn ? " [x]" : " [ ]") : "")
+                + (dropdown != null && dropdown.options.Count > 0 ? " [" + dropdown.value + ": " + dropdown.options[dropdown.value].text + "]" : "") + (t is RectTransform ? "" : " at " + t.position));
             foreach (Transform child in t)
                 Show(child, depth + 1, output);
         }

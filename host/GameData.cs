@@ -1,6 +1,6 @@
 // The game's data as the inspector would hold it, in its plainest working form: one avatar, one
-// core with its action, one enemy, and one planet with the two maps the lobby shows, each with one
-// wave set of one wave; one achievement entry for each achievement. Art (icons, thumbnails) is blank.
+// core with its action, one enemy, and planets with the two maps the lobby shows, each with four
+// wave sets of two waves; one achievement entry for each achievement. Art (icons, thumbnails) is blank.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,12 +31,21 @@ namespace Host
             return avatar;
         }
 
-        public static Core Core()
+        /// <summary>The cannon; its shell ends on, and damages, the other team's actors made of actors.</summary>
+        public static Core Core(CollisionMaterial actors = null)
         {
             var action = Placeholders.Asset<ActionInfo>("Cannon");
             action.ActionName = "Cannon";
             action.ProjectileInfo = Placeholders.Asset<ProjectileInfo>("Cannon Shell");
             action.Effects = new List<Effect>();
+            if (actors != null)
+            {
+                var damage = new Effect { targets = new[] { EffectedTarget.OtherTeamOnGettingHit }, effectedMaterials = new[] { actors } };
+                Placeholders.Fill(null, damage);
+                damage.effects.consumableEffects = new[] { new ConsumableEffect { consumableAttribute = CharacterAttribute.Health, amount = -50 } };
+                action.Effects.Add(damage);
+                action.ProjectileInfo.destructingCollisionMaterials.Add(actors);
+            }
 
             var core = Placeholders.Asset<Core>("Cannon");
             core.Guid = "core-cannon";
@@ -68,10 +77,10 @@ namespace Host
             return enemy;
         }
 
-        public static Planet Planet(AvatarAI enemy)
+        public static Planet Planet(AvatarAI enemy, string name = "Planet 1")
         {
-            var planet = Placeholders.Asset<Planet>("Planet 1");
-            planet.PlanetName = "Planet 1";
+            var planet = Placeholders.Asset<Planet>(name);
+            planet.PlanetName = name;
             planet.Maps = new[] { Map("Map 1", enemy), Map("Map 2", enemy) };
             return planet;
         }
@@ -83,10 +92,11 @@ namespace Host
             Placeholders.Children(map.SpawnPointHolder, 4);
             Placeholders.Children(map.PlayerSpawnPointHolder, 4);
             Placeholders.Children(map.ConsumableSpawnPoints, 1);
-            map.WaveSets = new[]
+            // four wave sets of two waves: the lobby's map buttons 1-4 (or 5-8) and the waves of a map
+            map.WaveSets = Enumerable.Range(0, 4).Select(i => new WaveSet
             {
-                new WaveSet { Waves = new[] { new Wave { Enemies = new[] { new EnemySpawn { Avatar = enemy, SpawnIndex = 0 } } } } },
-            };
+                Waves = Enumerable.Range(0, 2).Select(w => new Wave { Enemies = new[] { new EnemySpawn { Avatar = enemy, SpawnIndex = w } } }).ToArray(),
+            }).ToArray();
             return map;
         }
 

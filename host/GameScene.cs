@@ -2,10 +2,10 @@
 // values the scene would give it; the holders get the game's data (GameData); the scene's
 // singletons (MasterCanvas, sound players, achievements, Steam stats) and the TanxContext prefab
 // with its start screen and controller are blank placeholders made from their fields' types
-// (Placeholders), with what the code reads by position or by component added to them: windows
-// that open later start closed, the buttons the inspector wires call their methods (a method that
-// no button field names gets a button of that name) and holders that are read by child index get
-// those children.
+// (Placeholders), with what the code reads by position, by name or by component added to them:
+// windows that open later start closed, controls that the code treats as parts of a window are
+// inside it, the buttons the inspector wires call their methods (a method that no button field
+// names gets a button of that name) and holders that are read by child index get those children.
 using System;
 using System.Linq;
 using PELDADOR.Networking2;
@@ -20,13 +20,15 @@ namespace Host
         public static TanxContext Load(GlobalSettings settings)
         {
             var avatar = GameData.Avatar();
-            var core = GameData.Core();
+            var actors = ScriptableObject.CreateInstance<CollisionMaterial>();
+            actors.name = "playerCollisionMaterial";
+            var core = GameData.Core(actors);
             var enemy = GameData.Enemy(core);
             Settings(settings, avatar, core);
 
             Scene<AvatarHolder>().avatars = new[] { avatar };
             Scene<CoreHolder>().cores = new[] { core };
-            Scene<MapHolder>().planets = new[] { GameData.Planet(enemy) };
+            Scene<MapHolder>().planets = new[] { GameData.Planet(enemy), GameData.Planet(enemy, "Planet 2") };
             Scene<AvatarAIHolder>().Avatars = new[] { enemy };
             Scene<PrefabHolder>();
             Scene<AvatarPrefabHolder>().StrippedAvatarPrefabs = avatar.RarityNames.Select(name => Placeholders.Prefab(name)).ToArray();
@@ -42,8 +44,10 @@ namespace Host
 
             var context = Placeholders.Prefab<TanxContext>("TanxContext");
             StartScreen(context.startScreenPrefab);
-            context.profileObjPrefab = Placeholders.Prefab("ProfileObj", typeof(ProfileObj), typeof(Button));
+            context.profileObjPrefab = Placeholders.Prefab("ProfileObj", typeof(ProfileObj));
+            context.profileObjPrefab.AddComponent<Button>();
             Controller(context.tanxControllerPrefab);
+            InGameScene.Controller(context.tanxControllerPrefab, actors);
 
             return context;
         }
@@ -115,6 +119,12 @@ namespace Host
 
         static void MasterCanvas(MasterCanvas canvas)
         {
+            // The key rows stay open: Start writes the saved keys into their labels.
+            Inside(canvas.OptionsPanel, canvas.MasterSlider, canvas.SfxSlider, canvas.MusicSlider, canvas.VoiceSlider,
+                canvas.VolumePanel.transform, canvas.ControlsHighlight, canvas.VolumeHighlight, canvas.SelectKeyPanel.transform);
+            Inside(canvas.SelectKeyPanel, canvas.SelectKeyText);
+            Inside(canvas.achievementPanel, canvas.achievementHolder, canvas.achievementProgressText);
+            Inside(canvas.errorPopup, canvas.errorText, canvas.errorCloseBtn);
             Closed(canvas.OptionsPanel, canvas.SelectKeyPanel, canvas.achievementPanel, canvas.errorPopup);
             foreach (var slider in new[] { canvas.MasterSlider, canvas.MusicSlider, canvas.SfxSlider, canvas.VoiceSlider })
                 slider.maxValue = 20;
@@ -135,14 +145,20 @@ namespace Host
         static void StartScreen(TanxScreenStart screen)
         {
             screen.gameObject.AddComponent<Canvas>();
+            Inside(screen.createNewProfileWindow, screen.profileNameInput, screen.difficultyDropdown, screen.hardcoreToggle, screen.createNewCreateBtn,
+                screen.createNewCancelBtn, screen.hardcoreWarningWindow.transform);
+            Inside(screen.profileSelector, screen.profileHolder, screen.createNewProfileBtn);
+            Inside(screen.deleteProfileWindow, screen.deleteProfileObj);
+            Inside(screen.ConnectingPanel, screen.ConnectingText);
+            Inside(screen.ErrorPopup, screen.ErrorText, screen.ErrorPopupCloseBtn);
             Closed(screen.profileSelector, screen.createNewProfileWindow, screen.hardcoreWarningWindow, screen.deleteProfileWindow, screen.ErrorPopup, screen.ConnectingPanel);
             Placeholders.Fill(screen.currentProfileWindow.AddComponent<ProfileObj>(), screen.currentProfileWindow.GetComponent<ProfileObj>());
             screen.createNewCreateBtn.onClick.AddPersistentListener(screen, "CreateNewProfile");
             screen.createNewCancelBtn.onClick.AddPersistentListener(screen, "CloseNewProfile");
             screen.createNewProfileBtn.onClick.AddPersistentListener(screen, "OpenNewProfile");
             screen.NameField.onEndEdit.AddPersistentListener(screen, "UpdatePlayerName");
-            Wire(screen, screen.gameObject, "OpenProfiles", "OpenDeleteProfile", "OpenOptions", "OpenAchievements");
-            Wire(screen, screen.profileSelector, "CloseProfiles");
+            Wire(screen, screen.gameObject, "OpenProfiles", "OpenOptions", "OpenAchievements");
+            Wire(screen, screen.profileSelector, "OpenDeleteProfile", "CloseProfiles");
             Wire(screen, screen.deleteProfileWindow, "DeleteProfile", "CloseDeleteProfile");
             Wire(screen, screen.hardcoreWarningWindow, "CreateNewProfile");
         }
@@ -150,7 +166,7 @@ namespace Host
         static void Controller(TanxController controller)
         {
             controller.mapBtnHolder.gameObject.AddComponent<ToggleGroup>();
-            Placeholders.Children(controller.mapBtnHolder, 8, typeof(Toggle));
+            Placeholders.Children(controller.mapBtnHolder, 8, typeof(Toggle), typeof(Image));
             foreach (Transform map in controller.mapBtnHolder)
                 Placeholders.Child(map, "Highlight", typeof(Image));
             var loadoutCamera = Placeholders.Child(controller.LoadoutScene.transform, "Camera", typeof(Camera)).GetComponent<Camera>();
@@ -170,7 +186,8 @@ namespace Host
             var overlay = controller.playerOverlayUI;
             overlay.gameObject.AddComponent<Canvas>();
             overlay.TutorialScript.transform.SetParent(overlay.TutorialPanel.transform, false);
-            Closed(overlay.TutorialPanel);
+            Closed(overlay.TutorialPanel, overlay.CoreSelection.gameObject, overlay.AvatarSelection.gameObject, overlay.StorePanel, overlay.sendPanel.gameObject,
+                overlay.PausePanel, overlay.DebugPanel, overlay.ConfirmSalePanel, overlay.reduceDifficultyWindow, overlay.hardcoreDeathWindow, overlay.ErrorPopup);
             Placeholders.Children(overlay.mapTitleHolder, 2, typeof(Text));
             UpgradeRows(overlay.CoreSelection.UpgradeHolder);
             UpgradeRows(overlay.AvatarSelection.UpgradeHolder);
@@ -207,6 +224,12 @@ namespace Host
                 Placeholders.Children(Placeholders.Child(row, "Meter").transform, 10, typeof(Image));
                 Placeholders.Children(Placeholders.Child(row, "Meter Glows").transform, 10);
             }
+        }
+
+        /// <summary>Controls that the code treats as parts of a window (it opens, closes or checks them together) go inside it.</summary>
+        static void Inside(GameObject window, params Component[] parts)
+        {
+            foreach (var part in parts) part.transform.SetParent(window.transform, false);
         }
 
         /// <summary>Objects of the scene that start closed (the code opens them).</summary>

@@ -1,17 +1,15 @@
 // Blank placeholders for the prefab and scene references that no file of the project describes,
-// made from each field's type (DESIGN.md), never laid out by hand: a GameObject or Transform field
-// gets an empty child object named after the field (a prefab if the name says so), a component
-// field a child with that component
-// (a Button or Toggle with a Text label child), an engine asset field (Sprite, AudioClip...) a
-// blank asset. As Unity's serialization gives them, strings start empty, arrays and lists empty
-// and [Serializable] classes made. A field of the project's own component type whose name says
-// prefab gets a prefab of its own; a field whose type an ancestor has points at that ancestor; one
-// whose type is a singleton the scene already holds points at the scene's object; the project's
-// components get their fields filled the same way. Fields the code sets itself ([HideInInspector],
-// _X behind a property X, the instance X made from a field XPrefab, the networking's objects, the
-// project's data assets) stay empty.
+// made from each field's type (DESIGN.md), never laid out by hand. A GameObject or Transform field
+// gets an empty child object named after the field (a prefab if the name says prefab), a
+// component field a child with that component (a Button or Toggle with a Text label child), an
+// engine asset field (Sprite, AudioClip...) a blank asset. A component field points instead at an
+// ancestor that has that component, at the one of the project's components of that type already
+// in the object being built, or at the scene's singleton of that type. The project's components
+// get their fields filled the same way. As Unity's serialization gives them, strings start empty,
+// arrays and lists empty and [Serializable] values made. Fields the code sets itself
+// ([HideInInspector], _X behind a property X, the instance X made from a field XPrefab, the
+// networking's objects, the project's data assets) stay empty.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -94,7 +92,7 @@ namespace Host
             for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     var value = f.GetValue(target);
                     var type = f.FieldType;
                     if (typeof(Object).IsAssignableFrom(type))
@@ -128,9 +126,7 @@ namespace Host
                 if (made && type.Assembly == Project) return made;
                 var single = type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Any(s => s.FieldType == type);
                 if (single && Object.FindObjectOfType(type)) return Object.FindObjectOfType(type);
-                if (prefab)
-                    return Prefab(name, type).GetComponent(type);
-                return Child(owner.transform, name, type).GetComponent(type);
+                return (prefab ? Prefab(name, type) : Child(owner.transform, name, type)).GetComponent(type);
             }
             if (type.Assembly == typeof(Object).Assembly && !typeof(ScriptableObject).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
             {

@@ -2435,6 +2435,7 @@ public class PlayerOverlayUI : MonoBehaviour
     public void ReduceDifficulty()
     {
         MyPlayerInfo.LastUnlockedMap[0].Value--;
+        TanxContext.currentDifficulty.Value = MyPlayerInfo.LastUnlockedMap[0].Value + 1;
         GameController.SavePlayer();
         UpdateProgressViewer();
         reduceDifficultyWindow.SetActive(false);

@@ -156,14 +156,18 @@ namespace Tests
             Assert.Equal(new Vector2Short(3, -4), c[1].Short.Value);
             Assert.Same(c[1].ThePlayer, c[1].Player.Value);
             Assert.Equal(new[] { 7 }, c[1].Ints);
-            Assert.Equal(new[] { 0, 7 }, projectiles[1].intlist.Select(f => f.Value));
             Assert.Equal(3, projectiles[1].intlist.Fields.Count);
+            projectiles[0].intlist.Add(0);
+            Assert.True(Run(() => projectiles[1].intlist.Count.Value == 3));
+            Assert.Equal(new[] { 0, 7, 0 }, projectiles[1].intlist.Select(f => f.Value));
             Assert.True(c[1].Objects.ContainsKey(created.Id));
             Assert.InRange(c[1].timer.Value, c[0].timer.Value - 0.1f, c[0].timer.Value);
+            Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.transform.root.name == "UI 1" && t.text == c[1].timer.Value.ToString());
 
             Input.Press(KeyCode.O);
+            Assert.True(Run(() => !c[0].ThePlayer && !c[1].ThePlayer, 20));
             projectiles[0].Remove();
-            Assert.True(Run(() => !c[0].ThePlayer && !c[1].ThePlayer && !projectiles[1]));
+            Assert.True(Run(() => !projectiles[1], 20));
             Assert.Empty(errors);
         }
 

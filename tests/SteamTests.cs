@@ -89,6 +89,29 @@ namespace Tests
             Assert.Equal((byte)MessageType.Connect, reply[0]);
         }
 
+        /// <summary>What SteamJoinPanel's Join button does, on the example scene's context (the
+        /// button's TanxScreenStart needs the game's start screen); waits for the host's player.</summary>
+        static ExampleContext JoinHost()
+        {
+            var context = UnityEngine.Object.FindObjectOfType<ExampleContext>();
+            context.ConnectionType = ConnectionType.Client;
+            context.SteamConnectToServer(HostUser);
+            Assert.True(Until(() => context.ThePlayer != null && context.timer.Value > 0f));
+            return context;
+        }
+
+        [Fact]
+        public void AJoinerWhoseHostHasGoneDropsTheSession()
+        {
+            StartHost("wait 2", "click Start Server", "click Start Game");
+            Scene.Load(example: true, steam: true);
+            FriendGameInfo_t game = default;
+            Assert.True(Until(() => SteamFriends.GetFriendGamePlayed(HostUser, out game) && game.m_steamIDLobby.IsValid()));
+            var context = JoinHost();
+            host.StandardInput.WriteLine("quit");
+            Assert.True(Until(() => context.Connector.SteamConnections.Count == 0));
+        }
+
         [Fact]
         public void JoinPanelListsTheHostingFriendAndTheJoinReplicatesOverP2PUntilTheJoinerLeaves()
         {
@@ -100,12 +123,7 @@ namespace Tests
             Assert.True(Until(() => panel.FriendsPlayingTitle.text == "Friends Playing (1 found)"));
             Assert.NotNull(panel.transform.Find("Join Hosty"));
 
-            // What the panel's Join button does, on the example scene's context (the button's
-            // TanxScreenStart needs the game's start screen).
-            var context = UnityEngine.Object.FindObjectOfType<ExampleContext>();
-            context.ConnectionType = ConnectionType.Client;
-            context.SteamConnectToServer(HostUser);
-            Assert.True(Until(() => context.ThePlayer != null && context.timer.Value > 0f));
+            var context = JoinHost();
             Assert.Equal(1, context.ConnectionId);
             Assert.Equal(2, UnityEngine.Object.FindObjectOfType<PELDADOR.Networking2.Example.Map>().transform.childCount);
 

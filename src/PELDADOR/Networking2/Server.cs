@@ -24,6 +24,7 @@ namespace PELDADOR.Networking2
 
             if (GlobalSettings.Instance.DisableSteam == false)
             {
+                SteamAPI.Init();
                 SteamMatchmaking.CreateLobby(ELobbyType.k_ELobbyTypeFriendsOnly, 4);
                 
                 _p2PSessionRequestCallback =
@@ -31,8 +32,6 @@ namespace PELDADOR.Networking2
 
                 Callback_lobbyCreated = Callback<LobbyCreated_t>.Create(OnLobbyCreated);
             }
-
-            SteamAPI.Init();
         }
 
         private void OnLobbyCreated(LobbyCreated_t result)

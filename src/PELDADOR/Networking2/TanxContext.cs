@@ -426,7 +426,7 @@ namespace PELDADOR.Networking2 {
         public void AddPlayerInfo(int connection) {
             PlayerInfo existingInfo = null;
             for (int i = 0; i < PlayerInfos.Count.Value; i++) {
-                if (PlayerInfos[i].Value.Context.ConnectionId == connection) {
+                if (PlayerInfos[i].Value.ConnectionId.Value == connection) {
                     existingInfo = PlayerInfos[i].Value;
                 }
             }
@@ -483,7 +483,6 @@ namespace PELDADOR.Networking2 {
                 }
             }
             playerInfo.Team.Value = 0;
-            playerInfo.TutorialComplete.Value = false;
             playerInfo.ConnectionId.Value = connection;
             if (tanxController.BrawlMode) {
                 int team1Count = PlayerInfos.Count(pi => !pi.Value.Disconnected.Value && pi.Value.Team.Value == 0) - 1;

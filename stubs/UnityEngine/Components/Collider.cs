@@ -47,9 +47,11 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>What OnCollisionEnter would be given; with no physics, nothing makes one.</summary>
+    /// <summary>What OnCollisionEnter is given; with no physics, only a host or test that delivers the message makes one.</summary>
     public class Collision
     {
+        public Collision(Collider collider) { this.collider = collider; }
+
         public Collider collider { get; }
         public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
     }

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Physics, Ray and RaycastHit. There is no physics world: Raycast hits
-// the nearest bounding box of the enabled colliders in the scene; the other queries (RaycastAll,
-// SphereCastAll, SphereCastNonAlloc, OverlapSphere) find nothing. Which colliders and layers are
-// set to ignore each other is kept as state.
+// the nearest bounding box of the enabled colliders in the scene, RaycastAll every box the ray
+// enters, SphereCastAll every box that the swept sphere enters (the normal is that of the face it
+// enters by), OverlapSphere every box that the sphere touches; SphereCastNonAlloc finds nothing.
+// Which colliders and layers are set to ignore each other is kept as state.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -71,12 +72,47 @@ namespace UnityEngine
 
         public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray, float.PositiveInfinity, DefaultRaycastLayers); }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return RaycastAll(ray, maxDistance, DefaultRaycastLayers); }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) { return new RaycastHit[0]; }
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in EngineLoop.FindObjects(typeof(Collider), false))
+            {
+                float distance;
+                if (c.enabled && (layerMask & 1 << c.gameObject.layer) != 0 && Enter(ray, c.bounds, out distance) && distance <= maxDistance)
+                    hits.Add(new RaycastHit { collider = c, point = ray.GetPoint(distance), distance = distance });
+            }
+            return hits.ToArray();
+        }
 
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance) { return new RaycastHit[0]; }
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in EngineLoop.FindObjects(typeof(Collider), false))
+            {
+                Bounds box = c.bounds;
+                box.extents += Vector3.one * radius;
+                float distance;
+                if (!c.enabled || (DefaultRaycastLayers & 1 << c.gameObject.layer) == 0 || !Enter(ray, box, out distance) || distance > maxDistance) continue;
+                Vector3 point = ray.GetPoint(distance), below = point - box.min, above = box.max - point;
+                float[] gaps = { below.x, above.x, below.y, above.y, below.z, above.z };
+                int face = System.Array.IndexOf(gaps, System.Linq.Enumerable.Min(gaps));
+                float side = face % 2 == 0 ? -1f : 1f;
+                var normal = face < 2 ? new Vector3(side, 0, 0) : face < 4 ? new Vector3(0, side, 0) : new Vector3(0, 0, side);
+                hits.Add(new RaycastHit { collider = c, point = point, normal = normal, distance = distance });
+            }
+            return hits.ToArray();
+        }
         public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance) { return 0; }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius) { return new Collider[0]; }
+        public static Collider[] OverlapSphere(Vector3 position, float radius)
+        {
+            var found = new List<Collider>();
+            foreach (Collider c in EngineLoop.FindObjects(typeof(Collider), false))
+                if (c.enabled && (DefaultRaycastLayers & 1 << c.gameObject.layer) != 0
+                    && Vector3.Distance(Vector3.Max(c.bounds.min, Vector3.Min(c.bounds.max, position)), position) <= radius)
+                    found.Add(c);
+            return found.ToArray();
+        }
 
         public static void IgnoreCollision(Collider collider1, Collider collider2) { IgnoreCollision(collider1, collider2, true); }
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)

@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop. Not a Unity API: the host and the tests call Frame() to
-// advance time by one fixed step; it calls Start, FixedUpdate, Update, LateUpdate, resumes
+// advance time by one fixed step; it calls Start, FixedUpdate, Update, LateUpdate, OnGUI, resumes
 // coroutines, fires Invokes and carries out Destroy, in Unity's order. It also keeps the scene's
 // objects and the project's layer table.
 using System;
@@ -76,6 +76,9 @@ namespace UnityEngine
                 || c.WaitKind == Coroutine.Wait.Routine && c.Inner.Done);
             RunInvokes();
             Broadcast("LateUpdate");
+            foreach (var key in Input.KeysDown)
+                GUIEvent(new Event { type = EventType.KeyDown, keyCode = key });
+            GUIEvent(new Event { type = EventType.Repaint });
             foreach (var entry in pendingDestroys.ToList())
                 if (entry.Value <= Time.time)
                 {
@@ -83,6 +86,14 @@ namespace UnityEngine
                     DestroyNow(entry.Key);
                 }
             Resume(c => c.WaitKind == Coroutine.Wait.EndOfFrame);
+        }
+
+        // OnGUI, once for each event: a key that went down this frame, then the repaint.
+        static void GUIEvent(Event e)
+        {
+            Event.current = e;
+            Broadcast("OnGUI");
+            Event.current = null;
         }
 
         internal static void Register(GameObject go) { gameObjects.Add(go); }

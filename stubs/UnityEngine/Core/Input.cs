@@ -27,6 +27,9 @@ namespace UnityEngine
         /// <summary>Down for the next frame, up again the frame after.</summary>
         public static void Press(KeyCode key) { pending[key] = true; tapped.Add(key); }
 
+        /// <summary>The keyboard keys that went down this frame (the key events OnGUI sees).</summary>
+        internal static IEnumerable<KeyCode> KeysDown { get { return new List<KeyCode>(down).FindAll(k => k < KeyCode.Mouse0); } }
+
         internal static void Restart()
         {
             held.Clear(); down.Clear(); up.Clear(); pending.Clear(); tapped.Clear();

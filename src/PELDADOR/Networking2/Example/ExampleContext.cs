@@ -67,7 +67,7 @@ namespace PELDADOR.Networking2.Example {
         public override void Update() {
             base.Update();
             timerText.text = timer.Value.ToString();
-            // Unity treats a destroyed object as false, so following stops after the Destroy
+            // Unity treats a destroyed object as false, so following stops after the Remove
             // below.
             if (ThePlayer) {
                 // Example: a player at (2,0,5) puts the camera at (2,10,5), looking straight down
