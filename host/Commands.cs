@@ -1,5 +1,5 @@
 // The stand-in for keyboard, mouse and screen: typed lines that press keys, click buttons, type
-// into fields (or set a slider's value or a dropdown's option number), set the scene's settings,
+// into fields (or set a slider's value or a dropdown's option number),
 // let frames pass and print what is on the screen.
 using System;
 using System.IO;
@@ -12,7 +12,7 @@ namespace Host
     public static class Commands
     {
         public const string Help =
-            "press KEY | hold KEY | release KEY | click NAME-OR-LABEL | type FIELD TEXT-OR-VALUE | set SETTING VALUE | wait FRAMES | show | quit";
+            "press KEY | hold KEY | release KEY | click NAME-OR-LABEL | type FIELD TEXT-OR-VALUE | wait FRAMES | show | quit";
 
         /// <summary>Carries out one typed line; false once the line asks to quit.</summary>
         public static bool Execute(string line, TextWriter output)
@@ -32,7 +32,6 @@ namespace Host
                     case "click": Click(rest, output); break;
                     case "type": Type(rest, output); break;
                     case "show": Show(output); break;
-                    case "set": Set(rest, output); break;
                     default: output.WriteLine("unknown command: " + line + " (" + Help + ")"); break;
                 }
             }
@@ -90,15 +89,6 @@ namespace Host
             else if (slider != null) slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
             else if (dropdown != null) dropdown.value = int.Parse(text);
             else output.WriteLine("no field: " + parts[0]);
-        }
-
-        // Sets a field of the scene's GlobalSettings, as its inspector would: "set PlayerLimit 2".
-        static void Set(string rest, TextWriter output)
-        {
-            var parts = rest.Split(new[] { ' ' }, 2);
-            var field = typeof(GlobalSettings).GetField(parts[0]);
-            if (field == null || parts.Length < 2) output.WriteLine("no setting: " + rest);
-            else field.SetValue(GlobalSettings.Instance, Convert.ChangeType(parts[1], field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         static void Show(TextWriter output)

@@ -37,6 +37,7 @@ namespace Host
             var action = Placeholders.Asset<ActionInfo>("Cannon");
             action.ActionName = "Cannon";
             action.ProjectileInfo = Placeholders.Asset<ProjectileInfo>("Cannon Shell");
+            action.ProjectileInfo.projectileEffects = new[] { new AttributeEffect { characterAttribute = CharacterAttribute.Speed, amount = 10, canStack = true } };
             action.Effects = new List<Effect>();
             if (actors != null)
             {
@@ -52,6 +53,8 @@ namespace Host
             core.Rarities = AllRarities;
             core.RarityNames = AllRarities.Select(r => r + " Cannon").ToArray();
             core.CoreIcons = AllRarities.Select(r => new Sprite()).ToArray();
+            core.AudioVisualSets = AllRarities.Select(r => new AudioVisualSet()).ToArray();
+            foreach (var set in core.AudioVisualSets) Placeholders.Fill(null, set);
             core.CoreDescription = "Fires one shell.";
             core.CoreType = CoreType.Artillery;
             core.BaseActionInfo = action;

@@ -30,7 +30,8 @@ namespace Host
             Scene<CoreHolder>().cores = new[] { core };
             Scene<MapHolder>().planets = new[] { GameData.Planet(enemy), GameData.Planet(enemy, "Planet 2") };
             Scene<AvatarAIHolder>().Avatars = new[] { enemy };
-            Scene<PrefabHolder>();
+            Scene<PrefabHolder>().Prefabs = new[] { "AI Waiting Effect", "Beckon Effect", "Death Effect", "Teleport Effect", "Pickup Effect" }
+                .Select(name => Placeholders.Prefab(name)).ToArray();
             Scene<AvatarPrefabHolder>().StrippedAvatarPrefabs = avatar.RarityNames.Select(name => Placeholders.Prefab(name)).ToArray();
             Scene<ConsumableItemHolder>();
             Scene<AchievementHolder>().achievements = GameData.Achievements();
@@ -110,6 +111,7 @@ namespace Host
             s.MaxDropWaitTime = 20f;
             s.ConsumableDuration = 10f;
             s.BlinkTime = 3f;
+            s.PickupEffectName = "Pickup Effect";
             s.PickupRarityChances = new[] { 50f, 25f, 15f, 7f, 3f };
             s.Informational = new[] { "Enemies incoming!", "On my way.", "Need help!", "Careful!" };
             s.Compliments = new[] { "Nice shot!", "Well played!", "Great job!", "Thanks!" };

@@ -17,6 +17,10 @@ namespace Host
             Placeholders.Children(overlay.centerBonusDetail, 2, typeof(Text));
             controller.MapStart.gameObject.AddComponent<Animation>();
             var settings = GlobalSettings.Instance;
+            var behaviour = settings.DefaultAIBehaviour = ScriptableObject.CreateInstance<AIBehaviour>();
+            behaviour.behaviourChains.Add(new AIBehaviourChain { movementChain = new AIMovementChain { movements = { new AIMovement() } } });
+            overlay.WorldCanvas.name = "World Canvas";
+            overlay.WorldCanvas.transform.SetParent(controller.transform, false);
             settings.DefaultNavMesh = Placeholders.Child(settings.transform, "DefaultNavMesh", typeof(NavMeshSurface)).GetComponent<NavMeshSurface>();
             controller.NextWaveDetail.AddComponent<Animation>();
             Placeholders.Children(Placeholders.Child(controller.NextWaveDetail.transform, "Details").transform, 2, typeof(Text));
@@ -79,8 +83,10 @@ namespace Host
             var movement = prefab.GetComponent<CharacterMovement>();
             movement.turret.gameObject.AddComponent<RotationSync>();
             var actor = prefab.GetComponent<Actor>();
+            Placeholders.Child(prefab.transform, "Body", typeof(MeshFilter), typeof(MeshRenderer));
             actor.centerFiringPosition.SetParent(movement.turret, false);
             actor.firingPositions = new[] { actor.centerFiringPosition };
+            actor.PlayerIndicator = null;
             var bar = prefab.GetComponent<HealthbarGenerator>().HealthbarPrefab = Placeholders.Prefab("Healthbar", typeof(Healthbar));
             foreach (var part in new[] { "Fill", "Timer Background", "Timer Fill" })
                 Placeholders.Child(bar.transform, part, typeof(Image));
