@@ -43,7 +43,7 @@ namespace Host
             {
                 var damage = new Effect { targets = new[] { EffectedTarget.OtherTeamOnGettingHit }, effectedMaterials = new[] { actors } };
                 Placeholders.Fill(null, damage);
-                damage.effects.consumableEffects = new[] { new ConsumableEffect { consumableAttribute = CharacterAttribute.Health, amount = -50 } };
+                damage.effects.consumableEffects = new[] { new ConsumableEffect { consumableAttribute = CharacterAttribute.Health, amount = -100 } };
                 action.Effects.Add(damage);
                 action.ProjectileInfo.destructingCollisionMaterials.Add(actors);
             }
@@ -60,7 +60,7 @@ namespace Host
             core.BaseActionInfo = action;
             core.Enhancements = new[]
             {
-                new Enhancement { EnhancementName = "Damage", EnhancementType = EnhancementType.Damage, PerLevelValue = 5, StartingCost = 100, CostMultiplier = 1.5f, NumOfLevels = 5 },
+                new Enhancement { EnhancementName = "Damage", EnhancementType = EnhancementType.Damage, PerLevelValue = -5, StartingCost = 100, CostMultiplier = 1.5f, NumOfLevels = 5 },
                 new Enhancement { EnhancementName = "Clip Size", EnhancementType = EnhancementType.ClipSize, PerLevelValue = 1, StartingCost = 100, CostMultiplier = 1.5f, NumOfLevels = 3 },
                 new Enhancement { EnhancementName = "Cooldown", EnhancementType = EnhancementType.Cooldown, PerLevelValue = -0.02f, StartingCost = 100, CostMultiplier = 1.5f, NumOfLevels = 3 },
             };
@@ -92,9 +92,14 @@ namespace Host
         {
             var map = Placeholders.Prefab<Map>(name);
             map.Name = name;
-            Placeholders.Children(map.SpawnPointHolder, 4);
+            Placeholders.Children(map.SpawnPointHolder, 6);
             Placeholders.Children(map.PlayerSpawnPointHolder, 4);
             Placeholders.Children(map.ConsumableSpawnPoints, 1);
+            for (int i = 0; i < 4; i++)
+            {
+                map.SpawnPointHolder.GetChild(i).position = new Vector3(4 * i - 6, 0, 12);
+                map.PlayerSpawnPointHolder.GetChild(i).position = new Vector3(2 * i - 3, 0, -8);
+            }
             // four wave sets of two waves: the lobby's map buttons 1-4 (or 5-8) and the waves of a map
             map.WaveSets = Enumerable.Range(0, 4).Select(i => new WaveSet
             {

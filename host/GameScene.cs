@@ -94,8 +94,8 @@ namespace Host
             s.startingCores = new[] { core };
             s.endlessHealthMultiplier = 1f;
             s.endlessDamageMultiplier = 1f;
-            s.perWaveHealthMultiplier = 0.1f;
-            s.perWaveDamageMultiplier = 0.05f;
+            s.perWaveHealthMultiplier = 1.1f;
+            s.perWaveDamageMultiplier = 1.05f;
             s.avatarPerLevelDmgBonus = 0.05f;
             s.avatarPerLevelHealthBonus = 0.05f;
             s.corePerLevelDmgBonus = 0.05f;

@@ -334,10 +334,10 @@ public class StaticFunctions
             Vector3 scaleVec = new Vector3(scaleValue, scaleValue, scaleValue);
             if (info.ProxDuration == 0)
             {
-                goSelfStartEffect = casterAttributes.TanxContext.CreateVisualEffect(castingOrigin, info.SelfStartEffects[rarityIndex], 0, scaleVec, info.ProxDuration, info.FollowsCaster, 0, actorCaster, "");
+                goSelfStartEffect = casterAttributes.TanxContext.CreateVisualEffect(castingOrigin, info.SelfStartEffects[rarityIndex], 0, scaleVec, info.ProxDuration, info.FollowsCaster, 0, actorCaster);
             } else
             {
-                goSelfStartEffect = casterAttributes.TanxContext.CreateVisualEffect(castingOrigin, info.SelfStartEffects[rarityIndex], 0, scaleVec, info.ProxDuration, info.FollowsCaster, 0, actorCaster, "");
+                goSelfStartEffect = casterAttributes.TanxContext.CreateVisualEffect(castingOrigin, info.SelfStartEffects[rarityIndex], 0, scaleVec, info.ProxDuration, info.FollowsCaster, 0, actorCaster);
                 goSelfStartEffect.GetComponent<DestroyAfterDuration>().SetTimer(info.ProxDuration, true);
 
                 //Prox Action

@@ -2388,6 +2388,7 @@ namespace PELDADOR.Networking2 {
                 Vector3 newLocation = Location.Value;
                 if (string.IsNullOrEmpty(PrefabName.Value)) {
                     newObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                    newObject.transform.position = newLocation;
                 }
                 else {
                     newObject = Instantiate(PrefabHolder.instance.GetPrefab(PrefabName.Value), newLocation, Quaternion.identity);

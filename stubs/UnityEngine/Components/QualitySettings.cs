@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.QualitySettings: the chosen quality level, kept as state (5, the top
-// of Unity's default six levels, unless set).
+// Stand-in for UnityEngine.QualitySettings: the chosen quality level (5, the top of Unity's
+// default six levels).
 namespace UnityEngine
 {
     public static class QualitySettings
@@ -7,6 +7,5 @@ namespace UnityEngine
         static int level = 5;
 
         public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index) { level = index; }
     }
 }

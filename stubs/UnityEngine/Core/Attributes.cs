@@ -37,7 +37,5 @@ namespace UnityEngine
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string fileName { get; set; }
-        public string menuName { get; set; }
-        public int order { get; set; }
     }
 }

@@ -27,8 +27,6 @@ namespace UnityEngine
         internal enum Wait { Frame, Seconds, Realtime, FixedUpdate, EndOfFrame, Routine }
 
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Routine;
-        internal string MethodName;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool Done;
         internal Wait WaitKind;
@@ -39,7 +37,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Owner = owner;
-            Routine = routine;
             stack.Push(routine);
         }
 

@@ -286,9 +286,9 @@ namespace UnityEngine
             if (c.Done) coroutines.Remove(c);
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, object key)
+        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine)
         {
-            foreach (var c in coroutines.Where(c => c.Owner == (object)owner && (c == key || c.Routine == key || c.MethodName == key as string)).ToList())
+            foreach (var c in coroutines.Where(c => c.Owner == (object)owner && c == routine).ToList())
             {
                 c.Done = true;
                 coroutines.Remove(c);
@@ -307,16 +307,6 @@ namespace UnityEngine
         internal static void Invoke(MonoBehaviour owner, string method, float delay, float repeat)
         {
             invokes.Add(new InvokeEntry { Owner = owner, Method = method, Time = Time.time + delay, Repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            invokes.RemoveAll(i => i.Owner == (object)owner && (method == null || i.Method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Any(i => i.Owner == (object)owner && i.Method == method);
         }
 
         static void RunInvokes()

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem: the scene's current event system (the
-// first one enabled), its input modules and the selected object. It does no raycasting; the host
-// program delivers clicks to the UI itself (see IPointerClickHandler).
+// first one enabled) and its input modules; selecting an object has no effect here. It does no
+// raycasting; the host program delivers clicks to the UI itself (see IPointerClickHandler).
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -9,11 +9,8 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
         readonly List<StandaloneInputModule> modules = new List<StandaloneInputModule>();
-        GameObject selected;
 
         public static EventSystem current { get { return systems.Count > 0 ? systems[0] : null; } }
-
-        public GameObject currentSelectedGameObject { get { return selected; } }
 
         void OnEnable()
         {
@@ -29,7 +26,7 @@ namespace UnityEngine.EventSystems
             modules.RemoveAll(m => !m.isActiveAndEnabled);
         }
 
-        public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, null); }
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { this.selected = selected; }
+        public void SetSelectedGameObject(GameObject selected) { }
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { }
     }
 }

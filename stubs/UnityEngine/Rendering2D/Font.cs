@@ -3,7 +3,5 @@ namespace UnityEngine
 {
     public class Font : Object
     {
-        public Font() { }
-        public Font(string name) { this.name = name; }
     }
 }

@@ -1,8 +1,6 @@
-// Stand-in for UnityEngine.UI.Dropdown: a list of options, the chosen one's index (raising
-// onValueChanged when it changes) and the caption Text that shows the chosen option.
+// Stand-in for UnityEngine.UI.Dropdown: a list of options and the chosen one's index.
 using System;
 using System.Collections.Generic;
-using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
@@ -16,17 +14,10 @@ namespace UnityEngine.UI
             public string text { get { return m_Text; } set { m_Text = value; } }
         }
 
-        [Serializable]
-        public class DropdownEvent : UnityEvent<int> { }
-
-        [SerializeField] Text m_CaptionText;
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] int m_Value;
-        [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
-        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
 
         public int value
         {
@@ -35,28 +26,18 @@ namespace UnityEngine.UI
             {
                 if (value == m_Value || m_Options.Count == 0) return;
                 m_Value = Mathf.Clamp(value, 0, m_Options.Count - 1);
-                RefreshShownValue();
-                m_OnValueChanged.Invoke(m_Value);
             }
-        }
-
-        public void RefreshShownValue()
-        {
-            if (m_CaptionText == null) return;
-            m_CaptionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text : "";
         }
 
         public void AddOptions(List<OptionData> options)
         {
             m_Options.AddRange(options);
-            RefreshShownValue();
         }
 
         public void ClearOptions()
         {
             m_Options.Clear();
             m_Value = 0;
-            RefreshShownValue();
         }
     }
 }

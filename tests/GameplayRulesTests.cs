@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PELDADOR.Networking2;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>The rules issue 5's jobs rest on: attribute maths, damage and death, enhancements, the AI's
+    /// choices, wave end, loot chances and the projectile's and cast's rules.</summary>
+    public class GameplayRulesTests : GameplayTest
+    {
+        public GameplayRulesTests(ITestOutputHelper output) : base(output) { }
+
+        static GameObject Wall(CollisionMaterial material, Vector3 position, Vector3 size)
+        {
+            var wall = new GameObject("Wall");
+            wall.AddComponent<BoxCollider>().size = size;
+            wall.AddComponent<CollisionMaterials>().StartingMaterials = new[] { material };
+            wall.transform.position = position;
+            return wall;
+        }
+
+        [Fact]
+        public void AttributesAddTheStrongestNonStackingBasesAndEveryStackingOneThenPercentagesThenSetAndHealthStaysAtZero()
+        {
+            var w = World();
+            var player = Started(w);
+            var attributes = player.GetComponent<Attributes>();
+            Func<float> armor = () => attributes.GetAttributeValue(CharacterAttribute.Armor);
+            Action<CharacterAttribute, float, EffectMethod, bool> add = (attribute, amount, method, stack) => attributes.Effects.Add(
+                w.Context.CreateAttributeEffectInstance(new AttributeEffect { characterAttribute = attribute, amount = amount, effectMethod = method, canStack = stack }));
+
+            foreach (var amount in new[] { 10f, 30f, -5f, -20f }) add(CharacterAttribute.Armor, amount, EffectMethod.Base, false);
+            Assert.Equal(10, armor());
+            add(CharacterAttribute.Armor, 5, EffectMethod.Base, true);
+            add(CharacterAttribute.Armor, 5, EffectMethod.Base, true);
+            Assert.Equal(20, armor());
+            add(CharacterAttribute.Armor, 50, EffectMethod.Percentage, false);
+            add(CharacterAttribute.Armor, 20, EffectMethod.Percentage, false);
+            add(CharacterAttribute.Armor, 10, EffectMethod.Percentage, true);
+            Assert.Equal(32, armor(), 3);
+            add(CharacterAttribute.Armor, 7, EffectMethod.Set, false);
+            add(CharacterAttribute.Armor, 3, EffectMethod.Set, true);
+            Assert.Equal(7, armor());
+            add(CharacterAttribute.Health, -10000, EffectMethod.Base, true);
+            Assert.Equal(0, attributes.GetAttributeValue(CharacterAttribute.Health));
+        }
+
+        [Fact]
+        public void AnImmuneActorTakesNoDamageNorImpairmentUntilItsSpawnImmunityEnds()
+        {
+            var w = World();
+            w.Action.Effects[0].effects.attributeEffects = new[] { new AttributeEffect { characterAttribute = CharacterAttribute.Rooted, amount = 1 } };
+            w.Action.Cooldown = 0;
+            GlobalSettings.Instance.DisableAI = true;
+            var player = w.StartGame();
+            EngineLoop.Frames(205);
+            var enemy = w.Enemies.Single();
+            GameplayWorld.Place(player, Vector3.zero);
+            GameplayWorld.Place(enemy, new Vector3(0, 0, 3));
+            float health = Health(enemy);
+            Touch(Shoot(player, Vector3.forward), enemy);
+            Assert.Equal(health, Health(enemy));
+            Assert.Equal(0, enemy.GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.Rooted));
+
+            EngineLoop.Frames(100);
+            Touch(Shoot(player, Vector3.forward), enemy);
+            Assert.Equal(health - 20, Health(enemy));
+            Assert.Equal(1, enemy.GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.Rooted));
+        }
+
+        [Fact]
+        public void ALevelZeroEnhancementChangesNothingAndFlagsAndProjectileSpeedTakeEffectOnTheClonedAction()
+        {
+            var w = World();
+            w.Core.Enhancements = new[]
+            {
+                new Enhancement { EnhancementType = EnhancementType.ProjectileSpeed, PerLevelValue = 5, NumOfLevels = 3 },
+                new Enhancement { EnhancementType = EnhancementType.NovaOverride, PerLevelValue = 1, NumOfLevels = 1 },
+                new Enhancement { EnhancementType = EnhancementType.ProjectileAmount, PerLevelValue = 2, NumOfLevels = 3 },
+            };
+            var core = w.Info.AvailableCores[0].Value;
+            core.EnhancementLevels[0].Value = 2;
+            core.EnhancementLevels[1].Value = 1;
+            var player = Started(w);
+            var action = player.Actions[0];
+            Assert.True(action.NovaOverride);
+            Assert.Equal(1, action.ProjectileAmount);
+            Assert.Equal(20, action.GetProjectileEffectValue(CharacterAttribute.Speed));
+            Assert.False(w.Action.NovaOverride);
+            Assert.Equal(10, w.Action.GetProjectileEffectValue(CharacterAttribute.Speed));
+
+            var shot = Shoot(player, Vector3.forward);
+            EngineLoop.Frames(25);
+            Assert.Equal(20 * 0.5f, shot.transform.position.z, 0);
+        }
+
+        [Fact]
+        public void AnAIChoosesAChainByItsChargesAndNeverTargetsTheDead()
+        {
+            var w = World();
+            w.Action.ClipSize = 2; w.Action.Cooldown = 0.2f; w.Action.ReloadSpeed = 100;
+            var low = new AIBehaviourChain { conditions = { Condition<ChargeCondition>(ComparisonOperator.LessThan, 0.5f) }, movementChain = { movements = { new AIMovement { duration = 0.1f, speedMutliplier = 3 } } } };
+            var full = new AIBehaviourChain { movementChain = { movements = { new AIMovement { duration = 0.1f, speedMutliplier = 1 } } } };
+            w.Enemy.AIBehaviour = ScriptableObject.CreateInstance<AIBehaviour>();
+            w.Enemy.AIBehaviour.behaviourChains = new List<AIBehaviourChain> { low, full };
+            w.Enemy.Speed = 2;
+            var player = Started(w);
+            var enemy = w.Enemies.Single();
+            GameplayWorld.Place(enemy, new Vector3(0, 0, 10));
+            GlobalSettings.Instance.DisableAI = false;
+            Func<int> shots = () => Object.FindObjectsOfType<Projectile>().Count(p => p.ActorAttributes == enemy.GetComponent<Attributes>());
+
+            EngineLoop.Frames(1);
+            var agent = enemy.GetComponent<UnityEngine.AI.NavMeshAgent>();
+            Assert.Equal(2f, agent.speed);
+            EngineLoop.Frames(30);
+            Assert.Equal(2, shots());
+            Assert.Equal(6f, agent.speed);
+
+            enemy.ShotsRemaining[0] = 2;
+            player.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, 0, ConsumableEffectMethod.Set);
+            EngineLoop.Frames(30);
+            Assert.Equal(2, shots());
+            Assert.True(agent.isStopped);
+        }
+
+        [Fact]
+        public void AWaveFailsWhenThePlayerDiesAndAnAIKillIsNotCountedForThePlayer()
+        {
+            var w = World();
+            w.Enemy.Cores[0].Damage = 0;
+            var player = Started(w);
+            var enemy = w.Enemies.Single();
+            GameplayWorld.Place(enemy, new Vector3(0, 0, 5));
+            player.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, 5, ConsumableEffectMethod.Set);
+            Touch(Shoot(enemy, -Vector3.forward), player);
+            Assert.True(player.GetComponent<Attributes>().Died.Value);
+            EngineLoop.Frames(5);
+            Assert.True(w.Context.failed.Value);
+            Assert.Equal(0, w.Context.CurrentWaveIndex.Value);
+            Assert.Equal(0, TanxController.GetPlayerStat(w.Info, Stats.Kills));
+        }
+
+        [Fact]
+        public void LootTakesItsRarityAndCountFromTheWaveSetCappedAtFourAndAReplayedBossMapGivesItsMinimum()
+        {
+            var w = World();
+            w.Controller.Items = new List<Item> { w.Core, AvatarHolder.instance.avatars[0] };
+            Func<ItemRarity[]> loot = () =>
+            {
+                int cores = w.Info.AvailableCores.Count.Value, avatars = w.Info.AvailableAvatars.Count.Value;
+                w.Controller.GenerateLoot(w.Map.WaveSets[0]);
+                return w.Info.AvailableCores.Skip(cores).Select(c => c.Value.Rarity).Concat(w.Info.AvailableAvatars.Skip(avatars).Select(a => a.Value.Rarity)).ToArray();
+            };
+            var set = w.Map.WaveSets[0];
+            set.MinQuality = set.MaxQuality = 20;
+            set.MinAmount = set.MaxAmount = 100;
+            Assert.Equal(Enumerable.Repeat(ItemRarity.Basic, 4), loot());
+            set.MinQuality = set.MaxQuality = 81;
+            set.MinAmount = set.MaxAmount = 21;
+            Assert.Equal(Enumerable.Repeat(ItemRarity.Legendary, 2), loot());
+
+            w.Context.MapIndex.Value = 3;
+            w.Context.LastCompletedWasNew.Value = false;
+            set.MinQuality = set.MinAmount = 1;
+            int credits = w.Info.Credits.Value;
+            Assert.Equal(new[] { ItemRarity.Basic }, loot());
+            Assert.Equal(credits + StaticFunctions.GetCreditLootValue(0, 3) / 4, w.Info.Credits.Value);
+        }
+
+        [Fact]
+        public void AProjectileBouncesOffWallsUntilItsBouncesAreSpentPiercesWhenActorsDoNotStopItAndAShieldTurnsItBack()
+        {
+            var w = World();
+            w.Action.NumberOfBounces = 1;
+            w.Action.Cooldown = 0;
+            w.Action.ProjectileInfo.destructingCollisionMaterials = new List<CollisionMaterial> { w.MapMaterial };
+            w.Enemy.Cores[0].Damage = 0;
+            var player = Started(w);
+            var enemy = w.Enemies.Single();
+            GameplayWorld.Place(enemy, new Vector3(2, 0, 2));
+            var wall = Wall(w.MapMaterial, new Vector3(0, 0, 6), new Vector3(20, 2, 1));
+
+            var shot = Shoot(player, new Vector3(1, 0, 1));
+            float health = Health(enemy);
+            EngineLoop.Frames(20);
+            Touch(shot, enemy);
+            Assert.Equal(health - 20, Health(enemy));
+            EngineLoop.Frames(20);
+            Touch(shot, wall);
+            EngineLoop.Frames(2);
+            Assert.True(shot);
+            Assert.Equal(new Vector3(1, 0, -1).normalized, shot.GetComponent<DirectionalMovementTiming>().Direction.Value.normalized, new VectorComparer());
+            shot.SendMessage("OnTriggerExit", wall.GetComponent<Collider>());
+            Touch(shot, wall);
+            EngineLoop.Frames(2);
+            Assert.False(shot);
+
+            var shield = Wall(w.ReflectMaterial, player.transform.position, Vector3.one);
+            shield.transform.SetParent(player.transform);
+            float damageBoost = enemy.GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.DamageBoost) / 100;
+            var back = Shoot(enemy, -Vector3.forward);
+            Touch(back, shield);
+            Assert.Equal(0, back.GetComponent<Attributes>().Team.Value);
+            Assert.Equal(Vector3.forward, back.GetComponent<DirectionalMovementTiming>().Direction.Value.normalized, new VectorComparer());
+            health = Health(enemy);
+            Touch(back, enemy);
+            Assert.Equal(health - 20 * damageBoost * damageBoost, Health(enemy), 3);
+        }
+
+        [Fact]
+        public void ACastWithoutAProjectileBlastsEachTargetOnceForEachBlastEffectAndAnAIShowsItsOneBasedRaritysStartEffect()
+        {
+            var w = World();
+            var first = w.Effect(EffectedTarget.OtherTeamOnGettingHit, -5);
+            var second = w.Effect(EffectedTarget.OtherTeamOnGettingHit, -7);
+            first.applyOnBlast = second.applyOnBlast = true;
+            w.Action.Effects = new List<Effect> { first, second };
+            w.Action.ProjectileInfo = null;
+            w.Action.SelfStartEffects = new[] { "Start Effect" };
+            w.Enemy.Cores[0].Damage = 0;
+            PrefabHolder.instance.Prefabs = PrefabHolder.instance.Prefabs.Concat(new[] { EngineLoop.CreatePrefab("Start Effect") }).ToArray();
+            var player = Started(w);
+            var enemy = w.Enemies.Single();
+            GameplayWorld.Place(enemy, new Vector3(0, 0, 3));
+            EngineLoop.Frames(1);
+            float health = Health(player), enemyHealth = Health(enemy);
+
+            enemy.Act(0, null, -Vector3.forward);
+            Assert.Equal(health - 12, Health(player), 3);
+            Assert.Equal(enemyHealth, Health(enemy));
+            Assert.Contains(Object.FindObjectsOfType<VisualEffect>(), v => v.name.StartsWith("Start Effect"));
+        }
+
+    }
+}

@@ -1,0 +1,321 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PELDADOR.Networking2;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The jobs of a single player's session, from the lobby on: maps, loadout, upgrades,
+    /// store, waves, end of map, endless, pause, tutorial. Physics contacts, which the engine stand-in
+    /// does not produce, are delivered by the test.</summary>
+    public class InGameTests : GameTest
+    {
+        /// <summary>The lobby of a new single player campaign.</summary>
+        protected static TanxContext Lobby(string profile = "Alice", int difficulty = 0)
+        {
+            var context = Start();
+            CreateProfile(profile, false, difficulty);
+            Do("click PlaySingle", "wait 2");
+            return context;
+        }
+
+        protected static Actor[] Actors(TanxContext context, bool ai)
+        {
+            return context.AllPlayerObjects.Select(a => a.Value).Where(a => a && a.AI.Value == ai && !a.GetComponent<Attributes>().Died.Value).ToArray();
+        }
+
+        /// <summary>The physics contact of the oldest shell of that team with the target.</summary>
+        protected static void Hit(int team, Actor target)
+        {
+            var shell = Object.FindObjectsOfType<Projectile>().First(p => p.GetComponent<Attributes>().Team.Value == team);
+            shell.SendMessage("OnTriggerEnter", target.GetComponent<Collider>());
+        }
+
+        /// <summary>The player fires the first slot's cannon and the shell hits the target.</summary>
+        protected static void Shoot(Actor target)
+        {
+            Do("press Mouse0", "wait 2");
+            Hit(0, target);
+            Do("wait 55");
+        }
+
+        protected PlayerSave Saved() { return JsonUtility.FromJson<PlayerSave>(File.ReadAllText(Path.Combine(Data, "playerData.json"))); }
+
+        /// <summary>A profile that has come this far, then the program started again.</summary>
+        protected TanxContext Progressed(System.Action<PlayerSave> progress)
+        {
+            Start();
+            CreateProfile("Alice");
+            var save = Saved();
+            progress(save);
+            File.WriteAllText(Path.Combine(Data, "playerData.json"), JsonUtility.ToJson(save, true));
+            return Start();
+        }
+
+        /// <summary>Closes the stats, opens the chest, turns every card and takes the loot.</summary>
+        protected static ItemVisual[] TakeLoot(TanxController controller)
+        {
+            Do("click StatsCloseBtn", "wait 2", "click OpenChestBtn", "wait 30");
+            var cards = controller.playerOverlayUI.LootItemPanel.GetComponentsInChildren<ItemVisual>();
+            foreach (var card in cards) card.GetComponent<Button>().onClick.Invoke();
+            Do("click AcceptLootBtn", "wait 5");
+            return cards;
+        }
+
+        /// <summary>Starts the selected map and shoots each wave's enemy until it is dead.</summary>
+        protected static void PlayMap(int waves = 2)
+        {
+            Do("click startGameButton", "wait 300");
+            for (int i = 0; i < waves; i++)
+            {
+                var enemy = Actors(Object.FindObjectOfType<TanxContext>(), true).Single();
+                while (!enemy.GetComponent<Attributes>().Died.Value) Shoot(enemy);
+                Do("wait 60");
+            }
+        }
+
+        [Fact]
+        public void AWaveEndsWhenItsEnemiesAreDeadAndFailsBackToTheLobbyWhenThePlayerIs()
+        {
+            var context = Lobby();
+            var controller = context.tanxController;
+            Do("click startGameButton", "wait 10");
+            Assert.Equal("Drone x1", controller.NextWaveDetail.transform.GetChild(0).GetChild(2).GetComponent<Text>().text);
+            Do("wait 300");
+            var drone = Actors(context, true).Single();
+            Assert.Equal("Wave 1 of 2", controller.playerOverlayUI.waveMeterText.text);
+
+            Shoot(drone);
+            Assert.True(drone.GetComponent<Attributes>().Died.Value);
+            Do("wait 20");
+            Assert.Equal(1, context.CurrentWaveIndex.Value);
+            Assert.Equal("Final Wave", context.WaveMeterText.Value);
+            Assert.Single(Actors(context, true));
+
+            GlobalSettings.Instance.ReciduDamageAI = true;
+            Do("wait 60");
+            Hit(1, Actors(context, false).Single());
+            Do("wait 1");
+            Assert.Equal(("Wave", "Failed"), (controller.MapStart.WorldText.text, controller.MapStart.MapText.text));
+            Do("wait 170");
+            Assert.Equal(0, context.GameState.Value);
+            Assert.True(controller.playerOverlayUI.statPanel.gameObject.activeSelf);
+            Assert.Equal(new[] { -1, 0, 0 }, controller.MyPlayerInfo.LastUnlockedMap.Select(m => m.Value));
+        }
+
+        [Fact]
+        public void ACompletedMapShowsTheStatsGivesTheChestsLootAndUnlocksTheNextMap()
+        {
+            var context = Lobby();
+            var controller = context.tanxController;
+            PlayMap();
+            Assert.Equal(("Planet 1 - 1", "Complete"), (controller.MapStart.WorldText.text, controller.MapStart.MapText.text));
+            Do("wait 200");
+            Assert.Equal(0, context.GameState.Value);
+            var row = controller.playerOverlayUI.statHolder.GetComponentInChildren<StatItem>();
+            Assert.Equal(("Alice", "Basic Tank", "2"), (row.PlayerName.text, row.AvatarName.text, row.Kills.text));
+            Assert.Equal(new[] { -1, 0, 1 }, Saved().LastUnlockedMap);
+
+            var cards = TakeLoot(controller);
+            Assert.InRange(cards.Length, 2, 5);
+            int credits = int.Parse(cards.Last().CreditsAmt.text);
+            Assert.Equal(credits, controller.MyPlayerInfo.Credits.Value);
+            Assert.Equal(1, context.MapIndex.Value);
+            var save = Saved();
+            Assert.Equal((cards.Length + 1, credits), (save.Avatars.Count + save.Cores.Count, save.Credits));
+        }
+
+        [Fact]
+        public void CompletingTheLastMapCompletesTheGameWhichUnlocksEndlessMode()
+        {
+            var context = Progressed(save => save.LastUnlockedMap = new[] { -1, 1, 7 });
+            Do("click PlaySingle", "wait 10");
+            Assert.Equal((1, 7), (context.PlanetIndex.Value, context.MapIndex.Value));
+            PlayMap();
+            Do("wait 200");
+            TakeLoot(context.tanxController);
+            Assert.True(context.tanxController.playerOverlayUI.GameCompleteMenu.gameObject.activeSelf);
+            Assert.True(Saved().GameCompleted);
+
+            Do("click ExitGame", "wait 2", "click PlaySingleEndless", "wait 2");
+            context = Object.FindObjectOfType<TanxContext>();
+            Assert.True(context.endlessMode.Value);
+            Assert.Equal("Endless", context.tanxController.playerOverlayUI.MenuTitle.text);
+        }
+
+        [Fact]
+        public void AHardcoreProfileWhosePlayerDiesIsGoneAtTheNextStart()
+        {
+            var context = Start();
+            CreateProfile("Hardy", hardcore: true);
+            Do("click PlaySingle", "wait 2", "click startGameButton", "wait 360");
+            GlobalSettings.Instance.ReciduDamageAI = true;
+            Hit(1, Actors(context, false).Single());
+            Do("wait 200");
+            Assert.True(Saved().DiedHardcore);
+            Assert.True(context.tanxController.playerOverlayUI.hardcoreDeathWindow.activeSelf);
+
+            Do("click ExitGameHardcore", "wait 2");
+            Assert.False(File.Exists(Path.Combine(Data, "playerData.json")));
+            Assert.True(Object.FindObjectOfType<TanxContext>().startScreen.createNewProfileWindow.activeSelf);
+        }
+
+        [Fact]
+        public void EndlessLevelsGrowHarderAndAfterTheCheckpointPlayGoesOn()
+        {
+            var context = Progressed(save => save.GameCompleted = true);
+            GlobalSettings.Instance.EndlessTestMode = true;
+            GlobalSettings.Instance.testStartingLevel = 4;
+            GlobalSettings.Instance.ReciduDamage = true;
+            Do("click PlaySingleEndless", "wait 2", "click startGameButton", "wait 300");
+            context = Object.FindObjectOfType<TanxContext>();
+            var controller = context.tanxController;
+            Assert.Equal(("Endless Mode", "Wave 5"), (controller.MapStart.WorldText.text, controller.MapStart.MapText.text));
+            var enemies = Actors(context, true);
+            Assert.InRange(enemies.Length, 4, 6);
+            float health = enemies[0].GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.Health);
+            foreach (var enemy in enemies) Shoot(enemy);
+
+            Do("wait 20");
+            Assert.Equal((5, 5), (context.endlessLevel.Value, Saved().EndlessLevel));
+            Assert.True(context.EndlessFadeIn.Value);
+            Do("wait 200");
+            Assert.Equal(("Checkpoint Reached!", "Wave 6"), (controller.MapStart.WorldText.text, controller.MapStart.MapText.text));
+            Assert.False(context.EndlessFadeIn.Value);
+            Do("wait 210");
+            enemies = Actors(context, true);
+            Assert.InRange(enemies.Length, 4, 6);
+            Assert.True(enemies[0].GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.Health) > health);
+            Assert.Single(Actors(context, false));
+        }
+
+        static void Press(Component button) { button.GetComponent<Button>().onClick.Invoke(); }
+
+        [Fact]
+        public void TheLoadoutTakesAnAvatarAndACoreOfTheSlotsTypeAndShowsTheirStats()
+        {
+            var context = Progressed(save =>
+            {
+                save.Avatars.Add(new AvatarSet { Guid = "avatar-tank", RarityIndex = 3, AvatarEnhancementLevels = new List<int> { 0, 0, 0 } });
+                save.Cores.Add(new CoreSet { Guid = "core-cannon", RarityIndex = 1, CoreEnhancementLevels = new List<int> { 0, 0, 0 } });
+            });
+            Do("click PlaySingle", "wait 2", "click ShowLoadoutMenu", "click ChangeAvatarButton", "wait 1");
+            var overlay = context.tanxController.playerOverlayUI;
+            var avatars = overlay.AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>();
+            Assert.Equal(new[] { "Epic Tank", "Basic Tank" }, avatars.Select(a => a.AvatarName.text));
+            Press(avatars[0]);
+            Assert.StartsWith("Rarity: Epic\nHealth: 140", overlay.AvatarSelection.SelectedAvatarButton.Detail.text);
+            Do("click ConfirmPurchases", "wait 1");
+            Assert.Equal("Epic Tank", context.tanxController.AvatarButton.AvatarName.text);
+
+            Do("click selectedCoreButton2", "wait 1");
+            Assert.Equal("Hull Cores", overlay.CoreSelection.CoreTypeTitle.text);
+            Assert.Empty(overlay.CoreSelection.CoreHolder.GetComponentsInChildren<CoreButton>());
+            Do("click CloseCoreMenu", "click selectedCoreButton1", "wait 1");
+            var cores = overlay.CoreSelection.CoreHolder.GetComponentsInChildren<CoreButton>();
+            Assert.Equal(new[] { "Rare Cannon", "Basic Cannon" }, cores.Select(c => c.CoreName.text));
+            Press(cores[0]);
+            Do("click ConfirmPurchases", "wait 1");
+            Assert.Equal("Rare Cannon", context.tanxController.selectedCoreButtons[0].GetComponent<CoreButton>().CoreName.text);
+            var save = Saved();
+            Assert.Equal((3, 1), (save.SelectedAvatar.RarityIndex, save.Cores[save.EquippedCoreIndexes[0]].RarityIndex));
+        }
+
+        [Fact]
+        public void UpgradesArePendingUntilAcceptedAndLeavingTheMenuDropsThem()
+        {
+            var context = Progressed(save => save.Credits = 1000);
+            Do("click PlaySingle", "wait 2", "click ChangeAvatarButton", "click UpgradeAvatarEnhancement0", "click UpgradeAvatarEnhancement0");
+            var overlay = context.tanxController.playerOverlayUI;
+            var info = context.tanxController.MyPlayerInfo;
+            Assert.Equal("<color=#FFFFFF>Credits:</color> 700<size=10>C</size>", overlay.AvatarSelection.CreditsAmt.text);
+            Assert.Equal("120 > 130", overlay.AvatarSelection.UpgradeHolder.GetChild(0).Find("Upgrade Info").GetComponent<Text>().text);
+            Do("click CloseAvatarMenu", "click ChangeAvatarButton");
+            Assert.Equal((0, 1000), (info.AvatarInstance.EnhancementLevels[0].Value, info.Credits.Value));
+            Assert.Equal("<color=#FFFFFF>Credits:</color> 1,000<size=10>C</size>", overlay.AvatarSelection.CreditsAmt.text);
+
+            Do("click UpgradeAvatarEnhancement0", "click ConfirmPurchases");
+            Assert.Equal((1, 900), (info.AvatarInstance.EnhancementLevels[0].Value, info.Credits.Value));
+            var save = Saved();
+            Assert.Equal((1, 900), (save.Avatars[0].AvatarEnhancementLevels[0], save.Credits));
+        }
+
+        [Fact]
+        public void TheStoreSellsForThePriceOnlyWithEnoughCreditsAndBuysBackButNotTheLastAvatar()
+        {
+            var context = Progressed(save => save.Credits = 600);
+            Do("click PlaySingle", "wait 2", "click StoreButton", "wait 1");
+            var store = context.tanxController.StoreScript;
+            var info = context.tanxController.MyPlayerInfo;
+            Assert.Equal(new[] { "Basic Cannon" }, store.StoreContent.GetComponentsInChildren<CoreButton>().Select(c => c.CoreName.text));
+            Assert.Equal("Cost: 250<size=10>C</size>", store.CostText.text);
+            Do("click BuySellButton", "click BuySellButton", "click BuySellButton");
+            Assert.Equal((3, 100), (info.AvailableCores.Count.Value, info.Credits.Value));
+            Assert.False(store.BuySellButton.interactable);
+            store.BuySelectedStoreItem();
+            Assert.Equal((3, 100, 3), (info.AvailableCores.Count.Value, info.Credits.Value, Saved().Cores.Count));
+
+            Do("click SellTab", "wait 1", "click BuySellButton", "click SellSelectedStoreItem", "wait 1");
+            Assert.Equal((2, 150), (info.AvailableCores.Count.Value, info.Credits.Value));
+            Do("click Avatars", "wait 1", "click BuySellButton", "click SellSelectedStoreItem", "wait 1");
+            Assert.Equal("Can't sell your last avatar!", context.tanxController.playerOverlayUI.ErrorText.text);
+            Assert.Equal(1, info.AvailableAvatars.Count.Value);
+        }
+
+        [Fact]
+        public void TheLobbyKeepsLockedMapsLockedAndTheLoweredDifficultyAppliesToTheEnemies()
+        {
+            var context = Lobby("Alice", difficulty: 2);
+            var controller = context.tanxController;
+            var maps = controller.mapBtnHolder.GetComponentsInChildren<Toggle>();
+            Assert.Equal(new[] { true, false, false, false, false, false, false, false }, maps.Select(m => m.interactable));
+            Do("click planetForward", "wait 1");
+            Assert.Equal(("Planet 2", "Defeat <color=#FFEA90FF>Planet 1</color> to unlock!"), (controller.mapName.text, controller.lockedText.text));
+            Assert.Equal("Map Locked", controller.startGameButton.GetComponentInChildren<Text>().text);
+            Assert.False(controller.startGameButton.interactable);
+
+            Do("click planetBackward", "wait 10", "click reduceDifficultyBtn", "click ReduceDifficulty");
+            Assert.EndsWith("Difficulty: Normal", controller.playerOverlayUI.progressText.text);
+            Assert.Equal(new[] { 0, 0, 0 }, Saved().LastUnlockedMap);
+            Do("click startGameButton", "wait 300");
+            Assert.Equal(100, Actors(context, true).Single().GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.Health));
+        }
+
+        [Fact]
+        public void EscapePausesTheGameWithItsOptionsAndTheMainMenuLeadsBackToTheStartScreen()
+        {
+            var context = Lobby();
+            var overlay = context.tanxController.playerOverlayUI;
+            Do("click startGameButton", "wait 20", "press Escape", "wait 1");
+            Assert.True(overlay.PausePanel.activeSelf);
+            Assert.Equal(0, Time.timeScale);
+            Do("click OpenOptions", "wait 1");
+            Assert.True(MasterCanvas.Instance.OptionsPanel.activeSelf);
+            Do("press Escape", "wait 1", "click CloseOptions", "click ExitInGameMenu", "wait 1");
+            Assert.Equal((false, 1f), (overlay.PausePanel.activeSelf, Time.timeScale));
+
+            Do("press Escape", "wait 1", "click PauseMainMenuBtn", "wait 5");
+            Assert.Equal(0, context.GameState.Value);
+            Assert.Empty(context.AllPlayerObjects);
+            Do("click ExitGame", "wait 2");
+            Assert.True(Object.FindObjectOfType<TanxContext>().startScreen.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheSimpleTutorialAsksToMoveThenToFireAndIsDoneOnce()
+        {
+            var context = Lobby();
+            var tutorial = context.tanxController.SimpleTutorial;
+            Do("click startGameButton", "wait 160");
+            Assert.Equal(1f, tutorial.MovementTooltip.alpha);
+            Do("wait 50", "hold W", "wait 50", "release W");
+            Assert.Equal((0f, 1f), (tutorial.MovementTooltip.alpha, tutorial.ActionKeysTooltip.alpha));
+            Do("press Space", "wait 50");
+            Assert.Equal(0f, tutorial.ActionKeysTooltip.alpha);
+            Assert.True(Saved().TutorialComplete);
+        }
+    }
+}
