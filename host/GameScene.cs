@@ -48,7 +48,7 @@ namespace Host
             context.profileObjPrefab = Placeholders.Prefab("ProfileObj", typeof(ProfileObj));
             context.profileObjPrefab.AddComponent<Button>();
             Controller(context.tanxControllerPrefab);
-            InGameScene.Controller(context.tanxControllerPrefab, actors);
+            InGameScene.Load(context, actors);
 
             return context;
         }

@@ -1,8 +1,10 @@
-// What the controller's in-game path (map start, waves, end of map, endless) reads of the scene by
-// position or by component, as GameScene does for the lobby: blank placeholders only. The actor
-// prefabs (one per avatar rarity and enemy, named as the code looks them up) carry the components
-// that the actor's code reads of them.
+// What the lobby's and the game's jobs (maps, loadout, upgrades, store, send, chat, waves, end of
+// map, endless, pause) read of the scene by position or by component, and the buttons that the
+// inspector wires for them, as GameScene does for the start screen: blank placeholders only. The
+// actor prefabs (one per avatar rarity and enemy, named as the code looks them up) and the pickups
+// (named as the code looks them up) carry the components that their code reads of them.
 using System.Linq;
+using PELDADOR.Networking2;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
@@ -11,8 +13,12 @@ namespace Host
 {
     public static class InGameScene
     {
-        public static void Controller(TanxController controller, CollisionMaterial actors)
+        public static void Load(TanxContext context, CollisionMaterial actors)
         {
+            // each player's tank is marked in the player's chat colour in a game of several players
+            context.PlayerIndicatorColors = new[] { new Color(0.38f, 0.64f, 1f), new Color(0f, 0.98f, 0.29f), new Color(1f, 0.73f, 0f), new Color(0.8f, 0.25f, 1f) };
+            context.PlayerIndicatorPrefab.AddComponent<MeshRenderer>();
+            var controller = context.tanxControllerPrefab;
             var overlay = controller.playerOverlayUI;
             Placeholders.Children(overlay.centerBonusDetail, 2, typeof(Text));
             controller.MapStart.gameObject.AddComponent<Animation>();
@@ -146,6 +152,10 @@ namespace Host
             overlay.MenusChatInputField.transform.SetParent(overlay.MenusChatPanel.transform, false);
             overlay.InGameChatInputField.transform.SetParent(overlay.InGameChatPanel.transform, false);
             overlay.ChatItemPrefab.AddComponent<Text>();
+            overlay.QuickChatTitle.transform.SetParent(overlay.QuickChatPanel.transform, false);
+            overlay.QuickChatOptions = Enumerable.Range(1, 4).Select(i => Placeholders.Child(overlay.QuickChatPanel.transform, "Option" + i, typeof(Text)).GetComponent<Text>()).ToArray();
+            Object.FindObjectOfType<MasterCanvas>().itemReceivedPanel.gameObject.AddComponent<AudioSource>();
+            Object.FindObjectOfType<AchievementPanel>().gameObject.AddComponent<AudioSource>();
         }
 
         /// <summary>Buttons under the target that call method with their index; the second child marks the chosen one.</summary>

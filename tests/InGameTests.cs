@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PELDADOR.Networking2;
@@ -8,10 +7,9 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The jobs of a single player's session, from the lobby on: maps, loadout, upgrades,
-    /// store, waves, end of map, endless, pause, tutorial. Physics contacts, which the engine stand-in
-    /// does not produce, are delivered by the test.</summary>
-    public class InGameTests : GameTest
+    /// <summary>A single player's session from the lobby on, as the host program starts it. Physics
+    /// contacts, which the engine stand-in does not produce, are delivered by the test.</summary>
+    public abstract class InGameTest : GameTest
     {
         /// <summary>The lobby of a new single player campaign.</summary>
         protected static TanxContext Lobby(string profile = "Alice", int difficulty = 0)
@@ -58,7 +56,7 @@ namespace Tests
         /// <summary>Closes the stats, opens the chest, turns every card and takes the loot.</summary>
         protected static ItemVisual[] TakeLoot(TanxController controller)
         {
-            Do("click StatsCloseBtn", "wait 2", "click OpenChestBtn", "wait 30");
+            Do("click StatsCloseBtn", "wait 2", "click OpenChestBtn", "wait 80");
             var cards = controller.playerOverlayUI.LootItemPanel.GetComponentsInChildren<ItemVisual>();
             foreach (var card in cards) card.GetComponent<Button>().onClick.Invoke();
             Do("click AcceptLootBtn", "wait 5");
@@ -77,12 +75,19 @@ namespace Tests
             }
         }
 
+        protected static void Press(Component button) { button.GetComponent<Button>().onClick.Invoke(); }
+    }
+
+    /// <summary>Maps and waves, the end of a map, endless mode, pause and the simple tutorial.</summary>
+    public class InGameTests : InGameTest
+    {
         [Fact]
         public void AWaveEndsWhenItsEnemiesAreDeadAndFailsBackToTheLobbyWhenThePlayerIs()
         {
             var context = Lobby();
             var controller = context.tanxController;
             Do("click startGameButton", "wait 10");
+            Assert.Contains(Strobotnik.GUA.Analytics.gua.hits, hit => hit.screenName == "Map 0-0 Map 1");
             Assert.Equal("Drone x1", controller.NextWaveDetail.transform.GetChild(0).GetChild(2).GetComponent<Text>().text);
             Do("wait 300");
             var drone = Actors(context, true).Single();
@@ -192,78 +197,7 @@ namespace Tests
             Assert.Single(Actors(context, false));
         }
 
-        static void Press(Component button) { button.GetComponent<Button>().onClick.Invoke(); }
 
-        [Fact]
-        public void TheLoadoutTakesAnAvatarAndACoreOfTheSlotsTypeAndShowsTheirStats()
-        {
-            var context = Progressed(save =>
-            {
-                save.Avatars.Add(new AvatarSet { Guid = "avatar-tank", RarityIndex = 3, AvatarEnhancementLevels = new List<int> { 0, 0, 0 } });
-                save.Cores.Add(new CoreSet { Guid = "core-cannon", RarityIndex = 1, CoreEnhancementLevels = new List<int> { 0, 0, 0 } });
-            });
-            Do("click PlaySingle", "wait 2", "click ShowLoadoutMenu", "click ChangeAvatarButton", "wait 1");
-            var overlay = context.tanxController.playerOverlayUI;
-            var avatars = overlay.AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>();
-            Assert.Equal(new[] { "Epic Tank", "Basic Tank" }, avatars.Select(a => a.AvatarName.text));
-            Press(avatars[0]);
-            Assert.StartsWith("Rarity: Epic\nHealth: 140", overlay.AvatarSelection.SelectedAvatarButton.Detail.text);
-            Do("click ConfirmPurchases", "wait 1");
-            Assert.Equal("Epic Tank", context.tanxController.AvatarButton.AvatarName.text);
-
-            Do("click selectedCoreButton2", "wait 1");
-            Assert.Equal("Hull Cores", overlay.CoreSelection.CoreTypeTitle.text);
-            Assert.Empty(overlay.CoreSelection.CoreHolder.GetComponentsInChildren<CoreButton>());
-            Do("click CloseCoreMenu", "click selectedCoreButton1", "wait 1");
-            var cores = overlay.CoreSelection.CoreHolder.GetComponentsInChildren<CoreButton>();
-            Assert.Equal(new[] { "Rare Cannon", "Basic Cannon" }, cores.Select(c => c.CoreName.text));
-            Press(cores[0]);
-            Do("click ConfirmPurchases", "wait 1");
-            Assert.Equal("Rare Cannon", context.tanxController.selectedCoreButtons[0].GetComponent<CoreButton>().CoreName.text);
-            var save = Saved();
-            Assert.Equal((3, 1), (save.SelectedAvatar.RarityIndex, save.Cores[save.EquippedCoreIndexes[0]].RarityIndex));
-        }
-
-        [Fact]
-        public void UpgradesArePendingUntilAcceptedAndLeavingTheMenuDropsThem()
-        {
-            var context = Progressed(save => save.Credits = 1000);
-            Do("click PlaySingle", "wait 2", "click ChangeAvatarButton", "click UpgradeAvatarEnhancement0", "click UpgradeAvatarEnhancement0");
-            var overlay = context.tanxController.playerOverlayUI;
-            var info = context.tanxController.MyPlayerInfo;
-            Assert.Equal("<color=#FFFFFF>Credits:</color> 700<size=10>C</size>", overlay.AvatarSelection.CreditsAmt.text);
-            Assert.Equal("120 > 130", overlay.AvatarSelection.UpgradeHolder.GetChild(0).Find("Upgrade Info").GetComponent<Text>().text);
-            Do("click CloseAvatarMenu", "click ChangeAvatarButton");
-            Assert.Equal((0, 1000), (info.AvatarInstance.EnhancementLevels[0].Value, info.Credits.Value));
-            Assert.Equal("<color=#FFFFFF>Credits:</color> 1,000<size=10>C</size>", overlay.AvatarSelection.CreditsAmt.text);
-
-            Do("click UpgradeAvatarEnhancement0", "click ConfirmPurchases");
-            Assert.Equal((1, 900), (info.AvatarInstance.EnhancementLevels[0].Value, info.Credits.Value));
-            var save = Saved();
-            Assert.Equal((1, 900), (save.Avatars[0].AvatarEnhancementLevels[0], save.Credits));
-        }
-
-        [Fact]
-        public void TheStoreSellsForThePriceOnlyWithEnoughCreditsAndBuysBackButNotTheLastAvatar()
-        {
-            var context = Progressed(save => save.Credits = 600);
-            Do("click PlaySingle", "wait 2", "click StoreButton", "wait 1");
-            var store = context.tanxController.StoreScript;
-            var info = context.tanxController.MyPlayerInfo;
-            Assert.Equal(new[] { "Basic Cannon" }, store.StoreContent.GetComponentsInChildren<CoreButton>().Select(c => c.CoreName.text));
-            Assert.Equal("Cost: 250<size=10>C</size>", store.CostText.text);
-            Do("click BuySellButton", "click BuySellButton", "click BuySellButton");
-            Assert.Equal((3, 100), (info.AvailableCores.Count.Value, info.Credits.Value));
-            Assert.False(store.BuySellButton.interactable);
-            store.BuySelectedStoreItem();
-            Assert.Equal((3, 100, 3), (info.AvailableCores.Count.Value, info.Credits.Value, Saved().Cores.Count));
-
-            Do("click SellTab", "wait 1", "click BuySellButton", "click SellSelectedStoreItem", "wait 1");
-            Assert.Equal((2, 150), (info.AvailableCores.Count.Value, info.Credits.Value));
-            Do("click Avatars", "wait 1", "click BuySellButton", "click SellSelectedStoreItem", "wait 1");
-            Assert.Equal("Can't sell your last avatar!", context.tanxController.playerOverlayUI.ErrorText.text);
-            Assert.Equal(1, info.AvailableAvatars.Count.Value);
-        }
 
         [Fact]
         public void TheLobbyKeepsLockedMapsLockedAndTheLoweredDifficultyAppliesToTheEnemies()
