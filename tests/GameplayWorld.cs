@@ -58,12 +58,7 @@ namespace Tests
         /// <summary>Typed lines, as the host reads them: keys, clicks, fields and frames.</summary>
         public static void Do(params string[] lines)
         {
-            foreach (var line in lines)
-            {
-                var parts = line.Split(' ');
-                if (parts[0] == "wait") EngineLoop.Frames(int.Parse(parts[1]));
-                else Commands.Execute(line, Console.Out);
-            }
+            foreach (var line in lines) Commands.Execute(line, Console.Out);
         }
 
         /// <summary>The lobby's start: the map, the player's actor, then the first wave after its 4 s.</summary>

@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     static class Cloner
     {
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
             if (original is ScriptableObject asset)
             {
@@ -31,7 +31,7 @@ namespace UnityEngine
             foreach (var pair in map.ToList())
                 if (pair.Key is Component from && !(from is Transform))
                     CopyFields(from, pair.Value, map);
-            if (parent != null) root.transform.SetParent(parent, worldPositionStays && !position.HasValue);
+            if (parent != null) root.transform.SetParent(parent, false);
             if (position.HasValue)
             {
                 root.transform.position = position.Value;
