@@ -145,6 +145,7 @@ public class PlayerSave
             DiedHardcore = false
         };
 
+        uint firstInstanceId = context.NextCreatingId;
         foreach (Avatar a in GlobalSettings.Instance.startingAvatars)
         {
             newSave.Avatars.Add(ConvertToAvatarSet(context.CreateAvatarInstance(a.Guid, ItemRarity.Basic)));
@@ -153,6 +154,7 @@ public class PlayerSave
         {
             newSave.Cores.Add(ConvertToCoreSet((context.CreateCoreInstance(c.Guid, ItemRarity.Basic))));
         }
+        for (uint id = firstInstanceId; id < context.NextCreatingId; id++) { context.RemoveObject(id); }
         newSave.SelectedAvatar = newSave.Avatars[0];
         newSave.IsHardcore = isHardcore;
 

@@ -1615,17 +1615,17 @@ public class TanxController : MonoBehaviour
             tanxContext.Reset();
             MasterCanvas.Instance.ShowPopupWithClose("Cannot join a hardcore game with a softcore profile!");
         }
-        if (!tanxContext.PlayerInfos[0].Value.IsHardcore.Value && tanxContext.CurrentSave.IsHardcore)
+        else if (!tanxContext.PlayerInfos[0].Value.IsHardcore.Value && tanxContext.CurrentSave.IsHardcore)
         {
             tanxContext.Reset();
             MasterCanvas.Instance.ShowPopupWithClose("Cannot join a softcore game with a hardcore profile!");
         }
-        if (tanxContext.PlayerInfos[0].Value.LastUnlockedMap[0].Value != tanxContext.CurrentSave.LastUnlockedMap[0])
+        else if (tanxContext.PlayerInfos[0].Value.LastUnlockedMap[0].Value != tanxContext.CurrentSave.LastUnlockedMap[0])
         {
             tanxContext.Reset();
             MasterCanvas.Instance.ShowPopupWithClose("Selected profile difficulty does not match host difficulty!");
         }
-        if (tanxContext.endlessMode.Value && !tanxContext.CurrentSave.GameCompleted && !GlobalSettings.Instance.UnrestrictedEndlessMode)
+        else if (tanxContext.endlessMode.Value && !tanxContext.CurrentSave.GameCompleted && !GlobalSettings.Instance.UnrestrictedEndlessMode)
         {
             tanxContext.Reset();
             MasterCanvas.Instance.ShowPopupWithClose("Must complete campaign mode before joining an endless game!");

@@ -160,6 +160,7 @@ namespace Tests
             var guest = screens[2].tanxController.MyPlayerInfo;
             Assert.True(Run(() => guest.AvailableCores.Count.Value == 2 && MasterCanvas.Instance.itemReceivedPanel.SenderInfo.text != ""));
             Assert.Equal(core.Id, guest.AvailableCores[1].Value.Id);
+            Assert.Equal(2, JsonUtility.FromJson<PlayerSave>(File.ReadAllText(Path.Combine(Data, "playerData-3.json"))).Cores.Count);
             Assert.Equal(("Basic Cannon", "Sent by: \nHost"), (MasterCanvas.Instance.itemReceivedPanel.ItemName.text, MasterCanvas.Instance.itemReceivedPanel.SenderInfo.text));
 
             Press(send.categoryButtons[4]);

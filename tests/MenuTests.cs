@@ -147,16 +147,17 @@ namespace Tests
             Assert.False(context.endlessMode.Value);
         }
 
-        /// <summary>Host and client as two screens of one process (GameStart.AddScreen), over UDP.</summary>
+        /// <summary>Host and client as two screens of one process (GameStart.AddScreen), over UDP; the
+        /// client is the first screen, where the profiles were made.</summary>
         TanxContext[] HostAndJoin(int clientProfile, string address)
         {
-            var host = UnityEngine.Object.FindObjectOfType<TanxContext>();
-            host.GameStart.AddScreen();
+            var client = UnityEngine.Object.FindObjectOfType<TanxContext>();
+            client.GameStart.AddScreen();
             EngineLoop.Frames(2);
-            var client = UnityEngine.Object.FindObjectsOfType<TanxContext>().Single(c => c != host);
+            var host = UnityEngine.Object.FindObjectsOfType<TanxContext>().Single(c => c != client);
             host.selectedSaveIndex = 0;
             client.selectedSaveIndex = clientProfile;
-            Do("click HostCampaign");
+            host.startScreen.HostCampaign.onClick.Invoke();
             Assert.True(host.Connector.HostId >= 0, "UDP port 8000 is taken by another program");
             client.startScreen.IPAddress.text = address;
             client.startScreen.IPAddress.onEndEdit.Invoke(address);
@@ -205,7 +206,7 @@ namespace Tests
         {
             Start();
             CreateProfile("Host");
-            CreateProfile("Hard", hardcore: true);
+            CreateProfile("Hard", hardcore: true, difficulty: 2);
             CreateProfile("Other", difficulty: 2);
             try
             {

@@ -377,9 +377,9 @@ namespace PELDADOR.Networking2
             ReceiveMessages();
         }
         float lastNetworkChangeSend;
-        public void SendChanges() {
+        public void SendChanges(bool now = false) {
             Context.CreatedObjectsSinceLastNetworkUpdate.Clear();
-            if (Time.time - lastNetworkChangeSend >= 0.05f)
+            if (now || Time.time - lastNetworkChangeSend >= 0.05f)
             {
                 lastNetworkChangeSend = Time.time;
                 foreach (var keyValue in Context.ChangedFieldsSinceLastNetworkUpdate)

@@ -1590,6 +1590,7 @@ namespace PELDADOR.Networking2 {
             for (int i = 0; i < 3; i++) {
                 sender.EnhancementLevels.Add(coreInstance.EnhancementLevels[i].Value);
             }
+            Connector.SendChanges(true);
             sender.SendToServer();
         }
 
@@ -1604,6 +1605,7 @@ namespace PELDADOR.Networking2 {
             for (int i = 0; i < 3; i++) {
                 sender.EnhancementLevels.Add(avatarInstance.EnhancementLevels[i].Value);
             }
+            Connector.SendChanges(true);
             sender.SendToServer();
         }
 
