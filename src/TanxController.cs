@@ -2915,8 +2915,7 @@ public class TanxController : MonoBehaviour
 
         UpdateChatMessages();
         UpdateState();
-        if (fader)
-            fader.FadedIn = tanxContext.EndlessFadeIn.Value;
+        fader.FadedIn = tanxContext.EndlessFadeIn.Value;
 
         if (MyPlayerInfo && !CoresInitialized)
         {

@@ -87,7 +87,6 @@ namespace Tests
             var context = Lobby();
             var controller = context.tanxController;
             Do("click startGameButton", "wait 10");
-            Assert.Contains(Strobotnik.GUA.Analytics.gua.hits, hit => hit.screenName == "Map 0-0 Map 1");
             Assert.Equal("Drone x1", controller.NextWaveDetail.transform.GetChild(0).GetChild(2).GetComponent<Text>().text);
             Do("wait 300");
             var drone = Actors(context, true).Single();

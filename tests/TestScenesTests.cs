@@ -210,10 +210,10 @@ namespace Tests
         [Fact]
         public void IntegrationTestExamplesPassAndThrowTheirNestedException()
         {
-            var passing = new GameObject("DynamicIntegrationTest", typeof(DynamicIntegrationTest));
+            new GameObject("DynamicIntegrationTest", typeof(DynamicIntegrationTest));
             new GameObject("ThrowCustomException", typeof(ThrowCustomException));
             EngineLoop.Frame();
-            Assert.Contains(passing, IntegrationTest.passed);
+            Assert.Contains("Log: IntegrationTest Pass: DynamicIntegrationTest", logs);
             Assert.Contains(logs, l => l.StartsWith("Exception: ThrowCustomException+CustomException"));
         }
     }

@@ -28,7 +28,6 @@ public class SteamManager : MonoBehaviour
             return;
         }
         instance = this;
-        DontDestroyOnLoad(gameObject);
         initialized = SteamAPI.Init();
         if (!initialized)
             Debug.LogError("[Steamworks] SteamAPI.Init() failed: the user may already be running the game.");

@@ -4,7 +4,6 @@
  * at: by ContainsKey or the indexer for its key, or by Count, Keys or Values for all entries.
  * Each dropped entry raises OnWeakRemoval with its key, after it has been removed. Keys and
  * Values are copies, so handlers and callers may change the dictionary while walking them.
- * A null value is stored as such and never counts as collected.
  */
 using System;
 using System.Collections.Generic;
@@ -30,7 +29,7 @@ namespace PELDADOR.Networking2
             }
             set
             {
-                _entries[key] = value == null ? null : new WeakReference<TValue>(value);
+                _entries[key] = new WeakReference<TValue>(value);
             }
         }
 
@@ -60,8 +59,8 @@ namespace PELDADOR.Networking2
                 var collected = new List<TKey>();
                 foreach (var entry in _entries)
                 {
-                    var value = entry.Value == null ? null : entry.Value.Target;
-                    if (entry.Value != null && value == null)
+                    var value = entry.Value.Target;
+                    if (value == null)
                     {
                         collected.Add(entry.Key);
                     }
@@ -94,10 +93,6 @@ namespace PELDADOR.Networking2
             {
                 return false;
             }
-            if (reference == null)
-            {
-                return true;
-            }
             value = reference.Target;
             if (value != null)
             {
@@ -112,7 +107,7 @@ namespace PELDADOR.Networking2
             var collected = new List<TKey>();
             foreach (var entry in _entries)
             {
-                if (entry.Value != null && !entry.Value.IsAlive)
+                if (!entry.Value.IsAlive)
                 {
                     collected.Add(entry.Key);
                 }

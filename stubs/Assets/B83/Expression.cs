@@ -16,7 +16,7 @@ namespace B83.ExpressionParser
         {
             formula = new NCalc.Expression(text.Replace("^", "**"), NCalc.ExpressionOptions.IgnoreCaseAtBuiltInFunctions);
             foreach (string name in formula.GetParameterNames())
-                Parameters[name] = new Parameter(name);
+                Parameters[name] = new Parameter();
         }
 
         public double Value

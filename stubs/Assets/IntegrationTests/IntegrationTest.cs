@@ -1,38 +1,26 @@
 // Stand-in for Unity Test Tools' IntegrationTest: the attributes that describe a dynamic
 // integration test, and Pass, which a test object calls to report success. Nothing runs tests
-// here; Pass logs the result as the tool's runner would read it and keeps the passed object in
-// `passed`, oldest first.
+// here; Pass logs the result as the tool's runner would read it.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public static class IntegrationTest
 {
-    public static readonly List<GameObject> passed = new List<GameObject>();
-
     public static void Pass(GameObject go)
     {
-        passed.Add(go);
         Debug.Log("IntegrationTest Pass: " + go.name);
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class DynamicTestAttribute : Attribute
     {
-        public readonly string sceneName;
-        public DynamicTestAttribute(string sceneName) { this.sceneName = sceneName; }
+        public DynamicTestAttribute(string sceneName) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class ExpectExceptionsAttribute : Attribute
     {
-        public readonly bool succeedOnException;
-        public readonly Type[] exceptionTypes;
-        public ExpectExceptionsAttribute(bool succeedOnException, params Type[] exceptionTypes)
-        {
-            this.succeedOnException = succeedOnException;
-            this.exceptionTypes = exceptionTypes;
-        }
+        public ExpectExceptionsAttribute(bool succeedOnException, params Type[] exceptionTypes) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -43,14 +31,12 @@ public static class IntegrationTest
     [AttributeUsage(AttributeTargets.Class)]
     public class TimeoutAttribute : Attribute
     {
-        public readonly float timeout;
-        public TimeoutAttribute(float seconds) { timeout = seconds; }
+        public TimeoutAttribute(float seconds) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class ExcludePlatformAttribute : Attribute
     {
-        public readonly RuntimePlatform[] platformsToExclude;
-        public ExcludePlatformAttribute(params RuntimePlatform[] platformsToExclude) { this.platformsToExclude = platformsToExclude; }
+        public ExcludePlatformAttribute(params RuntimePlatform[] platformsToExclude) { }
     }
 }

@@ -5,11 +5,7 @@ using System;
 
 namespace UnityEngine
 {
-    public class SpaceAttribute : PropertyAttribute
-    {
-        public readonly float height;
-        public SpaceAttribute() { height = 8f; }
-    }
+    public class SpaceAttribute : PropertyAttribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute { }

@@ -58,7 +58,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                foreach (var required in new[] { require.m_Type0, require.m_Type1 })
                     if (required != null && GetComponent(required) == null)
                         AddComponent(required);
             if (type == typeof(RectTransform) || type.IsSubclassOf(typeof(RectTransform)))

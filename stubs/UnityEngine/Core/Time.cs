@@ -9,7 +9,7 @@ namespace UnityEngine
         static bool inFixedStep;
 
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; } = 0.02f;
         public static int frameCount { get; private set; }
         public static float time { get { return inFixedStep ? (float)fixedNow : (float)now; } }
         public static float fixedTime { get { return (float)fixedNow; } }
