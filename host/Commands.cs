@@ -14,6 +14,9 @@ namespace Host
         public const string Help =
             "press KEY | hold KEY | release KEY | click NAME-OR-LABEL | type FIELD TEXT-OR-VALUE | wait FRAMES | show | quit";
 
+        /// <summary>Lets one frame pass (the program paces it to real time).</summary>
+        public static Action Frame = EngineLoop.Frame;
+
         /// <summary>Carries out one typed line; false once the line asks to quit.</summary>
         public static bool Execute(string line, TextWriter output)
         {
@@ -28,7 +31,7 @@ namespace Host
                     case "press": Input.Press(Key(rest)); break;
                     case "hold": Input.Hold(Key(rest)); break;
                     case "release": Input.Release(Key(rest)); break;
-                    case "wait": EngineLoop.Frames(rest == "" ? 1 : int.Parse(rest)); break;
+                    case "wait": for (int i = rest == "" ? 1 : int.Parse(rest); i > 0; i--) Frame(); break;
                     case "click": Click(rest, output); break;
                     case "type": Type(rest, output); break;
                     case "show": Show(output); break;

@@ -54,7 +54,7 @@ namespace Host
         }
 
         static T Scene<T>() where T : Component { return (T)Scene(typeof(T)); }
-        static Component Scene(Type type)
+        internal static Component Scene(Type type)
         {
             var go = Placeholders.Inactive(type.Name, type);
             go.SetActive(true);
@@ -163,6 +163,7 @@ namespace Host
             Wire(screen, screen.profileSelector, "OpenDeleteProfile", "CloseProfiles");
             Wire(screen, screen.deleteProfileWindow, "DeleteProfile", "CloseDeleteProfile");
             Wire(screen, screen.hardcoreWarningWindow, "CreateNewProfile");
+            Placeholders.Child(screen.transform, "SteamJoinPanel", typeof(SteamJoinPanel));
         }
 
         static void Controller(TanxController controller)
@@ -189,7 +190,7 @@ namespace Host
             overlay.gameObject.AddComponent<Canvas>();
             overlay.TutorialScript.transform.SetParent(overlay.TutorialPanel.transform, false);
             Closed(overlay.TutorialPanel, overlay.CoreSelection.gameObject, overlay.AvatarSelection.gameObject, overlay.StorePanel, overlay.sendPanel.gameObject,
-                overlay.PausePanel, overlay.DebugPanel, overlay.ConfirmSalePanel, overlay.reduceDifficultyWindow, overlay.hardcoreDeathWindow, overlay.ErrorPopup);
+                overlay.PausePanel, overlay.DebugPanel, overlay.ConfirmSalePanel, overlay.reduceDifficultyWindow, overlay.hardcoreDeathWindow, overlay.ErrorPopup, overlay.GameCompleteMenu.gameObject);
             Placeholders.Children(overlay.mapTitleHolder, 2, typeof(Text));
             UpgradeRows(overlay.CoreSelection.UpgradeHolder);
             UpgradeRows(overlay.AvatarSelection.UpgradeHolder);
@@ -229,7 +230,7 @@ namespace Host
         }
 
         /// <summary>Controls that the code treats as parts of a window (it opens, closes or checks them together) go inside it.</summary>
-        static void Inside(GameObject window, params Component[] parts)
+        internal static void Inside(GameObject window, params Component[] parts)
         {
             foreach (var part in parts) part.transform.SetParent(window.transform, false);
         }
@@ -241,10 +242,15 @@ namespace Host
         }
 
         /// <summary>Buttons, under parent, that the inspector wires to these methods of target.</summary>
-        static void Wire(Component target, GameObject parent, params string[] methods)
+        internal static void Wire(Component target, GameObject parent, params string[] methods)
         {
             foreach (var method in methods)
                 Placeholders.Child(parent.transform, method, typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(target, method);
+        }
+
+        internal static void Wire(Component target, GameObject parent, string method, int argument)
+        {
+            Placeholders.Child(parent.transform, method + argument, typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(target, method, argument);
         }
     }
 }

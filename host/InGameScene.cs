@@ -8,6 +8,7 @@ using PELDADOR.Networking2;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
+using static Host.GameScene;
 
 namespace Host
 {
@@ -202,24 +203,6 @@ namespace Host
             card.SendBG.SetActive(false);
             foreach (var window in new[] { overlay.statPanel.gameObject, overlay.LootPanel.gameObject, overlay.LootItemPanel.gameObject, controller.LootChest.gameObject })
                 window.SetActive(false);
-        }
-
-        /// <summary>Controls that the code treats as parts of a window go inside it.</summary>
-        static void Inside(GameObject window, params Component[] parts)
-        {
-            foreach (var part in parts) part.transform.SetParent(window.transform, false);
-        }
-
-        /// <summary>Buttons, under parent, that the inspector wires to these methods of target.</summary>
-        static void Wire(Component target, GameObject parent, params string[] methods)
-        {
-            foreach (var method in methods)
-                Placeholders.Child(parent.transform, method, typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(target, method);
-        }
-
-        static void Wire(Component target, GameObject parent, string method, int argument)
-        {
-            Placeholders.Child(parent.transform, method + argument, typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(target, method, argument);
         }
 
         /// <summary>A pickup: credits for every player, or health or ultimate charge for the one who takes it.</summary>

@@ -1,5 +1,5 @@
 // Blank placeholders for the prefab and scene references that no file of the project describes,
-// made from each field's type (DESIGN.md), never laid out by hand. A GameObject or Transform field
+// made from each field's type, never laid out by hand. A GameObject or Transform field
 // gets an empty child object named after the field (a prefab if the name says prefab), a
 // component field a child with that component (a Button or Toggle with a Text label child), an
 // engine asset field (Sprite, AudioClip...) a blank asset. A component field points instead at an

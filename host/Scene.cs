@@ -1,8 +1,10 @@
 // The start: what the Unity player does when the game's scene loads, in code, and no more. It
 // sets the project's layer table, puts the scene's GlobalSettings (with Steam, the SteamManager
 // that starts the client and pumps its callbacks) and EventSystem in place and
-// creates GameStart with its camera-rig prefab and its DefaultContext prefab. Prefab references
+// creates GameStart with its camera-rig prefab and its DefaultContext prefab (or, for a test or
+// demo scene, the camera rig and the named scripts' objects). Prefab references
 // that no file of the project describes are blank placeholders made from the field's type.
+using System.Linq;
 using PELDADOR.Networking2;
 using PELDADOR.Networking2.Example;
 using UnityEngine;
@@ -21,8 +23,9 @@ namespace Host
             "Player Collider0", "Player Collider1", "Player Collider2", "Player Collider3", "NotTraversable",
         };
 
-        /// <summary>Loads the scene: the networking example (example) or the game.</summary>
-        public static GameStart Load(bool example, bool steam)
+        /// <summary>Loads the scene: the networking example (example), the game, or a test or demo
+        /// scene (one object per named script, its fields filled as the screens' are, and the camera rig).</summary>
+        public static GameStart Load(bool example, bool steam, params string[] scripts)
         {
             Layers.CopyTo(EngineLoop.LayerNames, 0);
 
@@ -39,6 +42,14 @@ namespace Host
             eventSystem.AddComponent<EventSystem>();
             eventSystem.AddComponent<StandaloneInputModule>();
 
+            if (scripts.Length > 0)
+            {
+                Object.Instantiate(CameraRig()).name = "CameraRig";
+                foreach (var name in scripts)
+                    GameScene.Scene(typeof(GlobalSettings).Assembly.GetTypes().Single(t => t.Name == name));
+                return null;
+            }
+
             var gameStart = new GameObject("GameStart").AddComponent<GameStart>();
             gameStart.DefaultCamera = CameraRig();
             gameStart.DefaultContext = example ? EngineLoop.CreatePrefab("ExampleContext").AddComponent<ExampleContext>() : (Context)GameScene.Load(settings);
@@ -52,6 +63,7 @@ namespace Host
             var world = new GameObject("Camera");
             world.transform.SetParent(rig.transform, false);
             world.AddComponent<Camera>();
+            world.tag = "MainCamera";
             world.AddComponent<PostProcessingBehaviour>();
             world.AddComponent<ScreenShaker>();
             var ui = new GameObject("UICamera");

@@ -243,9 +243,9 @@ namespace Tests
         {
             var context = Lobby();
             var tutorial = context.tanxController.SimpleTutorial;
-            Do("click startGameButton", "wait 160");
-            Assert.Equal(1f, tutorial.MovementTooltip.alpha);
-            Do("wait 50", "hold W", "wait 50", "release W");
+            Do("click startGameButton", "wait 170");
+            Assert.Equal((1f, 0f), (tutorial.MovementTooltip.alpha, tutorial.ActionKeysTooltip.alpha));
+            Do("wait 50", "hold W", "wait 50", "release W", "wait 25");
             Assert.Equal((0f, 1f), (tutorial.MovementTooltip.alpha, tutorial.ActionKeysTooltip.alpha));
             Do("press Space", "wait 50");
             Assert.Equal(0f, tutorial.ActionKeysTooltip.alpha);
