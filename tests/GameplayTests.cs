@@ -9,13 +9,13 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    /// <summary>Issue 5's jobs, each through the game's own classes on a game started as the program starts it.</summary>
+    /// <summary>The gameplay: firing, health, upgrades, AI, waves, loot, pickups, hazards and formulas, each through the game's own classes on a game started as the program starts it.</summary>
     public class GameplayTests : GameplayTest
     {
         public GameplayTests(ITestOutputHelper output) : base(output) { }
 
         [Fact]
-        public void J1_AnActorWithACoreFiresAndItsProjectilesApplyTheActionsEffects()
+        public void AnActorWithACoreFiresAndItsProjectilesApplyTheActionsEffects()
         {
             var w = World();
             var action = w.Action;
@@ -64,7 +64,7 @@ namespace Tests
         }
     
         [Fact]
-        public void J2_HealthIsClampedArmouredAndSetEffectsExpireAndAKillIsCounted()
+        public void HealthIsClampedArmouredAndSetEffectsExpireAndAKillIsCounted()
         {
             var w = World();
             var player = Started(w);
@@ -99,7 +99,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_EnhancementLevelsAndRarityGiveTheValuesTheUpgradeScreenShows()
+        public void EnhancementLevelsAndRarityGiveTheValuesTheUpgradeScreenShows()
         {
             var w = World();
             w.Core.Enhancements[0].PerLevelValue = -5;
@@ -137,7 +137,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_AnAIPicksTheNearestEnemyByItsBehaviourChainAndFiresItsCore()
+        public void AnAIPicksTheNearestEnemyByItsBehaviourChainAndFiresItsCore()
         {
             var w = World();
             var summoner = Object.Instantiate(w.Action);
@@ -180,7 +180,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_AWaveSetSpawnsItsEnemiesAndAWaveEndsWhenTheyAreDead()
+        public void AWaveSetSpawnsItsEnemiesAndAWaveEndsWhenTheyAreDead()
         {
             var w = World();
             for (int i = 0; i < 4; i++) w.Map.SpawnPointHolder.GetChild(i).position = new Vector3(5 * i, 0, 10);
@@ -210,7 +210,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_ALootChestGivesItemsByTheWaveSetsChancesAndAPickupAppliesItsEffectAndCredits()
+        public void ALootChestGivesItemsByTheWaveSetsChancesAndAPickupAppliesItsEffectAndCredits()
         {
             var w = World();
             var waveSet = w.Map.WaveSets[0];
@@ -250,7 +250,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_HazardTerrainAndMovingBarriersActOnActorsInsideAndObjectsFadeAndGoAfterTheirDuration()
+        public void HazardTerrainAndMovingBarriersActOnActorsInsideAndObjectsFadeAndGoAfterTheirDuration()
         {
             var w = World();
             var lava = Host.Placeholders.Child(w.Map.transform, "Lava", typeof(ActableTerrain)).GetComponent<ActableTerrain>();
@@ -312,7 +312,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_AFormulaIsEvaluatedWithXBound()
+        public void AFormulaIsEvaluatedWithXBound()
         {
             Assert.Equal(7, new VariableExpression { expressionText = "2*x+1" }.GetValue(3));
             Assert.Equal(0, new VariableExpression { expressionText = "" }.GetValue(3));

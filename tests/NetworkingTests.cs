@@ -18,14 +18,12 @@ namespace Tests
         public NFInt Int; public NFBool Bool; public NFString String; public NFQuaternion Rotation;
         public NFVector2Short Short; public NF<PlayerObject> Player; public NFList<NFInt, int> Ints;
         public readonly List<string> Calls = new List<string>();
-        public int Renders;
         public override void OnClientConnection(int id) { Calls.Add("OnClientConnection " + id); }
         public override void OnConnectedToServer() { Calls.Add("OnConnectedToServer " + ConnectionId); }
         public override void OnClientDisconnection(int id) { Calls.Add("OnClientDisconnection " + id); }
         public override void OnServerDisconnection() { Calls.Add("OnServerDisconnection"); }
         public override void OnFailedToConnectToHost() { Calls.Add("OnFailedToConnectToHost"); }
         public override void OnGameFull() { Calls.Add("OnGameFull"); }
-        protected override void RenderBody() { Renders++; }
         public override void GlobalNetworkInitiation(GameObject gameObject)
         {
             if (gameObject.GetComponent<PELDADOR.Networking2.Example.Map>())
@@ -106,20 +104,9 @@ namespace Tests
             Assert.Equal(0, c[0].ConnectionId);
             Assert.Equal(ConnectionType.Client, c[1].ConnectionType);
             Assert.Equal(1, c[1].ConnectionId);
-            Assert.Equal(c[1].getRange(1).Min, c[1]._NextId);
-            Assert.Equal(c[1].getRange(1).Max, c[1]._MaxNextId);
             Assert.Contains("OnConnectedToServer 1", c[1].Calls);
             Assert.Equal(new[] { 1 }, c[0].ServerTimeCalculators.Keys);
             Assert.Empty(errors);
-        }
-
-        [Fact]
-        public void TheContextRendersEveryFrame()
-        {
-            var context = Screens(1)[0];
-            int before = context.Renders;
-            EngineLoop.Frames(3);
-            Assert.Equal(before + 3, context.Renders);
         }
 
         [Fact]

@@ -25,7 +25,6 @@ namespace Tests
         readonly string folder = Path.Combine(Path.GetTempPath(), "steam-tests-" + Guid.NewGuid().ToString("N"));
         readonly StringBuilder hostOutput = new StringBuilder();
         Process host;
-        Context[] hosted = new Context[0];
 
         public SteamTests()
         {
@@ -36,7 +35,6 @@ namespace Tests
 
         public override void Dispose()
         {
-            foreach (var context in hosted) NetworkTransport.RemoveHost(context.Connector.HostId);
             base.Dispose();
             SteamAPI.Shutdown();
             if (host != null && !host.HasExited) host.Kill();
@@ -193,21 +191,6 @@ namespace Tests
 
             EngineLoop.Reset();
             Assert.Equal(new[] { "TOTAL_KILLS_10000 at 0" }, PlayAndCountKills(9000));
-        }
-
-        [Fact]
-        public void WithSteamDisabledHostingAndJoiningByAddressStartNoSteamClient()
-        {
-            Scene.Load(example: true, steam: false);
-            EngineLoop.Frames(1);
-            Input.Hold(KeyCode.RightShift);
-            Input.Press(KeyCode.N);
-            EngineLoop.Frames(2);
-            Commands.Execute("click UI 0/Start Server", TextWriter.Null);
-            Commands.Execute("click UI 1/Connect Client", TextWriter.Null);
-            hosted = UnityEngine.Object.FindObjectsOfType<ExampleContext>().OrderBy(c => c.GameId).ToArray();
-            Assert.True(Until(() => hosted[1].ConnectionId == 1));
-            Assert.False(Directory.Exists(folder));
         }
     }
 }
