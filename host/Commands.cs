@@ -1,5 +1,5 @@
-// The stand-in for keyboard, mouse and screen: typed lines that press keys, click buttons, type
-// into fields (or set a slider's value or a dropdown's option number),
+// The stand-in for keyboard, mouse and screen: typed lines that press keys, move the mouse (screen
+// pixels), click buttons, type into fields (or set a slider's value or a dropdown's option number),
 // let frames pass and print what is on the screen.
 using System;
 using System.IO;
@@ -12,7 +12,7 @@ namespace Host
     public static class Commands
     {
         public const string Help =
-            "press KEY | hold KEY | release KEY | click NAME-OR-LABEL | type FIELD TEXT-OR-VALUE | wait FRAMES | show | quit";
+            "press KEY | hold KEY | release KEY | mouse X Y | click NAME-OR-LABEL | type FIELD TEXT-OR-VALUE | wait FRAMES | show | quit";
 
         /// <summary>Carries out one typed line; false once the line asks to quit.</summary>
         public static bool Execute(string line, TextWriter output)
@@ -28,6 +28,10 @@ namespace Host
                     case "press": Input.Press(Key(rest)); break;
                     case "hold": Input.Hold(Key(rest)); break;
                     case "release": Input.Release(Key(rest)); break;
+                    case "mouse":
+                        var xy = rest.Split(' ').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                        Input.mousePosition = new Vector3(xy[0], xy[1]);
+                        break;
                     case "wait": EngineLoop.Frames(rest == "" ? 1 : int.Parse(rest)); break;
                     case "click": Click(rest, output); break;
                     case "type": Type(rest, output); break;

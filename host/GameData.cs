@@ -1,6 +1,7 @@
 // The game's data as the inspector would hold it, in its plainest working form: one avatar, one
 // core with its action, one enemy, and planets with the two maps the lobby shows, each with four
-// wave sets of two waves; one achievement entry for each achievement. Art (icons, thumbnails) is blank.
+// wave sets of two waves, and a hazard on one map; one achievement entry for each achievement. Art
+// (icons, thumbnails) is blank.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,10 +42,7 @@ namespace Host
             action.Effects = new List<Effect>();
             if (actors != null)
             {
-                var damage = new Effect { targets = new[] { EffectedTarget.OtherTeamOnGettingHit }, effectedMaterials = new[] { actors } };
-                Placeholders.Fill(null, damage);
-                damage.effects.consumableEffects = new[] { new ConsumableEffect { consumableAttribute = CharacterAttribute.Health, amount = -100 } };
-                action.Effects.Add(damage);
+                action.Effects.Add(Damage(actors, 100));
                 action.ProjectileInfo.destructingCollisionMaterials.Add(actors);
             }
 
@@ -68,6 +66,26 @@ namespace Host
             return core;
         }
 
+        /// <summary>An effect that takes this much health from the other team's actors made of actors.</summary>
+        static Effect Damage(CollisionMaterial actors, float amount)
+        {
+            var damage = new Effect { targets = new[] { EffectedTarget.OtherTeamOnGettingHit }, effectedMaterials = new[] { actors } };
+            Placeholders.Fill(null, damage);
+            damage.effects.consumableEffects = new[] { new ConsumableEffect { consumableAttribute = CharacterAttribute.Health, amount = -amount } };
+            return damage;
+        }
+
+        /// <summary>A lava area on the map: it warns for a second, then burns the players in it for a second, then rests for two.</summary>
+        static void Hazard(Map map, CollisionMaterial actors)
+        {
+            var lava = Placeholders.Child(map.transform, "Lava", typeof(ActableTerrain)).GetComponent<ActableTerrain>();
+            lava.transform.position = new Vector3(6, 0, -8);
+            Placeholders.Child(lava.transform, "Area", typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(4, 1, 4);
+            lava.WarningTime = 1; lava.Duration = 1; lava.Delay = 2; lava.TickInterval = 0.5f;
+            lava.Action = Placeholders.Asset<ActionInfo>("Lava");
+            lava.Action.Effects = new List<Effect> { Damage(actors, 10) };
+        }
+
         public static AvatarAI Enemy(Core core)
         {
             var enemy = Placeholders.Asset<AvatarAI>("Drone");
@@ -80,11 +98,13 @@ namespace Host
             return enemy;
         }
 
-        public static Planet Planet(AvatarAI enemy, string name = "Planet 1")
+        /// <summary>A planet with its two maps; with a hazard, its first map has lava that burns actors made of it.</summary>
+        public static Planet Planet(AvatarAI enemy, string name = "Planet 1", CollisionMaterial hazard = null)
         {
             var planet = Placeholders.Asset<Planet>(name);
             planet.PlanetName = name;
             planet.Maps = new[] { Map("Map 1", enemy), Map("Map 2", enemy) };
+            if (hazard != null) Hazard(planet.Maps[0], hazard);
             return planet;
         }
 

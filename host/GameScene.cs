@@ -28,7 +28,7 @@ namespace Host
 
             Scene<AvatarHolder>().avatars = new[] { avatar };
             Scene<CoreHolder>().cores = new[] { core };
-            Scene<MapHolder>().planets = new[] { GameData.Planet(enemy), GameData.Planet(enemy, "Planet 2") };
+            Scene<MapHolder>().planets = new[] { GameData.Planet(enemy, hazard: actors), GameData.Planet(enemy, "Planet 2") };
             Scene<AvatarAIHolder>().Avatars = new[] { enemy };
             Scene<PrefabHolder>().Prefabs = new[] { "AI Waiting Effect", "Beckon Effect", "Death Effect", "Teleport Effect", "Pickup Effect" }
                 .Select(name => Placeholders.Prefab(name)).ToArray();

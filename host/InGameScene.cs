@@ -227,6 +227,7 @@ namespace Host
         {
             var item = Placeholders.Prefab(buff + " " + level, typeof(ConsumableItem), typeof(SphereCollider)).GetComponent<ConsumableItem>();
             item.Rarity = (ItemRarity)(level - 1);
+            item.GetComponent<SphereCollider>().isTrigger = true;
             if (buff == "Credits Buff")
                 item.Credits = 25 * level;
             else
@@ -240,7 +241,7 @@ namespace Host
         static GameObject ActorPrefab(string name, CollisionMaterial material)
         {
             var prefab = Placeholders.Prefab(name, typeof(Actor), typeof(Attributes), typeof(CharacterMovement), typeof(HealthbarGenerator),
-                typeof(PositionSync), typeof(RotationSync), typeof(ColliderController), typeof(CollisionMaterials), typeof(BoxCollider));
+                typeof(PositionSync), typeof(RotationSync), typeof(ColliderController), typeof(CollisionMaterials), typeof(BoxCollider), typeof(Rigidbody));
             prefab.GetComponent<CollisionMaterials>().StartingMaterials = new[] { material };
             var movement = prefab.GetComponent<CharacterMovement>();
             movement.turret.gameObject.AddComponent<RotationSync>();

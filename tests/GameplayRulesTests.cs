@@ -20,6 +20,7 @@ namespace Tests
             var wall = new GameObject("Wall");
             wall.AddComponent<BoxCollider>().size = size;
             wall.AddComponent<CollisionMaterials>().StartingMaterials = new[] { material };
+            wall.AddComponent<Rigidbody>();
             wall.transform.position = position;
             return wall;
         }
@@ -63,12 +64,14 @@ namespace Tests
             GameplayWorld.Place(player, Vector3.zero);
             GameplayWorld.Place(enemy, new Vector3(0, 0, 3));
             float health = Health(enemy);
-            Touch(Shoot(player, Vector3.forward), enemy);
+            Shoot(player, Vector3.forward);
+            EngineLoop.Frames(20);
             Assert.Equal(health, Health(enemy));
             Assert.Equal(0, enemy.GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.Rooted));
 
-            EngineLoop.Frames(100);
-            Touch(Shoot(player, Vector3.forward), enemy);
+            EngineLoop.Frames(80);
+            Shoot(player, Vector3.forward);
+            EngineLoop.Frames(20);
             Assert.Equal(health - 20, Health(enemy));
             Assert.Equal(1, enemy.GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.Rooted));
         }
@@ -113,19 +116,18 @@ namespace Tests
             var enemy = w.Enemies.Single();
             GameplayWorld.Place(enemy, new Vector3(0, 0, 10));
             GlobalSettings.Instance.DisableAI = false;
-            Func<int> shots = () => Object.FindObjectsOfType<Projectile>().Count(p => p.ActorAttributes == enemy.GetComponent<Attributes>());
 
             EngineLoop.Frames(1);
             var agent = enemy.GetComponent<UnityEngine.AI.NavMeshAgent>();
             Assert.Equal(2f, agent.speed);
             EngineLoop.Frames(30);
-            Assert.Equal(2, shots());
+            Assert.Equal(0, enemy.ShotsRemaining[0]);
             Assert.Equal(6f, agent.speed);
 
             enemy.ShotsRemaining[0] = 2;
             player.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, 0, ConsumableEffectMethod.Set);
             EngineLoop.Frames(30);
-            Assert.Equal(2, shots());
+            Assert.Equal(2, enemy.ShotsRemaining[0]);
             Assert.True(agent.isStopped);
         }
 
@@ -138,7 +140,8 @@ namespace Tests
             var enemy = w.Enemies.Single();
             GameplayWorld.Place(enemy, new Vector3(0, 0, 5));
             player.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, 5, ConsumableEffectMethod.Set);
-            Touch(Shoot(enemy, -Vector3.forward), player);
+            Shoot(enemy, -Vector3.forward);
+            EngineLoop.Frames(30);
             Assert.True(player.GetComponent<Attributes>().Died.Value);
             EngineLoop.Frames(5);
             Assert.True(w.Context.failed.Value);
@@ -184,32 +187,27 @@ namespace Tests
             var player = Started(w);
             var enemy = w.Enemies.Single();
             GameplayWorld.Place(enemy, new Vector3(2, 0, 2));
-            var wall = Wall(w.MapMaterial, new Vector3(0, 0, 6), new Vector3(20, 2, 1));
+            Wall(w.MapMaterial, new Vector3(0, 0, 6), new Vector3(20, 2, 1));
+            Wall(w.MapMaterial, new Vector3(10, 0, 0), new Vector3(1, 2, 20));
 
-            var shot = Shoot(player, new Vector3(1, 0, 1));
             float health = Health(enemy);
+            var shot = Shoot(player, new Vector3(1, 0, 1));
             EngineLoop.Frames(20);
-            Touch(shot, enemy);
             Assert.Equal(health - 20, Health(enemy));
-            EngineLoop.Frames(20);
-            Touch(shot, wall);
-            EngineLoop.Frames(2);
+            EngineLoop.Frames(22);
             Assert.True(shot);
             Assert.Equal(new Vector3(1, 0, -1).normalized, shot.GetComponent<DirectionalMovementTiming>().Direction.Value.normalized, new VectorComparer());
-            shot.SendMessage("OnTriggerExit", wall.GetComponent<Collider>());
-            Touch(shot, wall);
-            EngineLoop.Frames(2);
+            EngineLoop.Frames(35);
             Assert.False(shot);
 
-            var shield = Wall(w.ReflectMaterial, player.transform.position, Vector3.one);
+            var shield = Wall(w.ReflectMaterial, new Vector3(2, 0, 0), Vector3.one);
             shield.transform.SetParent(player.transform);
             float damageBoost = enemy.GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.DamageBoost) / 100;
+            health = Health(enemy);
             var back = Shoot(enemy, -Vector3.forward);
-            Touch(back, shield);
+            EngineLoop.Frames(20);
             Assert.Equal(0, back.GetComponent<Attributes>().Team.Value);
             Assert.Equal(Vector3.forward, back.GetComponent<DirectionalMovementTiming>().Direction.Value.normalized, new VectorComparer());
-            health = Health(enemy);
-            Touch(back, enemy);
             Assert.Equal(health - 20 * damageBoost * damageBoost, Health(enemy), 3);
         }
 

@@ -43,8 +43,7 @@ namespace Tests
             EngineLoop.Frames(45);
             var middle = shots.Single(s => Math.Abs(s.transform.position.x - 5) < 0.01f);
             Assert.InRange(middle.transform.position.z, 8.5f, 9f);
-            Touch(middle, enemy);
-            EngineLoop.Frames(2);
+            EngineLoop.Frames(5);
             Assert.False(middle);
             Assert.Equal(health - 20 - 5, Health(enemy), 3);
             Assert.Equal(speed / 2, Attribute(enemy, CharacterAttribute.Speed), 3);
@@ -89,8 +88,8 @@ namespace Tests
             var enemy = w.Enemies.Single();
             GameplayWorld.Place(enemy, new Vector3(0, 0, 3));
             enemy.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, 15, ConsumableEffectMethod.Set);
-            Touch(Shoot(player, Vector3.forward), enemy);
-            EngineLoop.Frames(2);
+            Shoot(player, Vector3.forward);
+            EngineLoop.Frames(20);
             Assert.True(enemy.GetComponent<Attributes>().Died.Value);
             Assert.False(enemy.GetComponent<CharacterMovement>().MovementEnabled.Value);
             Assert.Equal(1, TanxController.GetPlayerStat(w.Info, Stats.Kills));
@@ -132,7 +131,8 @@ namespace Tests
             var enemy = w.Enemies.Single();
             GameplayWorld.Place(enemy, new Vector3(0, 0, 3));
             float before = Health(enemy);
-            Touch(Shoot(player, Vector3.forward), enemy);
+            Shoot(player, Vector3.forward);
+            EngineLoop.Frames(20);
             Assert.Equal(before - coreDamage * damageBoost / 100, Health(enemy), 3);
         }
 
@@ -171,11 +171,12 @@ namespace Tests
             GlobalSettings.Instance.DisableAI = false;
 
             EngineLoop.Frames(3);
-            Assert.Equal(new Vector3(-2, 0, -20).normalized, LastShot(enemy), new VectorComparer());
+            Assert.Equal(new Vector3(-2, 0, -20).normalized, LastShot(enemy).Direction.Value.normalized, new VectorComparer());
             Assert.Equal(w.Enemy.Speed * 0.5f, enemy.GetComponent<UnityEngine.AI.NavMeshAgent>().speed, 3);
             GameplayWorld.Place(enemy, new Vector3(-3, 0, 4));
             EngineLoop.Frames(60);
-            Assert.Equal(new Vector3(3, 0, -4).normalized, LastShot(enemy), new VectorComparer());
+            var last = LastShot(enemy);
+            Assert.Equal(-Vector3.Scale(last.StartPosition.Value, new Vector3(1, 0, 1)).normalized, last.Direction.Value.normalized, new VectorComparer());
             Assert.Equal(w.Enemy.Speed * 2, enemy.GetComponent<UnityEngine.AI.NavMeshAgent>().speed, 3);
         }
 
@@ -219,6 +220,7 @@ namespace Tests
             waveSet.MinQuality = waveSet.MaxQuality = 30;
             w.Controller.Items = new List<Item> { w.Core, AvatarHolder.instance.avatars[0] };
             var buff = Host.Placeholders.Prefab("Health Buff 1", typeof(ConsumableItem), typeof(BoxCollider)).GetComponent<ConsumableItem>();
+            buff.GetComponent<BoxCollider>().isTrigger = true;
             buff.Effects.consumableEffects = new[] { new ConsumableEffect { consumableAttribute = CharacterAttribute.Health, amount = 30 } };
             buff.Credits = 50;
             ConsumableItemHolder.Instance.ConsumableItems = new[] { buff };
@@ -231,8 +233,8 @@ namespace Tests
             Assert.Equal(w.Map.ConsumableSpawnPoints.GetChild(0).position, pickup.transform.position);
             player.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, -40, ConsumableEffectMethod.Base);
             float health = Health(player);
-            Touch(pickup, player);
-            EngineLoop.Frames(1);
+            GameplayWorld.Place(player, pickup.transform.position);
+            EngineLoop.Frames(2);
             Assert.False(pickup);
             Assert.Equal(health + 30, Health(player));
             Assert.Equal(credits + 50, w.Info.Credits.Value);
@@ -253,12 +255,8 @@ namespace Tests
         public void J7_HazardTerrainAndMovingBarriersActOnActorsInsideAndObjectsFadeAndGoAfterTheirDuration()
         {
             var w = World();
-            var lava = Host.Placeholders.Child(w.Map.transform, "Lava", typeof(ActableTerrain)).GetComponent<ActableTerrain>();
-            lava.transform.position = new Vector3(-20, 0, 0);
-            Host.Placeholders.Child(lava.transform, "Area", typeof(BoxCollider));
+            var lava = w.Map.GetComponentsInChildren<ActableTerrain>(true).Single();
             lava.WarningTime = 0.5f; lava.Duration = 1; lava.Delay = 1; lava.TickInterval = 0.25f;
-            lava.Action = Host.Placeholders.Asset<ActionInfo>("Lava");
-            lava.Action.Effects = new List<Effect> { w.Effect(EffectedTarget.OtherTeamOnGettingHit, -10) };
             var barrier = Host.Placeholders.Child(w.Map.transform, "Barrier", typeof(MovingBarrierManager)).GetComponent<MovingBarrierManager>();
             barrier.MovingBarrier.transform.position = new Vector3(20, 0, 0);
             barrier.Nodes = new[] { Host.Placeholders.Child(barrier.transform, "Node").transform };
@@ -271,8 +269,6 @@ namespace Tests
             var terrain = lavaArea.GetComponentInParent<ActableTerrain>();
             GameplayWorld.Place(player, lavaArea.transform.position);
             GameplayWorld.Place(enemy, lavaArea.transform.position);
-            Touch(lavaArea, player);
-            Touch(lavaArea, enemy);
             float health = Health(player), enemyHealth = Health(enemy);
             bool warned = false;
             for (int i = 0; i < 150; i++)
@@ -291,9 +287,8 @@ namespace Tests
             float way = Math.Sign(moving.transform.position.z - z);
             z = moving.transform.position.z;
             GameplayWorld.Place(player, new Vector3(20, 0, z + 2 * way));
-            moving.SendMessage("OnCollisionEnter", new Collision(player.GetComponent<Collider>()));
-            EngineLoop.Frames(10);
-            Assert.Equal(z - way, moving.transform.position.z, 2);
+            EngineLoop.Frames(20);
+            Assert.Equal(z, moving.transform.position.z, 2);
 
             enemy.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, -1000, ConsumableEffectMethod.Base);
             var deathEffect = Object.FindObjectsOfType<VisualEffect>().Single(v => v.name.StartsWith("Death Effect"));
@@ -318,10 +313,10 @@ namespace Tests
             Assert.Equal(0, new VariableExpression { expressionText = "" }.GetValue(3));
         }
 
-        static Vector3 LastShot(Actor actor)
+        static DirectionalMovementTiming LastShot(Actor actor)
         {
             return Object.FindObjectsOfType<DirectionalMovementTiming>().Where(m => m.GetComponent<Projectile>().ActorAttributes == actor.GetComponent<Attributes>())
-                .OrderBy(m => m.StartTime.Value).Last().Direction.Value.normalized;
+                .OrderBy(m => m.StartTime.Value).Last();
         }
 
     }

@@ -143,9 +143,6 @@ namespace Tests
             return Object.FindObjectsOfType<Projectile>().Last(p => p.ActorAttributes == actor.GetComponent<Attributes>());
         }
 
-        /// <summary>The physics contact that the engine stand-in does not make: a trigger entered by the other's collider.</summary>
-        protected static void Touch(Component a, Object b) { a.gameObject.SendMessage("OnTriggerEnter", (b as GameObject ?? ((Component)b).gameObject).GetComponent<Collider>()); }
-
         protected static T Condition<T>(ComparisonOperator comparison, float value) where T : AICondition
         {
             var condition = ScriptableObject.CreateInstance<T>();

@@ -7,8 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>A single player's session from the lobby on, as the host program starts it. Physics
-    /// contacts, which the engine stand-in does not produce, are delivered by the test.</summary>
+    /// <summary>A single player's session from the lobby on, as the host program starts it.</summary>
     public abstract class InGameTest : GameTest
     {
         /// <summary>The lobby of a new single player campaign.</summary>
@@ -25,19 +24,27 @@ namespace Tests
             return context.AllPlayerObjects.Select(a => a.Value).Where(a => a && a.AI.Value == ai && !a.GetComponent<Attributes>().Died.Value).ToArray();
         }
 
-        /// <summary>The physics contact of the oldest shell of that team with the target.</summary>
-        protected static void Hit(int team, Actor target)
+        /// <summary>The player puts the mouse on the target, where the context's camera shows it, and
+        /// fires the first slot's cannon until the target is dead.</summary>
+        protected static void Kill(Actor target)
         {
-            var shell = Object.FindObjectsOfType<Projectile>().First(p => p.GetComponent<Attributes>().Team.Value == team);
-            shell.SendMessage("OnTriggerEnter", target.GetComponent<Collider>());
+            var camera = target.TanxContext.ContextCamera;
+            double tan = System.Math.Tan(camera.fieldOfView * Mathf.Deg2Rad / 2);
+            for (int i = 0; i < 50 && !target.GetComponent<Attributes>().Died.Value; i++)
+            {
+                var seen = Quaternion.Inverse(camera.transform.rotation) * (target.transform.position - camera.transform.position);
+                double x = (seen.x / seen.z / tan * Screen.height / Screen.width + 1) * Screen.width / 2, y = (seen.y / seen.z / tan + 1) * Screen.height / 2;
+                Do(System.FormattableString.Invariant($"mouse {x} {y}"), "press Mouse0", "wait 10");
+            }
         }
 
-        /// <summary>The player fires the first slot's cannon and the shell hits the target.</summary>
-        protected static void Shoot(Actor target)
+        /// <summary>Lets the drones' shells, made deadly and aimed true, hit the player until it dies.</summary>
+        protected static void LetDronesKillThePlayer(TanxContext context)
         {
-            Do("press Mouse0", "wait 2");
-            Hit(0, target);
-            Do("wait 55");
+            GlobalSettings.Instance.ReciduDamageAI = true;
+            AvatarAIHolder.instance.Avatars[0].AimErrorAllowance = 0;
+            var player = Actors(context, false).Single();
+            for (int i = 0; i < 500 && !player.GetComponent<Attributes>().Died.Value; i++) Do("wait 1");
         }
 
         protected PlayerSave Saved() { return JsonUtility.FromJson<PlayerSave>(File.ReadAllText(Path.Combine(Data, "playerData.json"))); }
@@ -70,7 +77,7 @@ namespace Tests
             for (int i = 0; i < waves; i++)
             {
                 var enemy = Actors(Object.FindObjectOfType<TanxContext>(), true).Single();
-                while (!enemy.GetComponent<Attributes>().Died.Value) Shoot(enemy);
+                Kill(enemy);
                 Do("wait 60");
             }
         }
@@ -93,16 +100,14 @@ namespace Tests
             var drone = Actors(context, true).Single();
             Assert.Equal("Wave 1 of 2", controller.playerOverlayUI.waveMeterText.text);
 
-            Shoot(drone);
+            Kill(drone);
             Assert.True(drone.GetComponent<Attributes>().Died.Value);
             Do("wait 20");
             Assert.Equal(1, context.CurrentWaveIndex.Value);
             Assert.Equal("Final Wave", context.WaveMeterText.Value);
             Assert.Single(Actors(context, true));
 
-            GlobalSettings.Instance.ReciduDamageAI = true;
-            Do("wait 60");
-            Hit(1, Actors(context, false).Single());
+            LetDronesKillThePlayer(context);
             Do("wait 1");
             Assert.Equal(("Wave", "Failed"), (controller.MapStart.WorldText.text, controller.MapStart.MapText.text));
             Do("wait 170");
@@ -157,8 +162,7 @@ namespace Tests
             var context = Start();
             CreateProfile("Hardy", hardcore: true);
             Do("click PlaySingle", "wait 2", "click startGameButton", "wait 360");
-            GlobalSettings.Instance.ReciduDamageAI = true;
-            Hit(1, Actors(context, false).Single());
+            LetDronesKillThePlayer(context);
             Do("wait 200");
             Assert.True(Saved().DiedHardcore);
             Assert.True(context.tanxController.playerOverlayUI.hardcoreDeathWindow.activeSelf);
@@ -174,7 +178,7 @@ namespace Tests
             var context = Progressed(save => save.GameCompleted = true);
             GlobalSettings.Instance.EndlessTestMode = true;
             GlobalSettings.Instance.testStartingLevel = 4;
-            GlobalSettings.Instance.ReciduDamage = true;
+            GlobalSettings.Instance.ReciduDamage = GlobalSettings.Instance.DisableAIActions = true;
             Do("click PlaySingleEndless", "wait 2", "click startGameButton", "wait 300");
             context = Object.FindObjectOfType<TanxContext>();
             var controller = context.tanxController;
@@ -182,7 +186,7 @@ namespace Tests
             var enemies = Actors(context, true);
             Assert.InRange(enemies.Length, 4, 6);
             float health = enemies[0].GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.Health);
-            foreach (var enemy in enemies) Shoot(enemy);
+            foreach (var enemy in enemies) Kill(enemy);
 
             Do("wait 20");
             Assert.Equal((5, 5), (context.endlessLevel.Value, Saved().EndlessLevel));

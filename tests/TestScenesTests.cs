@@ -183,11 +183,9 @@ namespace Tests
             EngineLoop.Frames(2);
             Assert.Equal(Vector3.zero, GameObject.Find("Pointer(Clone)").transform.position);
             Assert.Equal(Vector3.zero, agent.destination);
-            Assert.Equal(new Vector3(-5, 0, 0), walker.transform.position);
             Assert.False(agent.isStopped);
-            // The stand-in's agent does not walk by itself: arrive at the destination for it.
-            walker.transform.position = agent.destination;
-            EngineLoop.Frames(2);
+            EngineLoop.Frames(75);
+            Assert.Equal(Vector3.zero, walker.transform.position);
             Assert.True(agent.isStopped);
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Collider and its shapes (BoxCollider, SphereCollider, CapsuleCollider,
-// MeshCollider) and for Collision: shapes kept as state only. There is no physics, so nothing
-// ever touches them and no OnTrigger/OnCollision message is sent. Bounds are the world box of
-// the shape (a point at the object's position for shapes without a size).
+// MeshCollider) and for Collision: shapes kept as state. Bounds are the world box of the shape (a
+// point at the object's position for shapes without a size); Physics tells the scripts of two
+// objects whose boxes overlap (see there).
 namespace UnityEngine
 {
     public class Collider : Component
@@ -47,10 +47,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>What OnCollisionEnter is given; with no physics, only a host or test that delivers the message makes one.</summary>
+    /// <summary>What OnCollisionEnter is given: the other collider.</summary>
     public class Collision
     {
-        public Collision(Collider collider) { this.collider = collider; }
+        internal Collision(Collider collider) { this.collider = collider; }
 
         public Collider collider { get; }
         public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }

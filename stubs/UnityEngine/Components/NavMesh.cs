@@ -1,10 +1,10 @@
 // Stand-in for UnityEngine.AI's NavMesh, NavMeshAgent, NavMeshPath, NavMeshObstacle and their
-// enums: navigation is state only. There is no baked navigation mesh, so NavMesh.CalculatePath
-// finds no path (false, and the path is marked invalid) and an agent never moves by itself: it
-// keeps its destination, speed and stop flag, its velocity stays zero unless set, Warp puts it
-// (its transform) where asked, and SetDestination takes the straight line to its destination as
-// a complete path, so its remaining distance is that line. Area names come from the project's
-// area table below (Unity keeps it in the project settings); unknown names give -1, as in Unity.
+// enums. There is no baked navigation mesh: the ground is all walkable with no obstacles, so
+// NavMesh.CalculatePath gives the straight line from start to end as a complete path. Each frame
+// an enabled agent that is not stopped walks straight toward its path's end or destination at its
+// speed, and reports that motion as its velocity, until it is within its stopping distance; no
+// avoidance, no areas. Warp puts it (its transform) where asked. Area names come from the
+// project's area table below (Unity keeps it in the project settings); unknown names give -1, as in Unity.
 using System;
 
 namespace UnityEngine.AI
@@ -16,6 +16,7 @@ namespace UnityEngine.AI
     public sealed class NavMeshPath
     {
         internal NavMeshPathStatus status = NavMeshPathStatus.PathInvalid;
+        internal Vector3 end;
     }
 
     public static class NavMesh
@@ -29,8 +30,9 @@ namespace UnityEngine.AI
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            path.status = NavMeshPathStatus.PathInvalid;
-            return false;
+            path.status = NavMeshPathStatus.PathComplete;
+            path.end = targetPosition;
+            return true;
         }
     }
 
@@ -40,7 +42,7 @@ namespace UnityEngine.AI
         [field: SerializeField] public float stoppingDistance { get; set; }
         [field: SerializeField] public int areaMask { get; set; } = NavMesh.AllAreas;
         public bool isStopped { get; set; }
-        public Vector3 velocity { get; set; }
+        public Vector3 velocity { get; private set; }
         public bool pathPending { get { return false; } }
         public NavMeshPathStatus pathStatus { get; private set; } = NavMeshPathStatus.PathInvalid;
         Vector3 target;
@@ -61,6 +63,7 @@ namespace UnityEngine.AI
         public bool SetPath(NavMeshPath path)
         {
             pathStatus = path.status;
+            if (path.status != NavMeshPathStatus.PathInvalid) target = path.end;
             return path.status != NavMeshPathStatus.PathInvalid;
         }
 
@@ -73,6 +76,19 @@ namespace UnityEngine.AI
         }
 
         public void Stop() { isStopped = true; }
+
+        /// <summary>Not a Unity API: the frame loop calls it before Update to walk the agents.</summary>
+        internal static void MoveAll()
+        {
+            foreach (NavMeshAgent agent in EngineLoop.FindObjects(typeof(NavMeshAgent), false))
+            {
+                Vector3 from = agent.transform.position;
+                agent.velocity = Vector3.zero;
+                if (!agent.enabled || agent.isStopped || agent.remainingDistance <= agent.stoppingDistance || Time.deltaTime <= 0f) continue;
+                agent.transform.position = Vector3.MoveTowards(from, agent.target, agent.speed * Time.deltaTime);
+                agent.velocity = (agent.transform.position - from) / Time.deltaTime;
+            }
+        }
     }
 
     public sealed class NavMeshObstacle : Behaviour

@@ -2,8 +2,15 @@
 // the nearest bounding box of the enabled colliders in the scene, RaycastAll every box the ray
 // enters, SphereCastAll every box that the swept sphere enters (the normal is that of the face it
 // enters by), OverlapSphere every box that the sphere touches; SphereCastNonAlloc finds nothing.
-// Which colliders and layers are set to ignore each other is kept as state.
+// Which colliders and layers are set to ignore each other is kept as state. Contacts: after each
+// fixed step's FixedUpdate, the pairs of enabled colliders on active objects whose boxes overlap,
+// where one of the two has a Rigidbody (on it or a parent) and the pair is not set to ignore each
+// other, get OnTriggerEnter (either is a trigger) or OnCollisionEnter when they begin to overlap,
+// OnTriggerStay while they keep on, OnTriggerExit when they part (not when one is disabled,
+// deactivated or destroyed, as in Unity), on both objects' scripts. No forces, no resolution, no
+// continuous detection.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -35,6 +42,48 @@ namespace UnityEngine
 
         static readonly HashSet<KeyValuePair<Collider, Collider>> ignoredPairs = new HashSet<KeyValuePair<Collider, Collider>>();
         static readonly HashSet<int> ignoredLayerPairs = new HashSet<int>();
+        static HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
+
+        /// <summary>Not a Unity API: the frame loop calls it after each fixed step's FixedUpdate.</summary>
+        internal static void Contacts()
+        {
+            var colliders = EngineLoop.FindObjects(typeof(Collider), false).Cast<Collider>().Where(c => c.enabled).ToList();
+            var now = new HashSet<KeyValuePair<Collider, Collider>>();
+            for (int i = 0; i < colliders.Count; i++)
+                for (int j = i + 1; j < colliders.Count; j++)
+                {
+                    Collider a = colliders[i], b = colliders[j];
+                    Bounds x = a.bounds, y = b.bounds;
+                    if ((a.GetComponentInParent<Rigidbody>() != null || b.GetComponentInParent<Rigidbody>() != null) && !Ignored(a, b)
+                        && x.min.x <= y.max.x && y.min.x <= x.max.x && x.min.y <= y.max.y && y.min.y <= x.max.y && x.min.z <= y.max.z && y.min.z <= x.max.z)
+                        now.Add(new KeyValuePair<Collider, Collider>(a, b));
+                }
+            foreach (var pair in now)
+            {
+                bool trigger = pair.Key.isTrigger || pair.Value.isTrigger;
+                if (!touching.Contains(pair)) Tell(pair, trigger ? "OnTriggerEnter" : "OnCollisionEnter");
+                else if (trigger) Tell(pair, "OnTriggerStay");
+            }
+            foreach (var pair in touching)
+                if (!now.Contains(pair) && colliders.Contains(pair.Key) && colliders.Contains(pair.Value) && (pair.Key.isTrigger || pair.Value.isTrigger))
+                    Tell(pair, "OnTriggerExit");
+            touching = now;
+        }
+
+        static bool Ignored(Collider a, Collider b)
+        {
+            return ignoredPairs.Contains(new KeyValuePair<Collider, Collider>(a, b)) || ignoredPairs.Contains(new KeyValuePair<Collider, Collider>(b, a))
+                || ignoredLayerPairs.Contains(LayerPair(a.gameObject.layer, b.gameObject.layer));
+        }
+
+        static void Tell(KeyValuePair<Collider, Collider> pair, string message)
+        {
+            bool collision = message == "OnCollisionEnter";
+            pair.Key.gameObject.SendMessage(message, collision ? new Collision(pair.Value) : (object)pair.Value);
+            pair.Value.gameObject.SendMessage(message, collision ? new Collision(pair.Key) : (object)pair.Key);
+        }
+
+        static int LayerPair(int layer1, int layer2) { return System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2); }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
@@ -125,9 +174,8 @@ namespace UnityEngine
         public static void IgnoreLayerCollision(int layer1, int layer2) { IgnoreLayerCollision(layer1, layer2, true); }
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
         {
-            int key = System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2);
-            if (ignore) ignoredLayerPairs.Add(key);
-            else ignoredLayerPairs.Remove(key);
+            if (ignore) ignoredLayerPairs.Add(LayerPair(layer1, layer2));
+            else ignoredLayerPairs.Remove(LayerPair(layer1, layer2));
         }
     }
 }

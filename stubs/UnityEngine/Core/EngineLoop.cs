@@ -1,7 +1,7 @@
 // Stand-in for the Unity player loop. Not a Unity API: the host and the tests call Frame() to
-// advance time by one fixed step; it calls Start, FixedUpdate, Update, LateUpdate, OnGUI, resumes
-// coroutines, fires Invokes and carries out Destroy, in Unity's order. It also keeps the scene's
-// objects and the project's layer table.
+// advance time by one fixed step; it calls Start, FixedUpdate, the physics contacts, the
+// navigation agents' walk, Update, LateUpdate, OnGUI, resumes coroutines, fires Invokes and carries out
+// Destroy, in Unity's order. It also keeps the scene's objects and the project's layer table.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -66,9 +66,11 @@ namespace UnityEngine
             while (Time.NextFixedStep())
             {
                 Broadcast("FixedUpdate");
+                Physics.Contacts();
                 Resume(c => c.WaitKind == Coroutine.Wait.FixedUpdate);
                 Time.EndFixedStep();
             }
+            AI.NavMeshAgent.MoveAll();
             Broadcast("Update");
             Resume(c => c.WaitKind == Coroutine.Wait.Frame && c.ResumeFrame <= Time.frameCount
                 || c.WaitKind == Coroutine.Wait.Seconds && c.ResumeTime <= Time.time

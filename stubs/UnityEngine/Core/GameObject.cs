@@ -139,7 +139,7 @@ namespace UnityEngine
                     yield return g;
         }
 
-        public void SendMessage(string methodName, object value)
+        internal void SendMessage(string methodName, object value)
         {
             foreach (var c in components.ToList())
                 if (c is MonoBehaviour)
