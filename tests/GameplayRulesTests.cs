@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    /// <summary>The rules issue 5's jobs rest on: attribute maths, damage and death, enhancements, the AI's
+    /// <summary>The rules the gameplay rests on: attribute maths, damage and death, enhancements, the AI's
     /// choices, wave end, loot chances and the projectile's and cast's rules.</summary>
     public class GameplayRulesTests : GameplayTest
     {

@@ -48,13 +48,14 @@ namespace UnityEngine
         internal static void Contacts()
         {
             var colliders = EngineLoop.FindObjects(typeof(Collider), false).Cast<Collider>().Where(c => c.enabled).ToList();
+            var bodied = new HashSet<Collider>(colliders.Where(c => c.GetComponentInParent<Rigidbody>() != null));
             var now = new HashSet<KeyValuePair<Collider, Collider>>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
                     Bounds x = a.bounds, y = b.bounds;
-                    if ((a.GetComponentInParent<Rigidbody>() != null || b.GetComponentInParent<Rigidbody>() != null) && !Ignored(a, b)
+                    if ((bodied.Contains(a) || bodied.Contains(b)) && !Ignored(a, b)
                         && x.min.x <= y.max.x && y.min.x <= x.max.x && x.min.y <= y.max.y && y.min.y <= x.max.y && x.min.z <= y.max.z && y.min.z <= x.max.z)
                         now.Add(new KeyValuePair<Collider, Collider>(a, b));
                 }
@@ -64,8 +65,9 @@ namespace UnityEngine
                 if (!touching.Contains(pair)) Tell(pair, trigger ? "OnTriggerEnter" : "OnCollisionEnter");
                 else if (trigger) Tell(pair, "OnTriggerStay");
             }
+            var live = new HashSet<Collider>(colliders);
             foreach (var pair in touching)
-                if (!now.Contains(pair) && colliders.Contains(pair.Key) && colliders.Contains(pair.Value) && (pair.Key.isTrigger || pair.Value.isTrigger))
+                if (!now.Contains(pair) && live.Contains(pair.Key) && live.Contains(pair.Value) && (pair.Key.isTrigger || pair.Value.isTrigger))
                     Tell(pair, "OnTriggerExit");
             touching = now;
         }
