@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Host;
@@ -36,11 +37,6 @@ namespace Tests
             return UnityEngine.Object.FindObjectOfType<TanxContext>();
         }
 
-        protected static void Do(params string[] lines)
-        {
-            foreach (var line in lines) Commands.Execute(line, TextWriter.Null);
-        }
-
         /// <summary>Creates a profile from the start screen (the first one from the window that opens by itself).</summary>
         protected static void CreateProfile(string name, bool hardcore = false, int difficulty = 0)
         {
@@ -49,6 +45,30 @@ namespace Tests
             Do("type profileNameInput " + name, "type difficultyDropdown " + difficulty, "wait 1");
             if (hardcore) Do("click hardcoreToggle", "click createNewCreateBtn");
             Do("click createNewCreateBtn", "wait 2");
+        }
+
+        /// <summary>The first screen hosts the first profile's campaign; a screen added for each guest profile
+        /// (GameStart.AddScreen) connects to it over UDP, by address when one is given, one after the other.</summary>
+        protected static TanxContext[] HostAndJoin(string address, params int[] guests)
+        {
+            var host = UnityEngine.Object.FindObjectOfType<TanxContext>();
+            host.selectedSaveIndex = 0;
+            host.startScreen.HostCampaign.onClick.Invoke();
+            Assert.True(host.Connector.HostId >= 0, "UDP port 8000 is taken by another program");
+            var screens = new List<TanxContext> { host };
+            foreach (int profile in guests)
+            {
+                host.GameStart.AddScreen();
+                EngineLoop.Frames(2);
+                var guest = UnityEngine.Object.FindObjectsOfType<TanxContext>().Single(c => !screens.Contains(c));
+                screens.Add(guest);
+                guest.selectedSaveIndex = profile;
+                guest.startScreen.IPAddress.text = address;
+                guest.startScreen.IPAddress.onEndEdit.Invoke(address);
+                guest.startScreen.Connect.onClick.Invoke();
+                Run(() => !guest || guest.tanxController && guest.tanxController.Loaded && host.ConnectedPlayerInfos.Count(p => !string.IsNullOrEmpty(p.Name.Value)) == screens.Count);
+            }
+            return screens.ToArray();
         }
     }
 

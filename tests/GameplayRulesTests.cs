@@ -4,16 +4,20 @@ using System.Linq;
 using PELDADOR.Networking2;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using Object = UnityEngine.Object;
 
 namespace Tests
 {
     /// <summary>The rules the gameplay rests on: attribute maths, damage and death, enhancements, the AI's
-    /// choices, wave end, loot chances and the projectile's and cast's rules.</summary>
+    /// choices, loot chances and the projectile's and cast's rules.</summary>
     public class GameplayRulesTests : GameplayTest
     {
-        public GameplayRulesTests(ITestOutputHelper output) : base(output) { }
+        static CollisionMaterial Material(string name)
+        {
+            var material = ScriptableObject.CreateInstance<CollisionMaterial>();
+            material.name = name;
+            return material;
+        }
 
         static GameObject Wall(CollisionMaterial material, Vector3 position, Vector3 size)
         {
@@ -28,12 +32,11 @@ namespace Tests
         [Fact]
         public void AttributesAddTheStrongestNonStackingBasesAndEveryStackingOneThenPercentagesThenSetAndHealthStaysAtZero()
         {
-            var w = World();
-            var player = Started(w);
+            var player = Started();
             var attributes = player.GetComponent<Attributes>();
             Func<float> armor = () => attributes.GetAttributeValue(CharacterAttribute.Armor);
             Action<CharacterAttribute, float, EffectMethod, bool> add = (attribute, amount, method, stack) => attributes.Effects.Add(
-                w.Context.CreateAttributeEffectInstance(new AttributeEffect { characterAttribute = attribute, amount = amount, effectMethod = method, canStack = stack }));
+                Context.CreateAttributeEffectInstance(new AttributeEffect { characterAttribute = attribute, amount = amount, effectMethod = method, canStack = stack }));
 
             foreach (var amount in new[] { 10f, 30f, -5f, -20f }) add(CharacterAttribute.Armor, amount, EffectMethod.Base, false);
             Assert.Equal(10, armor());
@@ -54,15 +57,14 @@ namespace Tests
         [Fact]
         public void AnImmuneActorTakesNoDamageNorImpairmentUntilItsSpawnImmunityEnds()
         {
-            var w = World();
-            w.Action.Effects[0].effects.attributeEffects = new[] { new AttributeEffect { characterAttribute = CharacterAttribute.Rooted, amount = 1 } };
-            w.Action.Cooldown = 0;
+            Action.Effects[0].effects.attributeEffects = new[] { new AttributeEffect { characterAttribute = CharacterAttribute.Rooted, amount = 1 } };
+            Action.Cooldown = 0;
             GlobalSettings.Instance.DisableAI = true;
-            var player = w.StartGame();
+            var player = StartGame();
             EngineLoop.Frames(205);
-            var enemy = w.Enemies.Single();
-            GameplayWorld.Place(player, Vector3.zero);
-            GameplayWorld.Place(enemy, new Vector3(0, 0, 3));
+            var enemy = Enemies.Single();
+            Place(player, Vector3.zero);
+            Place(enemy, new Vector3(0, 0, 3));
             float health = Health(enemy);
             Shoot(player, Vector3.forward);
             EngineLoop.Frames(20);
@@ -79,23 +81,22 @@ namespace Tests
         [Fact]
         public void ALevelZeroEnhancementChangesNothingAndFlagsAndProjectileSpeedTakeEffectOnTheClonedAction()
         {
-            var w = World();
-            w.Core.Enhancements = new[]
+            Core.Enhancements = new[]
             {
                 new Enhancement { EnhancementType = EnhancementType.ProjectileSpeed, PerLevelValue = 5, NumOfLevels = 3 },
                 new Enhancement { EnhancementType = EnhancementType.NovaOverride, PerLevelValue = 1, NumOfLevels = 1 },
                 new Enhancement { EnhancementType = EnhancementType.ProjectileAmount, PerLevelValue = 2, NumOfLevels = 3 },
             };
-            var core = w.Info.AvailableCores[0].Value;
+            var core = Info.AvailableCores[0].Value;
             core.EnhancementLevels[0].Value = 2;
             core.EnhancementLevels[1].Value = 1;
-            var player = Started(w);
+            var player = Started();
             var action = player.Actions[0];
             Assert.True(action.NovaOverride);
             Assert.Equal(1, action.ProjectileAmount);
             Assert.Equal(20, action.GetProjectileEffectValue(CharacterAttribute.Speed));
-            Assert.False(w.Action.NovaOverride);
-            Assert.Equal(10, w.Action.GetProjectileEffectValue(CharacterAttribute.Speed));
+            Assert.False(Action.NovaOverride);
+            Assert.Equal(10, Action.GetProjectileEffectValue(CharacterAttribute.Speed));
 
             var shot = Shoot(player, Vector3.forward);
             EngineLoop.Frames(25);
@@ -105,16 +106,15 @@ namespace Tests
         [Fact]
         public void AnAIChoosesAChainByItsChargesAndNeverTargetsTheDead()
         {
-            var w = World();
-            w.Action.ClipSize = 2; w.Action.Cooldown = 0.2f; w.Action.ReloadSpeed = 100;
+            Action.ClipSize = 2; Action.Cooldown = 0.2f; Action.ReloadSpeed = 100;
             var low = new AIBehaviourChain { conditions = { Condition<ChargeCondition>(ComparisonOperator.LessThan, 0.5f) }, movementChain = { movements = { new AIMovement { duration = 0.1f, speedMutliplier = 3 } } } };
             var full = new AIBehaviourChain { movementChain = { movements = { new AIMovement { duration = 0.1f, speedMutliplier = 1 } } } };
-            w.Enemy.AIBehaviour = ScriptableObject.CreateInstance<AIBehaviour>();
-            w.Enemy.AIBehaviour.behaviourChains = new List<AIBehaviourChain> { low, full };
-            w.Enemy.Speed = 2;
-            var player = Started(w);
-            var enemy = w.Enemies.Single();
-            GameplayWorld.Place(enemy, new Vector3(0, 0, 10));
+            Enemy.AIBehaviour = ScriptableObject.CreateInstance<AIBehaviour>();
+            Enemy.AIBehaviour.behaviourChains = new List<AIBehaviourChain> { low, full };
+            Enemy.Speed = 2;
+            var player = Started();
+            var enemy = Enemies.Single();
+            Place(enemy, new Vector3(0, 0, 10));
             GlobalSettings.Instance.DisableAI = false;
 
             EngineLoop.Frames(1);
@@ -132,35 +132,16 @@ namespace Tests
         }
 
         [Fact]
-        public void AWaveFailsWhenThePlayerDiesAndAnAIKillIsNotCountedForThePlayer()
-        {
-            var w = World();
-            w.Enemy.Cores[0].Damage = 0;
-            var player = Started(w);
-            var enemy = w.Enemies.Single();
-            GameplayWorld.Place(enemy, new Vector3(0, 0, 5));
-            player.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, 5, ConsumableEffectMethod.Set);
-            Shoot(enemy, -Vector3.forward);
-            EngineLoop.Frames(30);
-            Assert.True(player.GetComponent<Attributes>().Died.Value);
-            EngineLoop.Frames(5);
-            Assert.True(w.Context.failed.Value);
-            Assert.Equal(0, w.Context.CurrentWaveIndex.Value);
-            Assert.Equal(0, TanxController.GetPlayerStat(w.Info, Stats.Kills));
-        }
-
-        [Fact]
         public void LootTakesItsRarityAndCountFromTheWaveSetCappedAtFourAndAReplayedBossMapGivesItsMinimum()
         {
-            var w = World();
-            w.Controller.Items = new List<Item> { w.Core, AvatarHolder.instance.avatars[0] };
+            Controller.Items = new List<Item> { Core, AvatarHolder.instance.avatars[0] };
             Func<ItemRarity[]> loot = () =>
             {
-                int cores = w.Info.AvailableCores.Count.Value, avatars = w.Info.AvailableAvatars.Count.Value;
-                w.Controller.GenerateLoot(w.Map.WaveSets[0]);
-                return w.Info.AvailableCores.Skip(cores).Select(c => c.Value.Rarity).Concat(w.Info.AvailableAvatars.Skip(avatars).Select(a => a.Value.Rarity)).ToArray();
+                int cores = Info.AvailableCores.Count.Value, avatars = Info.AvailableAvatars.Count.Value;
+                Controller.GenerateLoot(Map.WaveSets[0]);
+                return Info.AvailableCores.Skip(cores).Select(c => c.Value.Rarity).Concat(Info.AvailableAvatars.Skip(avatars).Select(a => a.Value.Rarity)).ToArray();
             };
-            var set = w.Map.WaveSets[0];
+            var set = Map.WaveSets[0];
             set.MinQuality = set.MaxQuality = 20;
             set.MinAmount = set.MaxAmount = 100;
             Assert.Equal(Enumerable.Repeat(ItemRarity.Basic, 4), loot());
@@ -168,27 +149,27 @@ namespace Tests
             set.MinAmount = set.MaxAmount = 21;
             Assert.Equal(Enumerable.Repeat(ItemRarity.Legendary, 2), loot());
 
-            w.Context.MapIndex.Value = 3;
-            w.Context.LastCompletedWasNew.Value = false;
+            Context.MapIndex.Value = 3;
+            Context.LastCompletedWasNew.Value = false;
             set.MinQuality = set.MinAmount = 1;
-            int credits = w.Info.Credits.Value;
+            int credits = Info.Credits.Value;
             Assert.Equal(new[] { ItemRarity.Basic }, loot());
-            Assert.Equal(credits + StaticFunctions.GetCreditLootValue(0, 3) / 4, w.Info.Credits.Value);
+            Assert.Equal(credits + StaticFunctions.GetCreditLootValue(0, 3) / 4, Info.Credits.Value);
         }
 
         [Fact]
         public void AProjectileBouncesOffWallsUntilItsBouncesAreSpentPiercesWhenActorsDoNotStopItAndAShieldTurnsItBack()
         {
-            var w = World();
-            w.Action.NumberOfBounces = 1;
-            w.Action.Cooldown = 0;
-            w.Action.ProjectileInfo.destructingCollisionMaterials = new List<CollisionMaterial> { w.MapMaterial };
-            w.Enemy.Cores[0].Damage = 0;
-            var player = Started(w);
-            var enemy = w.Enemies.Single();
-            GameplayWorld.Place(enemy, new Vector3(2, 0, 2));
-            Wall(w.MapMaterial, new Vector3(0, 0, 6), new Vector3(20, 2, 1));
-            Wall(w.MapMaterial, new Vector3(10, 0, 0), new Vector3(1, 2, 20));
+            var map = Material("mapCollisionMaterial");
+            Action.NumberOfBounces = 1;
+            Action.Cooldown = 0;
+            Action.ProjectileInfo.destructingCollisionMaterials = new List<CollisionMaterial> { map };
+            Enemy.Cores[0].Damage = 0;
+            var player = Started();
+            var enemy = Enemies.Single();
+            Place(enemy, new Vector3(2, 0, 2));
+            Wall(map, new Vector3(0, 0, 6), new Vector3(20, 2, 1));
+            Wall(map, new Vector3(10, 0, 0), new Vector3(1, 2, 20));
 
             float health = Health(enemy);
             var shot = Shoot(player, new Vector3(1, 0, 1));
@@ -200,7 +181,7 @@ namespace Tests
             EngineLoop.Frames(35);
             Assert.False(shot);
 
-            var shield = Wall(w.ReflectMaterial, new Vector3(2, 0, 0), Vector3.one);
+            var shield = Wall(Material("reflectableCollisionMaterial"), new Vector3(2, 0, 0), Vector3.one);
             shield.transform.SetParent(player.transform);
             float damageBoost = enemy.GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.DamageBoost) / 100;
             health = Health(enemy);
@@ -214,18 +195,17 @@ namespace Tests
         [Fact]
         public void ACastWithoutAProjectileBlastsEachTargetOnceForEachBlastEffectAndAnAIShowsItsOneBasedRaritysStartEffect()
         {
-            var w = World();
-            var first = w.Effect(EffectedTarget.OtherTeamOnGettingHit, -5);
-            var second = w.Effect(EffectedTarget.OtherTeamOnGettingHit, -7);
+            var first = Effect(EffectedTarget.OtherTeamOnGettingHit, -5);
+            var second = Effect(EffectedTarget.OtherTeamOnGettingHit, -7);
             first.applyOnBlast = second.applyOnBlast = true;
-            w.Action.Effects = new List<Effect> { first, second };
-            w.Action.ProjectileInfo = null;
-            w.Action.SelfStartEffects = new[] { "Start Effect" };
-            w.Enemy.Cores[0].Damage = 0;
+            Action.Effects = new List<Effect> { first, second };
+            Action.ProjectileInfo = null;
+            Action.SelfStartEffects = new[] { "Start Effect" };
+            Enemy.Cores[0].Damage = 0;
             PrefabHolder.instance.Prefabs = PrefabHolder.instance.Prefabs.Concat(new[] { EngineLoop.CreatePrefab("Start Effect") }).ToArray();
-            var player = Started(w);
-            var enemy = w.Enemies.Single();
-            GameplayWorld.Place(enemy, new Vector3(0, 0, 3));
+            var player = Started();
+            var enemy = Enemies.Single();
+            Place(enemy, new Vector3(0, 0, 3));
             EngineLoop.Frames(1);
             float health = Health(player), enemyHealth = Health(enemy);
 

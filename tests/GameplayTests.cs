@@ -4,31 +4,27 @@ using System.Linq;
 using PELDADOR.Networking2;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    /// <summary>The gameplay: firing, health, upgrades, AI, waves, loot, pickups, hazards and formulas, each through the game's own classes on a game started as the program starts it.</summary>
+    /// <summary>The gameplay: firing, health, upgrades, AI, pickups, hazards and formulas, each through the game's own classes on a game started as the program starts it.</summary>
     public class GameplayTests : GameplayTest
     {
-        public GameplayTests(ITestOutputHelper output) : base(output) { }
-
         [Fact]
         public void AnActorWithACoreFiresAndItsProjectilesApplyTheActionsEffects()
         {
-            var w = World();
-            var action = w.Action;
+            var action = Action;
             action.ProjectileAmount = 3; action.AngleOffset = 20; action.ClipSize = 2; action.Cooldown = 0.5f; action.ReloadSpeed = 2f;
             action.EffectDuration = 2; action.BlastRadius = 3;
-            var blast = w.Effect(EffectedTarget.OtherTeamOnGettingHit, -5);
+            var blast = Effect(EffectedTarget.OtherTeamOnGettingHit, -5);
             blast.applyOnBlast = true;
             var slow = new AttributeEffect { characterAttribute = CharacterAttribute.Speed, amount = -50, effectMethod = EffectMethod.Percentage };
-            action.Effects = new List<Effect> { w.Effect(EffectedTarget.OtherTeamOnGettingHit, -20, slow), blast };
-            var player = Started(w);
-            var enemy = w.Enemies.Single();
-            GameplayWorld.Place(player, new Vector3(5, 0, 0));
-            GameplayWorld.Place(enemy, new Vector3(5, 0, 10));
+            action.Effects = new List<Effect> { Effect(EffectedTarget.OtherTeamOnGettingHit, -20, slow), blast };
+            var player = Started();
+            var enemy = Enemies.Single();
+            Place(player, new Vector3(5, 0, 0));
+            Place(enemy, new Vector3(5, 0, 10));
             EngineLoop.Frames(1);
             float health = Health(enemy), speed = Attribute(enemy, CharacterAttribute.Speed);
 
@@ -65,15 +61,14 @@ namespace Tests
         [Fact]
         public void HealthIsClampedArmouredAndSetEffectsExpireAndAKillIsCounted()
         {
-            var w = World();
-            var player = Started(w);
+            var player = Started();
             var attributes = player.GetComponent<Attributes>();
             float max = Attribute(player, CharacterAttribute.Health);
             Assert.Equal(max, Health(player));
             attributes.AdjustConsumable(CharacterAttribute.Health, -30, ConsumableEffectMethod.Base);
             attributes.AdjustConsumable(CharacterAttribute.Health, 100, ConsumableEffectMethod.Base);
             Assert.Equal(max, Health(player));
-            attributes.Effects.Add(w.Context.CreateAttributeEffectInstance(new AttributeEffect { characterAttribute = CharacterAttribute.Armor, amount = 50, duration = 1 }));
+            attributes.Effects.Add(Context.CreateAttributeEffectInstance(new AttributeEffect { characterAttribute = CharacterAttribute.Armor, amount = 50, duration = 1 }));
             attributes.AdjustConsumable(CharacterAttribute.Health, -30, ConsumableEffectMethod.Base);
             attributes.AdjustConsumable(CharacterAttribute.Health, -10, ConsumableEffectMethod.PercentageOfMax);
             Assert.Equal(max - 15 - max * 0.05f, Health(player), 3);
@@ -85,37 +80,36 @@ namespace Tests
             attributes.AdjustConsumable(CharacterAttribute.Health, 40, ConsumableEffectMethod.Set);
             Assert.Equal(40, Health(player));
 
-            var enemy = w.Enemies.Single();
-            GameplayWorld.Place(enemy, new Vector3(0, 0, 3));
+            var enemy = Enemies.Single();
+            Place(enemy, new Vector3(0, 0, 3));
             enemy.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, 15, ConsumableEffectMethod.Set);
             Shoot(player, Vector3.forward);
             EngineLoop.Frames(20);
             Assert.True(enemy.GetComponent<Attributes>().Died.Value);
             Assert.False(enemy.GetComponent<CharacterMovement>().MovementEnabled.Value);
-            Assert.Equal(1, TanxController.GetPlayerStat(w.Info, Stats.Kills));
+            Assert.Equal(1, TanxController.GetPlayerStat(Info, Stats.Kills));
             Assert.Equal(1, player.GetComponent<BonusManager>().KillStreak);
-            Assert.Equal(1, w.Context.WaveCompletedValue.Value);
+            Assert.Equal(1, Context.WaveCompletedValue.Value);
         }
 
         [Fact]
         public void EnhancementLevelsAndRarityGiveTheValuesTheUpgradeScreenShows()
         {
-            var w = World();
-            w.Core.Enhancements[0].PerLevelValue = -5;
-            var core = w.Info.AvailableCores[0].Value;
+            Core.Enhancements[0].PerLevelValue = -5;
+            var core = Info.AvailableCores[0].Value;
             core.Rarity = ItemRarity.Rare;
             core.CoreDamageMod.Value = 10;
             int[] levels = { 2, 1, 3 };
             for (int i = 0; i < 3; i++) core.EnhancementLevels[i].Value = levels[i];
-            var avatar = w.Info.AvatarInstance;
+            var avatar = Info.AvatarInstance;
             avatar.Rarity = ItemRarity.Rare;
             avatar.AvatarHealthMod.Value = 10;
             avatar.AvatarDamageMod.Value = 20;
             for (int i = 0; i < 3; i++) avatar.EnhancementLevels[i].Value = levels[i];
-            float baseClip = w.Action.ClipSize, baseCooldown = w.Action.Cooldown;
+            float baseClip = Action.ClipSize, baseCooldown = Action.Cooldown;
             var settings = GlobalSettings.Instance;
 
-            var player = Started(w);
+            var player = Started();
             var action = player.Actions[0];
             Assert.Equal(baseClip + 1, action.ClipSize);
             Assert.Equal(baseCooldown - 0.06f, action.Cooldown, 4);
@@ -128,8 +122,8 @@ namespace Tests
             Assert.Equal(damageBoost, Attribute(player, CharacterAttribute.DamageBoost), 3);
             Assert.Equal(speed, Attribute(player, CharacterAttribute.Speed), 3);
 
-            var enemy = w.Enemies.Single();
-            GameplayWorld.Place(enemy, new Vector3(0, 0, 3));
+            var enemy = Enemies.Single();
+            Place(enemy, new Vector3(0, 0, 3));
             float before = Health(enemy);
             Shoot(player, Vector3.forward);
             EngineLoop.Frames(20);
@@ -139,136 +133,88 @@ namespace Tests
         [Fact]
         public void AnAIPicksTheNearestEnemyByItsBehaviourChainAndFiresItsCore()
         {
-            var w = World();
-            var summoner = Object.Instantiate(w.Action);
+            var summoner = Object.Instantiate(Action);
             summoner.ProjectileInfo = null;
             summoner.Effects = new List<Effect>();
-            summoner.AvatarsToSummon = new[] { w.Enemy };
+            summoner.AvatarsToSummon = new[] { Enemy };
             summoner.SummonAmtMin = summoner.SummonAmtMax = 1;
             summoner.SummonRadius = 3;
             summoner.SummonDuration = 100;
-            var summonCore = Object.Instantiate(w.Core);
+            var summonCore = Object.Instantiate(Core);
             summonCore.Guid = "core-summoner";
             summonCore.BaseActionInfo = summoner;
-            CoreHolder.instance.cores = new[] { w.Core, summonCore };
-            w.Info.AvailableCores.Add(w.Context.CreateCoreInstance(summonCore.Guid, ItemRarity.Basic));
-            w.Info.EquippedCoreIndexes[1].Value = 1;
+            CoreHolder.instance.cores = new[] { Core, summonCore };
+            Info.AvailableCores.Add(Context.CreateCoreInstance(summonCore.Guid, ItemRarity.Basic));
+            Info.EquippedCoreIndexes[1].Value = 1;
             var chase = new AIBehaviourChain { conditions = { Condition<RangeCondition>(ComparisonOperator.LessThan, 10) }, movementChain = { movements = { new AIMovement { speedMutliplier = 2 } } } };
             var roam = new AIBehaviourChain { movementChain = { movements = { new AIMovement { speedMutliplier = 0.5f } } } };
-            w.Enemy.AIBehaviour = ScriptableObject.CreateInstance<AIBehaviour>();
-            w.Enemy.AIBehaviour.behaviourChains = new List<AIBehaviourChain> { chase, roam };
-            w.Enemy.AimErrorAllowance = 0;
-            w.Enemy.Speed = 3;
+            Enemy.AIBehaviour = ScriptableObject.CreateInstance<AIBehaviour>();
+            Enemy.AIBehaviour.behaviourChains = new List<AIBehaviourChain> { chase, roam };
+            Enemy.AimErrorAllowance = 0;
+            Enemy.Speed = 3;
 
-            var player = Started(w);
-            var enemy = w.Enemies.Single();
-            GameplayWorld.Place(enemy, new Vector3(12, 0, 20));
+            var player = Started();
+            var enemy = Enemies.Single();
+            Place(enemy, new Vector3(12, 0, 20));
             player.Act(1, null, Vector3.forward);
-            var ally = w.Enemies.Single(a => a.IsSummon.Value);
+            var ally = Enemies.Single(a => a.IsSummon.Value);
             Assert.Equal(0, ally.GetComponent<Attributes>().Team.Value);
             ally.GetComponent<AI>().enabled = false;
-            GameplayWorld.Place(ally, new Vector3(10, 0, 0));
+            Place(ally, new Vector3(10, 0, 0));
             GlobalSettings.Instance.DisableAI = false;
 
             EngineLoop.Frames(3);
             Assert.Equal(new Vector3(-2, 0, -20).normalized, LastShot(enemy).Direction.Value.normalized, new VectorComparer());
-            Assert.Equal(w.Enemy.Speed * 0.5f, enemy.GetComponent<UnityEngine.AI.NavMeshAgent>().speed, 3);
-            GameplayWorld.Place(enemy, new Vector3(-3, 0, 4));
+            Assert.Equal(Enemy.Speed * 0.5f, enemy.GetComponent<UnityEngine.AI.NavMeshAgent>().speed, 3);
+            Place(enemy, new Vector3(-3, 0, 4));
             EngineLoop.Frames(60);
             var last = LastShot(enemy);
             Assert.Equal(-Vector3.Scale(last.StartPosition.Value, new Vector3(1, 0, 1)).normalized, last.Direction.Value.normalized, new VectorComparer());
-            Assert.Equal(w.Enemy.Speed * 2, enemy.GetComponent<UnityEngine.AI.NavMeshAgent>().speed, 3);
+            Assert.Equal(Enemy.Speed * 2, enemy.GetComponent<UnityEngine.AI.NavMeshAgent>().speed, 3);
         }
 
         [Fact]
-        public void AWaveSetSpawnsItsEnemiesAndAWaveEndsWhenTheyAreDead()
+        public void APickupSpawnsAtItsPointAndGivesItsEffectAndCreditsToThePlayerWhoTouchesIt()
         {
-            var w = World();
-            for (int i = 0; i < 4; i++) w.Map.SpawnPointHolder.GetChild(i).position = new Vector3(5 * i, 0, 10);
-            w.Map.WaveSets[0].Waves = new[]
-            {
-                new Wave { Enemies = new[] { new EnemySpawn { Avatar = w.Enemy, SpawnIndex = 1 }, new EnemySpawn { Avatar = w.Enemy, SpawnIndex = 2 } } },
-                new Wave { Enemies = new[] { new EnemySpawn { Avatar = w.Enemy, SpawnIndex = 3 } } },
-            };
-            GlobalSettings.Instance.DisableAI = true;
-            w.StartGame();
-            EngineLoop.Frames(150);
-            Assert.Empty(w.Enemies);
-            EngineLoop.Frames(60);
-            var first = w.Enemies;
-            Assert.Equal(new[] { new Vector3(5, 0, 10), new Vector3(10, 0, 10) }, first.Select(e => e.transform.position));
-            Assert.All(first, e => Assert.Equal(1, e.GetComponent<Attributes>().Team.Value));
-
-            first[0].GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, -1000, ConsumableEffectMethod.Base);
-            EngineLoop.Frames(30);
-            Assert.Equal(0, w.Context.CurrentWaveIndex.Value);
-            Assert.Equal(0.5f, w.Context.WaveCompletedValue.Value);
-            first[1].GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, -1000, ConsumableEffectMethod.Base);
-            EngineLoop.Frames(30);
-            Assert.Equal(1, w.Context.CurrentWaveIndex.Value);
-            var second = w.Enemies.Single(e => !e.GetComponent<Attributes>().Died.Value);
-            Assert.Equal(new Vector3(15, 0, 10), second.transform.position);
-        }
-
-        [Fact]
-        public void ALootChestGivesItemsByTheWaveSetsChancesAndAPickupAppliesItsEffectAndCredits()
-        {
-            var w = World();
-            var waveSet = w.Map.WaveSets[0];
-            waveSet.Waves = new[] { waveSet.Waves[0] };
-            waveSet.MinAmount = waveSet.MaxAmount = 50;
-            waveSet.MinQuality = waveSet.MaxQuality = 30;
-            w.Controller.Items = new List<Item> { w.Core, AvatarHolder.instance.avatars[0] };
             var buff = Host.Placeholders.Prefab("Health Buff 1", typeof(ConsumableItem), typeof(BoxCollider)).GetComponent<ConsumableItem>();
             buff.GetComponent<BoxCollider>().isTrigger = true;
             buff.Effects.consumableEffects = new[] { new ConsumableEffect { consumableAttribute = CharacterAttribute.Health, amount = 30 } };
             buff.Credits = 50;
             ConsumableItemHolder.Instance.ConsumableItems = new[] { buff };
-            w.Map.ConsumableSpawnPoints.GetChild(0).position = new Vector3(3, 0, 3);
-            var player = Started(w);
-            int credits = w.Info.Credits.Value;
-            w.Controller.NextConsumableSpawn = 0;
+            Map.ConsumableSpawnPoints.GetChild(0).position = new Vector3(3, 0, 3);
+            var player = Started();
+            int credits = Info.Credits.Value;
+            Controller.NextConsumableSpawn = 0;
             EngineLoop.Frames(1);
             var pickup = Object.FindObjectOfType<ConsumableItem>();
-            Assert.Equal(w.Map.ConsumableSpawnPoints.GetChild(0).position, pickup.transform.position);
+            Assert.Equal(Map.ConsumableSpawnPoints.GetChild(0).position, pickup.transform.position);
             player.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, -40, ConsumableEffectMethod.Base);
             float health = Health(player);
-            GameplayWorld.Place(player, pickup.transform.position);
+            Place(player, pickup.transform.position);
             EngineLoop.Frames(2);
             Assert.False(pickup);
             Assert.Equal(health + 30, Health(player));
-            Assert.Equal(credits + 50, w.Info.Credits.Value);
-            Assert.Contains(w.Context.SpawnedObjects, o => o.name.StartsWith("Pickup Effect"));
-
-            w.Enemies.Single().GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, -1000, ConsumableEffectMethod.Base);
-            EngineLoop.Frames(250);
-            GameplayWorld.Do("click StatsCloseBtn", "wait 2");
-            int cores = w.Info.AvailableCores.Count.Value, avatars = w.Info.AvailableAvatars.Count.Value;
-            credits = w.Info.Credits.Value;
-            GameplayWorld.Do("click OpenChestBtn", "wait 40");
-            var items = w.Info.AvailableCores.Skip(cores).Select(c => c.Value.Rarity).Concat(w.Info.AvailableAvatars.Skip(avatars).Select(a => a.Value.Rarity));
-            Assert.Equal(new[] { ItemRarity.Rare, ItemRarity.Rare, ItemRarity.Rare }, items);
-            Assert.Equal(credits + StaticFunctions.GetCreditLootValue(0, 0), w.Info.Credits.Value);
+            Assert.Equal(credits + 50, Info.Credits.Value);
+            Assert.Contains(Context.SpawnedObjects, o => o.name.StartsWith("Pickup Effect"));
         }
 
         [Fact]
         public void HazardTerrainAndMovingBarriersActOnActorsInsideAndObjectsFadeAndGoAfterTheirDuration()
         {
-            var w = World();
-            var lava = w.Map.GetComponentsInChildren<ActableTerrain>(true).Single();
+            var lava = Map.GetComponentsInChildren<ActableTerrain>(true).Single();
             lava.WarningTime = 0.5f; lava.Duration = 1; lava.Delay = 1; lava.TickInterval = 0.25f;
-            var barrier = Host.Placeholders.Child(w.Map.transform, "Barrier", typeof(MovingBarrierManager)).GetComponent<MovingBarrierManager>();
+            var barrier = Host.Placeholders.Child(Map.transform, "Barrier", typeof(MovingBarrierManager)).GetComponent<MovingBarrierManager>();
             barrier.MovingBarrier.transform.position = new Vector3(20, 0, 0);
             barrier.Nodes = new[] { Host.Placeholders.Child(barrier.transform, "Node").transform };
             barrier.Nodes[0].position = new Vector3(20, 0, 10);
             barrier.Speed = 5;
 
-            var player = Started(w);
-            var enemy = w.Enemies.Single();
+            var player = Started();
+            var enemy = Enemies.Single();
             var lavaArea = Object.FindObjectsOfType<ActableTerrainCollider>().Single();
             var terrain = lavaArea.GetComponentInParent<ActableTerrain>();
-            GameplayWorld.Place(player, lavaArea.transform.position);
-            GameplayWorld.Place(enemy, lavaArea.transform.position);
+            Place(player, lavaArea.transform.position);
+            Place(enemy, lavaArea.transform.position);
             float health = Health(player), enemyHealth = Health(enemy);
             bool warned = false;
             for (int i = 0; i < 150; i++)
@@ -286,7 +232,7 @@ namespace Tests
             EngineLoop.Frames(5);
             float way = Math.Sign(moving.transform.position.z - z);
             z = moving.transform.position.z;
-            GameplayWorld.Place(player, new Vector3(20, 0, z + 2 * way));
+            Place(player, new Vector3(20, 0, z + 2 * way));
             EngineLoop.Frames(20);
             Assert.Equal(z, moving.transform.position.z, 2);
 
@@ -303,7 +249,7 @@ namespace Tests
             Assert.False(deathEffect);
             EngineLoop.Frames(50);
             Assert.False(enemy);
-            Assert.DoesNotContain(w.Context.AllPlayerObjects, a => a.Value == enemy);
+            Assert.DoesNotContain(Context.AllPlayerObjects, a => a.Value == enemy);
         }
 
         [Fact]

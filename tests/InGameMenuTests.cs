@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using PELDADOR.Networking2;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
@@ -13,49 +11,6 @@ namespace Tests
     /// <summary>The lobby's menus: loadout, upgrades and store, and with a teammate, sending items and chat.</summary>
     public class InGameMenuTests : InGameTest
     {
-        /// <summary>Host and guests as screens of one process, the guests joined over UDP one after the other.</summary>
-        static TanxContext[] HostAndGuests(int guests)
-        {
-            var host = Start();
-            CreateProfile("Host");
-            for (int i = 1; i <= guests; i++) CreateProfile("Guest" + i);
-            host.selectedSaveIndex = 0;
-            host.startScreen.HostCampaign.onClick.Invoke();
-            Assert.True(host.Connector.HostId >= 0, "UDP port 8000 is taken by another program");
-            var screens = new List<TanxContext> { host };
-            for (int i = 1; i <= guests; i++)
-            {
-                host.GameStart.AddScreen();
-                EngineLoop.Frames(2);
-                var guest = Object.FindObjectsOfType<TanxContext>().Single(c => !screens.Contains(c));
-                screens.Add(guest);
-                guest.selectedSaveIndex = i;
-                guest.startScreen.Connect.onClick.Invoke();
-                string name = "Guest" + i;
-                Assert.True(Run(() => guest.tanxController && guest.tanxController.Loaded && host.ConnectedPlayerInfos.Any(p => p.Name.Value == name)));
-            }
-            return screens.ToArray();
-        }
-
-        /// <summary>Runs frames until the condition holds, for at most ten seconds (UDP takes real time).</summary>
-        static bool Run(System.Func<bool> until)
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!until() && clock.ElapsedMilliseconds < 10000)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(3);
-            }
-            return until();
-        }
-
-        public override void Dispose()
-        {
-            foreach (var context in Object.FindObjectsOfType<TanxContext>().Where(c => c.Connector != null))
-                NetworkTransport.RemoveHost(context.Connector.HostId);
-            base.Dispose();
-        }
-
         static Button Button(Component under, string name) { return under.GetComponentsInChildren<Button>(true).First(b => b.name == name); }
 
         [Fact]
@@ -144,7 +99,9 @@ namespace Tests
         [Fact]
         public void AnItemSentToATeammateLeavesTheSenderAndIsAnnouncedToTheTeammateButNotTheLastAvatar()
         {
-            var screens = HostAndGuests(2);
+            Start();
+            foreach (var profile in new[] { "Host", "Guest1", "Guest2" }) CreateProfile(profile);
+            var screens = HostAndJoin("", 1, 2);
             var overlay = screens[0].tanxController.playerOverlayUI;
             var send = overlay.sendPanel;
             Press(Button(screens[1].tanxController, "ExitGame"));
@@ -173,7 +130,10 @@ namespace Tests
         [Fact]
         public void ChatFromTheLobbyAndInGameAndQuickChatReachEveryPlayer()
         {
-            var screens = HostAndGuests(1);
+            Start();
+            CreateProfile("Host");
+            CreateProfile("Guest1");
+            var screens = HostAndJoin("", 1);
             var guest = screens[1].tanxController.playerOverlayUI;
             screens[0].tanxController.playerOverlayUI.MenusChatInputField.text = "Ready?";
             Do("press Return");

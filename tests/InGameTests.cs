@@ -109,6 +109,7 @@ namespace Tests
             LetDronesKillThePlayer(context);
             Do("wait 1");
             Assert.Equal(("Wave", "Failed"), (controller.MapStart.WorldText.text, controller.MapStart.MapText.text));
+            Assert.Equal(1, TanxController.GetPlayerStat(controller.MyPlayerInfo, Stats.Kills));
             Do("wait 170");
             Assert.Equal(0, context.GameState.Value);
             Assert.True(controller.playerOverlayUI.statPanel.gameObject.activeSelf);

@@ -1,11 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using PELDADOR.Networking2;
 using Steamworks;
 using UnityEngine;
-using UnityEngine.Networking;
 using Xunit;
 
 namespace Tests
@@ -147,58 +145,18 @@ namespace Tests
             Assert.False(context.endlessMode.Value);
         }
 
-        /// <summary>Host and client as two screens of one process (GameStart.AddScreen), over UDP; the
-        /// client is the first screen, where the profiles were made.</summary>
-        TanxContext[] HostAndJoin(int clientProfile, string address)
-        {
-            var client = UnityEngine.Object.FindObjectOfType<TanxContext>();
-            client.GameStart.AddScreen();
-            EngineLoop.Frames(2);
-            var host = UnityEngine.Object.FindObjectsOfType<TanxContext>().Single(c => c != client);
-            host.selectedSaveIndex = 0;
-            client.selectedSaveIndex = clientProfile;
-            host.startScreen.HostCampaign.onClick.Invoke();
-            Assert.True(host.Connector.HostId >= 0, "UDP port 8000 is taken by another program");
-            client.startScreen.IPAddress.text = address;
-            client.startScreen.IPAddress.onEndEdit.Invoke(address);
-            client.startScreen.Connect.onClick.Invoke();
-            return new[] { host, client };
-        }
-
-        /// <summary>Runs frames until the condition holds, for at most ten seconds (UDP takes real time).</summary>
-        static bool Run(Func<bool> until)
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!until() && clock.ElapsedMilliseconds < 10000)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(3);
-            }
-            return until();
-        }
-
-        static void RemoveHosts()
-        {
-            foreach (var context in UnityEngine.Object.FindObjectsOfType<TanxContext>().Where(c => c.Connector != null))
-                NetworkTransport.RemoveHost(context.Connector.HostId);
-        }
-
         [Fact]
         public void AClientJoinsTheHostsCampaignByAddress()
         {
             Start();
             CreateProfile("Host");
             CreateProfile("Guest");
-            try
-            {
-                var c = HostAndJoin(1, "127.0.0.1");
-                Assert.True(Run(() => c[1].tanxController && c[1].tanxController.Loaded && c[0].PlayerInfos.Any(p => p.Value.Name.Value == "Guest")));
-                Assert.Equal(c[1].ConnectionId, c[0].PlayerInfos.Single(p => p.Value.Name.Value == "Guest").Value.ConnectionId.Value);
-                Assert.Equal(ConnectionType.Client, c[1].ConnectionType);
-                Assert.Equal("127.0.0.1", PlayerPrefs.GetString("IpAddress"));
-                Assert.Equal("Ready", c[1].tanxController.startGameButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
-            }
-            finally { RemoveHosts(); }
+            var c = HostAndJoin("127.0.0.1", 1);
+            Assert.True(c[1].tanxController && c[1].tanxController.Loaded && c[0].PlayerInfos.Any(p => p.Value.Name.Value == "Guest"));
+            Assert.Equal(c[1].ConnectionId, c[0].PlayerInfos.Single(p => p.Value.Name.Value == "Guest").Value.ConnectionId.Value);
+            Assert.Equal(ConnectionType.Client, c[1].ConnectionType);
+            Assert.Equal("127.0.0.1", PlayerPrefs.GetString("IpAddress"));
+            Assert.Equal("Ready", c[1].tanxController.startGameButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
         }
 
         [Fact]
@@ -208,20 +166,16 @@ namespace Tests
             CreateProfile("Host");
             CreateProfile("Hard", hardcore: true, difficulty: 2);
             CreateProfile("Other", difficulty: 2);
-            try
+            foreach (var (profile, message) in new[] { (1, "Cannot join a softcore game with a hardcore profile!"), (2, "Selected profile difficulty does not match host difficulty!") })
             {
-                foreach (var (profile, message) in new[] { (1, "Cannot join a softcore game with a hardcore profile!"), (2, "Selected profile difficulty does not match host difficulty!") })
-                {
-                    var c = HostAndJoin(profile, "");
-                    Assert.True(Run(() => MasterCanvas.Instance.errorPopup.activeSelf));
-                    Assert.Equal(message, MasterCanvas.Instance.errorText.text);
-                    Assert.True(Run(() => !c[1] && UnityEngine.Object.FindObjectsOfType<TanxContext>().Length == 2));
-                    Assert.True(Run(() => c[0].ConnectedPlayerInfos.Count == 1));
-                    RemoveHosts();
-                    Start();
-                }
+                var c = HostAndJoin("", profile);
+                Assert.True(Run(() => MasterCanvas.Instance.errorPopup.activeSelf));
+                Assert.Equal(message, MasterCanvas.Instance.errorText.text);
+                Assert.True(Run(() => !c[1] && UnityEngine.Object.FindObjectsOfType<TanxContext>().Length == 2));
+                Assert.True(Run(() => c[0].ConnectedPlayerInfos.Count == 1));
+                RemoveHosts();
+                Start();
             }
-            finally { RemoveHosts(); }
         }
 
         [Fact]
@@ -230,16 +184,12 @@ namespace Tests
             var context = Start();
             CreateProfile("Host");
             Do("click HostCampaign");
-            try
-            {
-                context.OnClientConnection(1);
-                context.OnClientDisconnection(1);
-                Assert.Single(context.ConnectedPlayerInfos);
-                context.OnClientConnection(1);
-                Assert.Equal(2, context.PlayerInfos.Count.Value);
-                Assert.False(context.PlayerInfos[1].Value.Disconnected.Value);
-            }
-            finally { RemoveHosts(); }
+            context.OnClientConnection(1);
+            context.OnClientDisconnection(1);
+            Assert.Single(context.ConnectedPlayerInfos);
+            context.OnClientConnection(1);
+            Assert.Equal(2, context.PlayerInfos.Count.Value);
+            Assert.False(context.PlayerInfos[1].Value.Disconnected.Value);
         }
 
         [Fact]

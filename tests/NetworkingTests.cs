@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using Host;
 using PELDADOR.Networking2;
 using PELDADOR.Networking2.Example;
@@ -39,7 +37,6 @@ namespace Tests
     public class NetworkingTests : EngineTest
     {
         readonly List<string> errors = new List<string>();
-        PeerContext[] screens = new PeerContext[0];
 
         public NetworkingTests() { EngineLoop.Logged += OnLogged; }
         void OnLogged(LogType type, string text) { if (type != LogType.Log) errors.Add(text); }
@@ -47,21 +44,7 @@ namespace Tests
         public override void Dispose()
         {
             base.Dispose();
-            foreach (var context in screens.Where(s => s.Connector != null))
-                NetworkTransport.RemoveHost(context.Connector.HostId);
             EngineLoop.Logged -= OnLogged;
-        }
-
-        static void Click(string target) { Commands.Execute("click " + target, TextWriter.Null); }
-
-        static bool Run(System.Func<bool> until, int frames = 300)
-        {
-            for (int i = 0; i < frames && !until(); i++)
-            {
-                EngineLoop.Frame();
-                Thread.Sleep(3);
-            }
-            return until();
         }
 
         PeerContext[] Screens(int count)
@@ -76,15 +59,15 @@ namespace Tests
             }
             Input.Release(KeyCode.RightShift);
             EngineLoop.Frames(1);
-            return screens = Object.FindObjectsOfType<PeerContext>().OrderBy(x => x.GameId).ToArray();
+            return Object.FindObjectsOfType<PeerContext>().OrderBy(x => x.GameId).ToArray();
         }
 
         PeerContext[] Connected(int count, bool startGame = false)
         {
             var c = Screens(count);
-            Click("UI 0/Start Server");
-            if (startGame) Click("UI 0/Start Game");
-            for (int i = 1; i < count; i++) Click("UI " + i + "/Connect Client");
+            Do("click UI 0/Start Server");
+            if (startGame) Do("click UI 0/Start Game");
+            for (int i = 1; i < count; i++) Do("click UI " + i + "/Connect Client");
             Assert.True(Run(() => c.Skip(1).All(x => x.ConnectionId > 0 && (!startGame || x.ThePlayer))));
             return c;
         }
@@ -113,10 +96,10 @@ namespace Tests
         public void WhatThePeersCreateChangeAndRemoveReachesTheOtherSide()
         {
             var c = Screens(2);
-            Click("UI 0/Start Server");
-            Click("UI 0/Start Game");
+            Do("click UI 0/Start Server");
+            Do("click UI 0/Start Game");
             c[0].String.Value = new string('x', 300);
-            Click("UI 1/Connect Client");
+            Do("click UI 1/Connect Client");
             Assert.True(Run(() => c[1].ThePlayer));
             Assert.Equal(2, On<PELDADOR.Networking2.Example.Map>(c[1]).transform.childCount);
             Assert.Equal(new string('x', 300), c[1].String.Value);
@@ -182,10 +165,10 @@ namespace Tests
         {
             var c = Screens(3);
             GlobalSettings.Instance.PlayerLimit = 2;
-            Click("UI 0/Start Server");
-            Click("UI 1/Connect Client");
+            Do("click UI 0/Start Server");
+            Do("click UI 1/Connect Client");
             Assert.True(Run(() => c[1].ConnectionId == 1));
-            Click("UI 2/Connect Client");
+            Do("click UI 2/Connect Client");
             Assert.True(Run(() => c[2].Calls.Contains("OnGameFull")));
             Assert.Equal(-1, c[2].ConnectionId);
             Assert.Single(c[0].Connections);
@@ -229,9 +212,9 @@ namespace Tests
             var c = Screens(2);
             GlobalSettings.Instance.EnableNetworkLogging = true;
             GlobalSettings.Instance.OutputNetworkByteInfo = true;
-            Click("UI 0/Start Server");
-            Click("UI 0/Start Game");
-            Click("UI 1/Connect Client");
+            Do("click UI 0/Start Server");
+            Do("click UI 0/Start Game");
+            Do("click UI 1/Connect Client");
             Assert.True(Run(() => c[1].ThePlayer));
             Input.Hold(KeyCode.W);
             Run(() => Time.time > 10.5f, 600);
@@ -244,8 +227,8 @@ namespace Tests
         public void ResetReplacesTheContextWithAFreshOneOfTheSameGameId()
         {
             var c = Screens(2);
-            Click("UI 1/Start Server");
-            Click("UI 1/Start Game");
+            Do("click UI 1/Start Server");
+            Do("click UI 1/Start Game");
             var player = c[1].ThePlayer;
             c[1].Reset();
             EngineLoop.Frames(2);
@@ -253,7 +236,7 @@ namespace Tests
             Assert.False(c[1]);
             Assert.False(player);
             Assert.Equal(LayerMask.NameToLayer("1"), fresh.gameObject.layer);
-            Click("UI 0/Start Server");
+            Do("click UI 0/Start Server");
             Assert.True(c[0].Connector.HostId >= 0);
         }
     }

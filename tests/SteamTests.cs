@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using Host;
 using PELDADOR.Networking2;
 using PELDADOR.Networking2.Example;
@@ -60,30 +59,19 @@ namespace Tests
 
         bool HostPrinted(string text) { lock (hostOutput) return hostOutput.ToString().Contains(text); }
 
-        /// <summary>Runs frames (with the other process running alongside) until the condition holds, for at most 15 s.</summary>
-        static bool Until(Func<bool> condition)
-        {
-            for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromSeconds(15); Thread.Sleep(2))
-            {
-                if (condition()) return true;
-                EngineLoop.Frame();
-            }
-            return false;
-        }
-
         [Fact]
         public void HostWithSteamMakesAFriendsLobbyWithItsIdAndNameAndAcceptsAP2PSession()
         {
             StartHost("wait 2", "click Start Server");
             new GameObject("SteamManager").AddComponent<SteamManager>();
             FriendGameInfo_t game = default;
-            Assert.True(Until(() => SteamFriends.GetFriendGamePlayed(HostUser, out game) && SteamMatchmaking.GetLobbyData(game.m_steamIDLobby, "name") != ""));
+            Assert.True(Run(() => SteamFriends.GetFriendGamePlayed(HostUser, out game) && SteamMatchmaking.GetLobbyData(game.m_steamIDLobby, "name") != ""));
             Assert.Equal("1", SteamMatchmaking.GetLobbyData(game.m_steamIDLobby, "id"));
             Assert.Equal("Hosty", SteamMatchmaking.GetLobbyData(game.m_steamIDLobby, "name"));
 
             SteamNetworking.SendP2PPacket(HostUser, new[] { Connector.SteamConnectByte }, 1, EP2PSend.k_EP2PSendReliable);
             var reply = new byte[16];
-            Assert.True(Until(() => SteamNetworking.ReadP2PPacket(reply, 16, out _, out _)));
+            Assert.True(Run(() => SteamNetworking.ReadP2PPacket(reply, 16, out _, out _)));
             Assert.Equal((byte)MessageType.Connect, reply[0]);
         }
 
@@ -94,7 +82,7 @@ namespace Tests
             var context = UnityEngine.Object.FindObjectOfType<ExampleContext>();
             context.ConnectionType = ConnectionType.Client;
             context.SteamConnectToServer(HostUser);
-            Assert.True(Until(() => context.ThePlayer != null && context.timer.Value > 0f));
+            Assert.True(Run(() => context.ThePlayer != null && context.timer.Value > 0f));
             return context;
         }
 
@@ -104,10 +92,10 @@ namespace Tests
             StartHost("wait 2", "click Start Server", "click Start Game");
             Scene.Load(example: true, steam: true);
             FriendGameInfo_t game = default;
-            Assert.True(Until(() => SteamFriends.GetFriendGamePlayed(HostUser, out game) && game.m_steamIDLobby.IsValid()));
+            Assert.True(Run(() => SteamFriends.GetFriendGamePlayed(HostUser, out game) && game.m_steamIDLobby.IsValid()));
             var context = JoinHost();
             host.StandardInput.WriteLine("quit");
-            Assert.True(Until(() => context.Connector.SteamConnections.Count == 0));
+            Assert.True(Run(() => context.Connector.SteamConnections.Count == 0));
         }
 
         [Fact]
@@ -118,7 +106,7 @@ namespace Tests
             var panel = new GameObject("SteamJoinPanel").AddComponent<SteamJoinPanel>();
             panel.FriendsPlayingTitle = UIHelper.CreateText();
             panel.ButtonTemplate = UIHelper.CreateButton();
-            Assert.True(Until(() => panel.FriendsPlayingTitle.text == "Friends Playing (1 found)"));
+            Assert.True(Run(() => panel.FriendsPlayingTitle.text == "Friends Playing (1 found)"));
             Assert.NotNull(panel.transform.Find("Join Hosty"));
 
             var context = JoinHost();
@@ -126,7 +114,7 @@ namespace Tests
             Assert.Equal(2, UnityEngine.Object.FindObjectOfType<PELDADOR.Networking2.Example.Map>().transform.childCount);
 
             UnityEngine.Object.Destroy(context.gameObject);
-            Assert.True(Until(() => HostPrinted("Really Disconnecting the friend")));
+            Assert.True(Run(() => HostPrinted("Really Disconnecting the friend")));
         }
 
         static AchievementSet Set(Achievement achievement)
