@@ -49,12 +49,13 @@ namespace UnityEngine
         {
             var colliders = EngineLoop.FindObjects(typeof(Collider), false).Cast<Collider>().Where(c => c.enabled).ToList();
             var bodied = new HashSet<Collider>(colliders.Where(c => c.GetComponentInParent<Rigidbody>() != null));
+            var boxes = colliders.Select(c => c.bounds).ToList();
             var now = new HashSet<KeyValuePair<Collider, Collider>>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    Bounds x = a.bounds, y = b.bounds;
+                    Bounds x = boxes[i], y = boxes[j];
                     if ((bodied.Contains(a) || bodied.Contains(b)) && !Ignored(a, b)
                         && x.min.x <= y.max.x && y.min.x <= x.max.x && x.min.y <= y.max.y && y.min.y <= x.max.y && x.min.z <= y.max.z && y.min.z <= x.max.z)
                         now.Add(new KeyValuePair<Collider, Collider>(a, b));
