@@ -201,8 +201,6 @@ namespace Tests
             Assert.Single(Actors(context, false));
         }
 
-
-
         [Fact]
         public void TheLobbyKeepsLockedMapsLockedAndTheLoweredDifficultyAppliesToTheEnemies()
         {
