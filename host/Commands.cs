@@ -1,9 +1,11 @@
 // The stand-in for keyboard, mouse and screen: typed lines that press keys, move the mouse (screen
 // pixels), click buttons, type into fields (or set a slider's value or a dropdown's option number),
-// let frames pass and print what is on the screen.
+// set a script's field as the inspector does, let frames pass and print what is on the screen.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,7 +14,7 @@ namespace Host
     public static class Commands
     {
         public const string Help =
-            "press KEY | hold KEY | release KEY | mouse X Y | click NAME-OR-LABEL | type FIELD TEXT-OR-VALUE | wait FRAMES | show | quit";
+            "press KEY | hold KEY | release KEY | mouse X Y | click NAME-OR-LABEL | type FIELD TEXT-OR-VALUE | set OBJECT FIELD VALUE | wait FRAMES | show | quit";
 
         /// <summary>Lets one frame pass (the program paces it to real time).</summary>
         public static Action Frame = EngineLoop.Frame;
@@ -38,6 +40,7 @@ namespace Host
                     case "wait": for (int i = rest == "" ? 1 : int.Parse(rest); i > 0; i--) Frame(); break;
                     case "click": Click(rest, output); break;
                     case "type": Type(rest, output); break;
+                    case "set": Set(rest, output); break;
                     case "show": Show(output); break;
                     default: output.WriteLine("unknown command: " + line + " (" + Help + ")"); break;
                 }
@@ -96,6 +99,31 @@ namespace Host
             else if (slider != null) slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
             else if (dropdown != null) dropdown.value = int.Parse(text);
             else output.WriteLine("no field: " + parts[0]);
+        }
+
+        // The inspector's stand-in: a serialized field (public or [SerializeField]) of a script on the
+        // active object of that name; a bool, a number, or a Vector3 as three numbers.
+        static void Set(string rest, TextWriter output)
+        {
+            var parts = rest.Split(' ');
+            var go = GameObject.Find(parts[0]);
+            var script = go == null || parts.Length < 3 ? null : go.GetComponents<MonoBehaviour>().FirstOrDefault(c => Serialized(c, parts[1]) != null);
+            if (script == null)
+            {
+                output.WriteLine("no field: " + rest);
+                return;
+            }
+            var field = Serialized(script, parts[1]);
+            var numbers = field.FieldType == typeof(bool) ? null : parts.Skip(2).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+            field.SetValue(script, field.FieldType == typeof(bool) ? bool.Parse(parts[2])
+                : field.FieldType == typeof(Vector3) ? new Vector3(numbers[0], numbers[1], numbers[2])
+                : Convert.ChangeType(numbers[0], field.FieldType, CultureInfo.InvariantCulture));
+        }
+
+        static FieldInfo Serialized(MonoBehaviour script, string name)
+        {
+            var field = script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            return field != null && (field.IsPublic || field.IsDefined(typeof(SerializeField), true)) ? field : null;
         }
 
         static void Show(TextWriter output)

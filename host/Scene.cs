@@ -2,8 +2,9 @@
 // sets the project's layer table, puts the scene's GlobalSettings (with Steam, the SteamManager
 // that starts the client and pumps its callbacks) and EventSystem in place and
 // creates GameStart with its camera-rig prefab and its DefaultContext prefab (or, for a test or
-// demo scene, the camera rig and the named scripts' objects). Prefab references
-// that no file of the project describes are blank placeholders made from the field's type.
+// demo scene, the camera rig, the named scripts' objects and what their scripts need beside).
+// Prefab references that no file of the project describes are blank placeholders made from the
+// field's type.
 using System.Linq;
 using PELDADOR.Networking2;
 using PELDADOR.Networking2.Example;
@@ -46,7 +47,7 @@ namespace Host
             {
                 Object.Instantiate(CameraRig()).name = "CameraRig";
                 foreach (var name in scripts)
-                    GameScene.Scene(typeof(GlobalSettings).Assembly.GetTypes().Single(t => t.Name == name));
+                    Demo(GameScene.Scene(typeof(GlobalSettings).Assembly.GetTypes().Single(t => t.Name == name)));
                 return null;
             }
 
@@ -54,6 +55,32 @@ namespace Host
             gameStart.DefaultCamera = CameraRig();
             gameStart.DefaultContext = example ? EngineLoop.CreatePrefab("ExampleContext").AddComponent<ExampleContext>() : (Context)GameScene.Load(settings);
             return gameStart;
+        }
+
+        /// <summary>What a demo scene holds beside its script's placeholders: for VFXTesting an audio
+        /// source and its camera above the player looking down; for AgentController ground and the
+        /// main camera above it looking down.</summary>
+        static void Demo(Component script)
+        {
+            var vfx = script as VFXTesting;
+            if (vfx != null)
+            {
+                new GameObject("AudioSource", typeof(AudioSource)).transform.SetParent(vfx.AudioSourceHolder, false);
+                LookDown(vfx.Cam.transform, vfx.Player.position);
+            }
+            if (script is AgentController)
+            {
+                var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+                ground.size = new Vector3(100, 1, 100);
+                ground.transform.position = new Vector3(0, -0.5f, 0);
+                LookDown(Camera.main.transform, script.transform.position);
+            }
+        }
+
+        static void LookDown(Transform camera, Vector3 below)
+        {
+            camera.position = below + Vector3.up * 10;
+            camera.rotation = Quaternion.Euler(90, 0, 0);
         }
 
         /// <summary>The camera rig prefab: a root with the world camera and the UI camera.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Host;
 using PELDADOR.Networking2;
 using UnityEngine;
 using UnityEngine.AI;
@@ -23,23 +24,6 @@ namespace Tests
         {
             EngineLoop.Logged -= record;
             base.Dispose();
-        }
-
-        static GameObject At(string name, Vector3 position, params Type[] with)
-        {
-            var go = new GameObject(name, with);
-            go.transform.position = position;
-            return go;
-        }
-
-        /// <summary>A camera 10 above the origin looking straight down, the mouse at the screen's centre.</summary>
-        static Camera TopCamera()
-        {
-            var camera = At("Camera", new Vector3(0, 10, 0), typeof(Camera));
-            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
-            camera.tag = "MainCamera";
-            Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2);
-            return camera.GetComponent<Camera>();
         }
 
         [Fact]
@@ -104,50 +88,31 @@ namespace Tests
             }
         }
 
-        static VFXSet Set(GameObject self = null, GameObject muzzle = null, GameObject projectile = null, GameObject explosion = null)
-        {
-            return new VFXSet
-            {
-                SelfEffect = self, MuzzleEffect = muzzle, ProjectileEffect = projectile, ExplosionEffect = explosion,
-                SelfSound = new AudioSetting(), MuzzleSound = new AudioSetting(), ProjectileSound = new AudioSetting(),
-                BounceSound = new AudioSetting(), ExplosionSound = new AudioSetting(),
-            };
-        }
+        static int Count(string name) { return UnityEngine.Object.FindObjectsOfType<GameObject>().Count(g => g.name == name); }
 
         [Fact]
         public void VFXTestingFiresItsEffectSetsOnTheMouseAndKeys()
         {
-            var vfx = new GameObject("VFXTesting").AddComponent<VFXTesting>();
-            vfx.Cam = TopCamera();
-            vfx.Player = At("Player", new Vector3(-5, 0, 0)).transform;
-            vfx.Turret = At("Turret", new Vector3(-5, 1, 0)).transform;
-            vfx.FiringPos = At("FiringPos", new Vector3(-4, 1, 0)).transform;
-            vfx.AudioSourceHolder = new GameObject("Audio").transform;
-            At("Source", Vector3.zero, typeof(AudioSource)).transform.SetParent(vfx.AudioSourceHolder);
-            vfx.LMB = Set(EngineLoop.CreatePrefab("Aura"), EngineLoop.CreatePrefab("Flash"), EngineLoop.CreatePrefab("Bolt"), EngineLoop.CreatePrefab("Boom"));
-            vfx.LMB.SelfSound.Clip = vfx.LMB.ProjectileSound.Clip = new AudioClip();
-            vfx.LMB.ProjectileDuration = 0.5f;
-            vfx.RMB = Set(EngineLoop.CreatePrefab("Shield"));
-            vfx.Shift = Set(EngineLoop.CreatePrefab("Dash"));
-            vfx.Space = Set(muzzle: EngineLoop.CreatePrefab("Nova"));
-
-            Input.Press(KeyCode.Mouse0);
-            EngineLoop.Frames(2);
+            Scene.Load(false, false, "VFXTesting");
+            var vfx = UnityEngine.Object.FindObjectOfType<VFXTesting>();
+            vfx.Player.position = new Vector3(-5, 0, 0);
+            vfx.Turret.position = new Vector3(-5, 1, 0);
+            vfx.FiringPos.position = new Vector3(-4, 1, 0);
+            Do("mouse 960 540", "press Mouse0", "wait 2");
+            Assert.Empty(logs);
             Assert.Equal(90f, vfx.Turret.eulerAngles.y, 2);
-            Assert.Equal(vfx.Player.position, GameObject.Find("Aura(Clone)").transform.position);
-            Assert.Equal(vfx.FiringPos.position, GameObject.Find("Flash(Clone)").transform.position);
-            var bolt = GameObject.Find("Bolt(Clone)").GetComponent<TestProjectile>();
+            Assert.Equal(vfx.Player.position, GameObject.Find("SelfEffect(Clone)").transform.position);
+            Assert.Equal(vfx.FiringPos.position, GameObject.Find("MuzzleEffect(Clone)").transform.position);
+            var bolt = GameObject.Find("ProjectileEffect(Clone)").GetComponent<TestProjectile>();
             Assert.Equal(Vector3.right, bolt.Dir);
             Assert.True(bolt.GetComponent<AudioSource>().loop);
-            EngineLoop.Frames(30);
+            Do("wait 260");
             Assert.False(bolt);
-            Assert.True(GameObject.Find("Boom(Clone)").transform.position.x > 0f);
+            Assert.True(GameObject.Find("ExplosionEffect(Clone)").transform.position.x > 0f);
 
-            Input.Press(KeyCode.Mouse1);
-            Input.Press(KeyCode.LeftShift);
-            Input.Press(KeyCode.Space);
-            EngineLoop.Frames(2);
-            Assert.All(new[] { "Shield(Clone)", "Dash(Clone)", "Nova(Clone)" }, name => Assert.NotNull(GameObject.Find(name)));
+            Do("press Mouse1", "press LeftShift", "press Space", "wait 2");
+            Assert.Equal(new[] { 4, 4, 3 }, new[] { "SelfEffect(Clone)", "MuzzleEffect(Clone)", "ProjectileEffect(Clone)" }.Select(Count));
+            Assert.Empty(logs);
         }
 
         [Fact]
@@ -173,18 +138,15 @@ namespace Tests
         [Fact]
         public void AgentControllerSendsItsAgentToTheClickedPointThroughThePortalPath()
         {
-            TopCamera();
-            At("Ground", new Vector3(0, -0.5f, 0), typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(100, 1, 100);
-            var walker = At("Agent", new Vector3(-5, 0, 0), typeof(NavMeshAgent)).AddComponent<AgentController>();
-            walker.pointer = EngineLoop.CreatePrefab("Pointer");
+            Scene.Load(false, false, "AgentController");
+            var walker = UnityEngine.Object.FindObjectOfType<AgentController>();
+            walker.transform.position = new Vector3(-5, 0, 0);
             var agent = walker.GetComponent<NavMeshAgent>();
-            EngineLoop.Frame();
-            Input.Press(KeyCode.Mouse0);
-            EngineLoop.Frames(2);
-            Assert.Equal(Vector3.zero, GameObject.Find("Pointer(Clone)").transform.position);
+            Do("mouse 960 540", "wait 1", "press Mouse0", "wait 2");
+            Assert.Equal(Vector3.zero, GameObject.Find("pointer(Clone)").transform.position);
             Assert.Equal(Vector3.zero, agent.destination);
             Assert.False(agent.isStopped);
-            EngineLoop.Frames(75);
+            Do("wait 75");
             Assert.Equal(Vector3.zero, walker.transform.position);
             Assert.True(agent.isStopped);
         }
@@ -192,17 +154,22 @@ namespace Tests
         [Fact]
         public void MemoryLeakDetectorSnapshotsListTheObjectsThatGrew()
         {
-            new GameObject("Detector").AddComponent<MemoryLeakDetector>().SnapshotAllowed = true;
-            Input.Hold(KeyCode.RightShift);
-            Input.Press(KeyCode.K);
-            EngineLoop.Frames(2);
+            Scene.Load(false, false, "MemoryLeakDetector");
+            Do("set MemoryLeakDetector SnapshotAllowed true", "hold RightShift", "press K", "release RightShift", "wait 2");
             Assert.Equal(new[] { "Log: Snapshot Taken" }, logs);
             new GameObject("Lamp", typeof(Light));
             new GameObject("Lamp", typeof(Light));
-            Input.Press(KeyCode.K);
-            EngineLoop.Frames(2);
+            Do("hold RightShift", "press K", "wait 2");
             Assert.Contains("Log: Leaked: (Light): 2", logs);
             Assert.Contains("Log: Leaked: (GameObject): 2", logs);
+        }
+
+        [Fact]
+        public void SimpleMoveMovesAlongTheDirectionSetInTheInspector()
+        {
+            Scene.Load(false, false, "SimpleMove");
+            Do("set SimpleMove direction 1 0 0", "wait 50");
+            Assert.Equal(1f, GameObject.Find("SimpleMove").transform.position.x, 3);
         }
 
         [Fact]

@@ -22,8 +22,12 @@ namespace UnityEngine
 
         /// <summary>Holds the key down from the next frame on.</summary>
         public static void Hold(KeyCode key) { pending[key] = true; }
-        /// <summary>Lets the key go at the next frame.</summary>
-        public static void Release(KeyCode key) { pending[key] = false; }
+        /// <summary>Lets the key go at the next frame; one whose Hold is still to come is down for that frame, as with Press.</summary>
+        public static void Release(KeyCode key)
+        {
+            if (pending.ContainsKey(key) && pending[key]) tapped.Add(key);
+            else pending[key] = false;
+        }
         /// <summary>Down for the next frame, up again the frame after.</summary>
         public static void Press(KeyCode key) { pending[key] = true; tapped.Add(key); }
 
