@@ -123,7 +123,7 @@ namespace Host
         static FieldInfo Serialized(MonoBehaviour script, string name)
         {
             var field = script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            return field != null && (field.IsPublic || field.IsDefined(typeof(SerializeField), true)) ? field : null;
+            return field != null && Placeholders.Serialized(field) ? field : null;
         }
 
         static void Show(TextWriter output)

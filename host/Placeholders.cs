@@ -92,7 +92,7 @@ namespace Host
             for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                    if (!Serialized(f)) continue;
                     var value = f.GetValue(target);
                     var type = f.FieldType;
                     if (typeof(Object).IsAssignableFrom(type))
@@ -110,6 +110,12 @@ namespace Host
                         Fill(owner, value);
                     }
                 }
+        }
+
+        /// <summary>A field Unity serializes and the inspector shows: public or [SerializeField], not readonly or [NonSerialized].</summary>
+        public static bool Serialized(FieldInfo f)
+        {
+            return (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false);
         }
 
         static Object Make(Component owner, string name, Type type)
