@@ -456,6 +456,10 @@ public class Attributes : NetworkBehaviour {
         else if(method == ConsumableEffectMethod.Set)
         {
             consumable.value.Value = amount;
+            if (consumableAttribute == CharacterAttribute.Health && IsDead && !Died.Value)
+            {
+                ProcessDeath();
+            }
         }
         if (method != ConsumableEffectMethod.Set)
         {

@@ -152,7 +152,7 @@ public class DestroyAfterDuration : MonoBehaviour
                 //This block of code determines how much bigger the blast should be at the server to produce the same size and timing as of the client imediately upon firing.
                 //(Linearly maps the server/client actions blast raduii to one another)
                 float sizeMod = 1;
-                if (proj.GetRawAction() != null)
+                if (proj.GetRawAction() != null && proj.GetRawAction().BlastRadius > 0)
                 {
                     sizeMod = (ac.BlastRadius) / (proj.GetRawAction().BlastRadius);
                 }
