@@ -247,12 +247,12 @@ public class ActionInfo: ScriptableObject
             
             if (enhancement.EnhancementType == EnhancementType.EffectDuration)
             {
-                actionInfo.EffectDuration += (int) enhancementValue;
+                actionInfo.EffectDuration += enhancementValue;
             }
 
             if (enhancement.EnhancementType == EnhancementType.ProxDuration)
             {
-                actionInfo.ProxDuration += (int) enhancementValue;
+                actionInfo.ProxDuration += enhancementValue;
             }
 
             if (enhancement.EnhancementType == EnhancementType.ProjectileSize)
@@ -319,7 +319,7 @@ public class ActionInfo: ScriptableObject
                 actionInfo.ActionOnEnd.ProjectileAmount += (int) enhancementValue;
             }
             
-            if (enhancement.EnhancementType == EnhancementType.EndProjectileSpeed)
+            if (enhancement.EnhancementType == EnhancementType.EndProjectileSpeed && actionInfo.ActionOnEnd)
             {
                 ModifyProjectile(actionInfo.ActionOnEnd.ProjectileInfo.projectileEffects, CharacterAttribute.Speed, enhancementValue);
             }
@@ -477,7 +477,12 @@ public class ActionInfo: ScriptableObject
             
             if (enhancementMod.EnhancementType == EnhancementType.EffectDuration)
             {
-                actionInfo.EffectDuration += (int) enhancementValue;
+                actionInfo.EffectDuration += enhancementValue;
+            }
+
+            if (enhancementMod.EnhancementType == EnhancementType.ProxDuration)
+            {
+                actionInfo.ProxDuration += enhancementValue;
             }
 
             if (enhancementMod.EnhancementType == EnhancementType.ProjectileSize)
@@ -496,6 +501,11 @@ public class ActionInfo: ScriptableObject
             if (enhancementMod.EnhancementType == EnhancementType.DamageBoost)
             {
                 ChangeEffectValue(actionInfo.Effects, CharacterAttribute.DamageBoost, enhancementValue);
+            }
+
+            if (enhancementMod.EnhancementType == EnhancementType.BlackHoleIntensity)
+            {
+                ChangeEffectValue(actionInfo.Effects, CharacterAttribute.BlackHoleIntensity, enhancementValue);
             }
 
             // Charging Mods
@@ -534,12 +544,12 @@ public class ActionInfo: ScriptableObject
                 }
             }
             
-            if (enhancementMod.EnhancementType == EnhancementType.EndProjectileAmount)
+            if (enhancementMod.EnhancementType == EnhancementType.EndProjectileAmount && actionInfo.ActionOnEnd)
             {
                 actionInfo.ActionOnEnd.ProjectileAmount += (int) enhancementValue;
             }
             
-            if (enhancementMod.EnhancementType == EnhancementType.EndProjectileSpeed)
+            if (enhancementMod.EnhancementType == EnhancementType.EndProjectileSpeed && actionInfo.ActionOnEnd)
             {
                 ModifyProjectile(actionInfo.ActionOnEnd.ProjectileInfo.projectileEffects, CharacterAttribute.Speed, enhancementValue);
             }
@@ -614,6 +624,16 @@ public class ActionInfo: ScriptableObject
             if (type == EnhancementType.ChanceValue)
             {
                 effect.chanceValue += value;
+            }
+            if (type == EnhancementType.CritMultiplier || type == EnhancementType.ProximityMultiplier)
+            {
+                foreach (var mod in type == EnhancementType.CritMultiplier ? effect.chanceMods : effect.proximityMods)
+                {
+                    if (mod.EnhancementType == type)
+                    {
+                        mod.EnhancementValue += value;
+                    }
+                }
             }
             if (type == EnhancementType.ProximityType)
             {

@@ -589,7 +589,10 @@ public class Actor : NetworkBehaviour
                     }
 
                     var tc = actorAttributes.TanxContext;
-                    effectAmount *= actorAttributes.GetAttributeValue(CharacterAttribute.DamageBoost) / 100f;
+                    if (actorAttributes.GetComponent<AI>())
+                    {
+                        effectAmount *= actorAttributes.GetAttributeValue(CharacterAttribute.DamageBoost) / 100f;
+                    }
                     if (tc.PlayerInfos.Count.Value > 1)
                     {
                         effectAmount *= 1 + (GlobalSettings.Instance.PerPlayerDamageModifier[tc.PlanetIndex.Value] * (tc.PlayerInfos.Count.Value - 1)  / 100f);

@@ -157,6 +157,11 @@ public class EffectOverTimeController : MonoBehaviour
     }
 
     void OnDestroy() {
+        ColliderController cc = GetComponent<ColliderController>();
+        if (cc) {
+            cc.Collided -= AddEffectedPlayer;
+            cc.Exited -= RemoveEffectedPlayer;
+        }
     }
 
     void Update()
@@ -172,13 +177,13 @@ public class EffectOverTimeController : MonoBehaviour
             RemoveOnCasterDeath = false;
         }
 
-        for (int i = 0; i < actorsInRange.Count; i++)
+        for (int i = actorsInRange.Count - 1; i >= 0; i--)
         {
             Actor a = actorsInRange[i];
 
-            if (a.GetComponent<Attributes>().IsDead) {
+            if (!a || a.GetComponent<Attributes>().IsDead) {
                 RemoveActorVisuals(a);
-                actorsInRange.Remove(a);
+                actorsInRange.RemoveAt(i);
 
             }
 

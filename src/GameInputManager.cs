@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using PELDADOR.Networking2;
 
@@ -252,7 +253,7 @@ public class GameInputManager : NetworkBehaviour
 		RaycastHit[] hits = Physics.RaycastAll(cameraRay, 100000, layerMask);
 		if (hits.Length == 0)
 			return null;
-		return hits[0].collider.gameObject;
+		return hits.OrderBy(hit => hit.distance).First().collider.gameObject;
 	}
 
 

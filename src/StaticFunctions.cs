@@ -21,7 +21,7 @@ public class StaticFunctions
             List<GameObject> detectedObjects = new List<GameObject>();
             foreach (var item in colliders)
             {
-                RaycastHit[] hits = Physics.RaycastAll(new Ray(Pos - (item.transform.position - Pos) * 0.5f, item.transform.position - Pos), Vector3.Distance(Pos, item.transform.position));
+                RaycastHit[] hits = Physics.RaycastAll(new Ray(Pos, item.transform.position - Pos), Vector3.Distance(Pos, item.transform.position));
 
                 bool lineOfSight = true;
                 foreach (var hit in hits)
@@ -51,14 +51,16 @@ public class StaticFunctions
                 }
             }
 
+            List<Attributes> blastedAttributes = new List<Attributes>();
             foreach (GameObject colObj in detectedObjects)
             {
                 Attributes attributes = colObj.GetComponentInParent<Attributes>();
                 Actor actor = colObj.GetComponentInParent<Actor>();
                 CollisionMaterials mats = colObj.GetComponentInParent<CollisionMaterials>();
 
-                if (attributes == null || actor == null || attributes.GetAttributeValue(CharacterAttribute.Immune) > 0)
+                if (attributes == null || actor == null || attributes.GetAttributeValue(CharacterAttribute.Immune) > 0 || blastedAttributes.Contains(attributes))
                     continue;
+                blastedAttributes.Add(attributes);
 
                 attributes.LastHitDir = (attributes.transform.position - Pos);
                 attributes.LastHitIntensity = ActionInfo.HitIntensity;

@@ -104,6 +104,60 @@ namespace Tests
         }
 
         [Fact]
+        public void CritAndProximityMultipliersAndAFractionalEffectDurationEnhanceTheAction()
+        {
+            Action.Effects[0].chanceMods = new[] { new EnhancementMod { EnhancementType = EnhancementType.CritMultiplier, EnhancementValue = 2 } };
+            Action.Effects[0].proximityMods = new[] { new EnhancementMod { EnhancementType = EnhancementType.ProximityMultiplier, EnhancementValue = 1 } };
+            float duration = Action.EffectDuration;
+            Core.Enhancements = new[] { EnhancementType.CritMultiplier, EnhancementType.ProximityMultiplier, EnhancementType.EffectDuration }
+                .Select(type => new Enhancement { EnhancementType = type, PerLevelValue = 0.5f, NumOfLevels = 1 }).ToArray();
+            var core = Info.AvailableCores[0].Value;
+            for (int i = 0; i < 3; i++) core.EnhancementLevels[i].Value = 1;
+            var action = Started().Actions[0];
+            Assert.Equal(2.5f, action.Effects[0].chanceMods[0].EnhancementValue);
+            Assert.Equal(1.5f, action.Effects[0].proximityMods[0].EnhancementValue);
+            Assert.Equal(duration + 0.5f, action.EffectDuration);
+        }
+
+        [Fact]
+        public void APlayersDamageOverrideIsBoostedOnceByTheDamageBoost()
+        {
+            var player = Started();
+            var enemy = Enemies.Single();
+            player.GetComponent<Attributes>().Effects.Add(Context.CreateAttributeEffectInstance(
+                new AttributeEffect { characterAttribute = CharacterAttribute.DamageBoost, amount = 50, effectMethod = EffectMethod.Base, canStack = true }));
+            float health = Health(enemy), boost = Attribute(player, CharacterAttribute.DamageBoost) / 100;
+            Actor.ApplyAction(Action, Action.Effects[0], enemy.GetComponent<Attributes>(), player.GetComponent<Attributes>(), 1, false, 10);
+            Assert.Equal(health - 10 * boost, Health(enemy), 3);
+        }
+
+        [Fact]
+        public void AnAreaOverTimeLetsGoOfTheActorsInItThatDieOrAreDestroyed()
+        {
+            var player = Started();
+            var enemy = Enemies.Single();
+            var area = new GameObject("Area").AddComponent<EffectOverTimeController>();
+            area.actionInfo = Action;
+            area.actorsInRange.AddRange(new[] { enemy, player });
+            EngineLoop.Frames(15);
+            Object.Destroy(enemy.gameObject);
+            EngineLoop.Frame();
+            player.GetComponent<Attributes>().AdjustConsumable(CharacterAttribute.Health, -1000, ConsumableEffectMethod.Base);
+            EngineLoop.Frame();
+            Assert.Empty(area.actorsInRange);
+        }
+
+        [Fact]
+        public void TheMouseTargetsTheNearestObjectUnderIt()
+        {
+            Do("mouse 960 540");
+            var ray = Camera.main.ScreenPointToRay(Input.mousePosition);
+            Wall(Material("far"), ray.GetPoint(20), Vector3.one);
+            var near = Wall(Material("near"), ray.GetPoint(10), Vector3.one);
+            Assert.Same(near, GameInputManager.GetMousedOverObject(Camera.main, ~0));
+        }
+
+        [Fact]
         public void AnAIChoosesAChainByItsChargesAndNeverTargetsTheDead()
         {
             Action.ClipSize = 2; Action.Cooldown = 0.2f; Action.ReloadSpeed = 100;
@@ -206,6 +260,8 @@ namespace Tests
             var player = Started();
             var enemy = Enemies.Single();
             Place(enemy, new Vector3(0, 0, 3));
+            Wall(Material("mapCollisionMaterial"), new Vector3(0, 0, 4.5f), new Vector3(6, 2, 1));
+            new GameObject("Hull").AddComponent<BoxCollider>().transform.SetParent(player.transform, false);
             EngineLoop.Frames(1);
             float health = Health(player), enemyHealth = Health(enemy);
 
