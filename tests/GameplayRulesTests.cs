@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 namespace Tests
 {
     /// <summary>The rules the gameplay rests on: attribute maths, damage and death, enhancements, the AI's
-    /// choices, loot chances and the projectile's and cast's rules.</summary>
+    /// choices, loot chances, the projectile's and cast's rules, areas over time and the mouse's target.</summary>
     public class GameplayRulesTests : GameplayTest
     {
         static CollisionMaterial Material(string name)
