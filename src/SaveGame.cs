@@ -159,7 +159,7 @@ public class PlayerSave
         newSave.IsHardcore = isHardcore;
 
         // Add new Save File and get their index
-        int saveIndex = 0;
+        int saveIndex = -1;
         for (int i = 0; i < 10; i++)
         {
             var fileName = GetSaveFileName(i);
@@ -171,6 +171,7 @@ public class PlayerSave
                 break;
             }
         }
+        if (saveIndex == -1) { return; }
 
         File.WriteAllText(Application.persistentDataPath + "/" + GetSaveFileName(saveIndex), JsonUtility.ToJson(newSave, true));
     }

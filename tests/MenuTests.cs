@@ -44,6 +44,11 @@ namespace Tests
             Do("click OpenProfiles", "wait 2");
             Assert.Equal(10, Directory.GetFiles(Data, "playerData*.json").Length);
             Assert.False(context.startScreen.createNewProfileBtn.interactable);
+
+            File.WriteAllText(Save(9), "{");
+            Start();
+            CreateProfile("P11");
+            Assert.Equal("P1", JsonUtility.FromJson<PlayerSave>(File.ReadAllText(Save(0))).PlayerName);
         }
 
         [Fact]
