@@ -303,7 +303,7 @@ public class CoreButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
 		}
 		if (ModHolder)
 		{
-			ModHolder.SetActive(CoreInstance.Core.BaseActionInfo.Effects.Where(eff => eff.effects.consumableEffects.Where(ce => ce.consumableAttribute == CharacterAttribute.Health).Any()).Any());
+			ModHolder.SetActive(CoreInstance != null && CoreInstance.Core.BaseActionInfo.Effects.Where(eff => eff.effects.consumableEffects.Where(ce => ce.consumableAttribute == CharacterAttribute.Health).Any()).Any());
 		}
 
 	}

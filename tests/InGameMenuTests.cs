@@ -30,6 +30,9 @@ namespace Tests
             Do("click ConfirmPurchases", "wait 1");
             Assert.Equal("Epic Tank", context.tanxController.AvatarButton.AvatarName.text);
 
+            var emptySlot = context.tanxController.selectedCoreButtons[1].GetComponent<CoreButton>();
+            emptySlot.OnPointerEnter(null);
+            Assert.False(emptySlot.ModHolder.activeSelf);
             Do("click selectedCoreButton2", "wait 1");
             Assert.Equal("Hull Cores", overlay.CoreSelection.CoreTypeTitle.text);
             Assert.Empty(overlay.CoreSelection.CoreHolder.GetComponentsInChildren<CoreButton>());
