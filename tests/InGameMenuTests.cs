@@ -85,6 +85,9 @@ namespace Tests
             Do("click Avatars", "wait 1", "click BuySellButton", "click SellSelectedStoreItem", "wait 1");
             Assert.Equal("Can't sell your last avatar!", context.tanxController.playerOverlayUI.ErrorText.text);
             Assert.Equal(1, info.AvailableAvatars.Count.Value);
+            Do("click BuyTab", "wait 1");
+            store.BuySelectedStoreItem();
+            Assert.Equal((1, 150), (info.AvailableAvatars.Count.Value, info.Credits.Value));
         }
 
         [Fact]
