@@ -412,8 +412,8 @@ public class StoreScript : MonoBehaviour
 
 		if (buying)
 		{
-			CostText.text = "Cost: " + CalculateStoreItemCost(coreInstance).ToString("#,##0") + "<size=" + StaticFunctions.GetFontSizeFraction(CostText, .75f) + ">C</size>";
-			BuySellButton.interactable = MyPlayerInfo.Credits.Value >= CalculateStoreItemCost(coreInstance) || GlobalSettings.Instance.UnlimitedCredits;
+			CostText.text = coreInstance == null ? "N/A" : "Cost: " + CalculateStoreItemCost(coreInstance).ToString("#,##0") + "<size=" + StaticFunctions.GetFontSizeFraction(CostText, .75f) + ">C</size>";
+			BuySellButton.interactable = coreInstance != null && (MyPlayerInfo.Credits.Value >= CalculateStoreItemCost(coreInstance) || GlobalSettings.Instance.UnlimitedCredits);
 		}
 		else
 		{
@@ -435,8 +435,8 @@ public class StoreScript : MonoBehaviour
 
 		if (buying)
 		{
-			BuySellButton.interactable = MyPlayerInfo.Credits.Value >= CalculateStoreItemCost(avatarInstance) || GlobalSettings.Instance.UnlimitedCredits;
-			CostText.text = "Cost: " + CalculateStoreItemCost(avatarInstance).ToString("#,##0") + "<size=" + StaticFunctions.GetFontSizeFraction(CostText, .75f) + ">C</size>";
+			BuySellButton.interactable = avatarInstance != null && (MyPlayerInfo.Credits.Value >= CalculateStoreItemCost(avatarInstance) || GlobalSettings.Instance.UnlimitedCredits);
+			CostText.text = avatarInstance == null ? "N/A" : "Cost: " + CalculateStoreItemCost(avatarInstance).ToString("#,##0") + "<size=" + StaticFunctions.GetFontSizeFraction(CostText, .75f) + ">C</size>";
 		}
 		else
 		{
