@@ -1307,10 +1307,12 @@ public class PlayerOverlayUI : MonoBehaviour
                 if (pi.Team.Value == 0)
                 {
                     pis1++;
+                    bpi = TeamViewer.transform.GetChild(0).GetChild(pis1 - 1).GetComponent<BrawlPlayerItem>();
                 }
                 else
                 {
                     pis2++;
+                    bpi = TeamViewer.transform.GetChild(1).GetChild(pis2 - 1).GetComponent<BrawlPlayerItem>();
                 }
                 if (pi.Team.Value == GameController.MyPlayerInfo.Team.Value)
                 {
@@ -2102,7 +2104,7 @@ public class PlayerOverlayUI : MonoBehaviour
             }
             else
             {
-                return StaticFunctions.RoundDownToNearest(baseCost + baseCost * (GlobalSettings.Instance.CorePerLevelMods[(int)rarity] * enhancementLevel) * modifier, 25);
+                return StaticFunctions.RoundDownToNearest((baseCost + baseCost * (GlobalSettings.Instance.CorePerLevelMods[(int)rarity] * enhancementLevel)) * modifier, 25);
             }
         }
         else if (item is Avatar avatar)
@@ -2114,7 +2116,7 @@ public class PlayerOverlayUI : MonoBehaviour
             }
             else
             {
-                return StaticFunctions.RoundDownToNearest(baseCost + baseCost * (GlobalSettings.Instance.AvatarPerLevelMods[(int)rarity] * enhancementLevel) * modifier, 25);
+                return StaticFunctions.RoundDownToNearest((baseCost + baseCost * (GlobalSettings.Instance.AvatarPerLevelMods[(int)rarity] * enhancementLevel)) * modifier, 25);
             }
         }
         return -1f;
