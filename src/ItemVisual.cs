@@ -257,6 +257,7 @@ public class ItemVisual : MonoBehaviour
                     PlayerInfo player = context.PlayerInfos[sendablePlayerIndexes[i]].Value;
                     var rIndex = i;
                     button.GetComponentInChildren<Text>().text = player.Name.Value;
+                    button.onClick.RemoveAllListeners();
                     button.onClick.AddListener(
                         delegate {
                             ChooseRecipient(sendablePlayerIndexes[rIndex]);    
