@@ -30,6 +30,9 @@ namespace Tests
             Do("click ConfirmPurchases", "wait 1");
             Assert.Equal("Epic Tank", context.tanxController.AvatarButton.AvatarName.text);
 
+            var emptySlot = context.tanxController.selectedCoreButtons[1].GetComponent<CoreButton>();
+            emptySlot.OnPointerEnter(null);
+            Assert.False(emptySlot.ModHolder.activeSelf);
             Do("click selectedCoreButton2", "wait 1");
             Assert.Equal("Hull Cores", overlay.CoreSelection.CoreTypeTitle.text);
             Assert.Empty(overlay.CoreSelection.CoreHolder.GetComponentsInChildren<CoreButton>());
@@ -82,6 +85,9 @@ namespace Tests
             Do("click Avatars", "wait 1", "click BuySellButton", "click SellSelectedStoreItem", "wait 1");
             Assert.Equal("Can't sell your last avatar!", context.tanxController.playerOverlayUI.ErrorText.text);
             Assert.Equal(1, info.AvailableAvatars.Count.Value);
+            Do("click BuyTab", "wait 1");
+            store.BuySelectedStoreItem();
+            Assert.Equal((1, 150), (info.AvailableAvatars.Count.Value, info.Credits.Value));
         }
 
         [Fact]
