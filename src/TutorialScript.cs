@@ -560,12 +560,12 @@ public class TutorialScript : MonoBehaviour
                 NextButton.transform.Find("Text").GetComponent<Text>().text = "Close";
             else {
               // Wait until audioSource is done and add a little extra time
-              coroutines.Add(StartCoroutine(WaitThenContinue(sequence.AudioClip.length - audioSource.time + 0.5f)));
+              coroutines.Add(StartCoroutine(WaitThenContinue((sequence.AudioClip ? sequence.AudioClip.length - audioSource.time : 0) + 0.5f)));
             }
 
             // This runs only for auto-continue steps, once typing is done. On the last step the
             // button reads "Close"; otherwise a timed advance is queued for the clip's remaining
-            // time plus 0.5s, which requires an AudioClip. For example, a 6s clip at 4.2s queues
+            // time, if the step has a clip, plus 0.5s. For example, a 6s clip at 4.2s queues
             // 2.3s.
             NextButton.interactable = true;
         }

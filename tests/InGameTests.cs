@@ -253,5 +253,18 @@ namespace Tests
             Assert.Equal(0f, tutorial.ActionKeysTooltip.alpha);
             Assert.True(Saved().TutorialComplete);
         }
+
+        [Fact]
+        public void ATutorialStepThatGoesOnByItselfWithoutAClipShowsTheNextStep()
+        {
+            var overlay = Lobby().tanxController.playerOverlayUI;
+            overlay.TutorialScript.Text.gameObject.AddComponent<Text>();
+            overlay.TutorialScript.SequenceGroup = new[] {
+                new TutorialSequence { Text = "Hi", AutoContinue = true, DisabledActions = new int[0] },
+                new TutorialSequence { Text = "Go", DisabledActions = new int[0] } };
+            overlay.TutorialPanel.SetActive(true);
+            Do("wait 50");
+            Assert.Equal("Go", overlay.TutorialScript.Text.GetComponent<Text>().text);
+        }
     }
 }
