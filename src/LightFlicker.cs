@@ -33,10 +33,9 @@ public class LightFlicker : MonoBehaviour
             var newIntensity = Mathf.Lerp(0, originalIntensity, step);
             Light.intensity = newIntensity;
 
-            // Each frame step grows by a tenth of the seconds since startup, so a light that
-            // starts ten seconds in gains a full step per frame and finishes almost at once; Lerp
-            // clamps any step above one.
-            step = step + (Time.time * 0.1f);
+            // Each frame step grows by a tenth of the frame's seconds, so the light fades in over
+            // ten seconds whenever it starts.
+            step = step + (Time.deltaTime * 0.1f);
         }
         else
         {

@@ -47,12 +47,11 @@ namespace Tests
             Assert.Equal(0f, flickered.intensity);
             EngineLoop.Frames(10);
             Assert.Equal(0.34f, faded.intensity, 4);
-            Assert.Equal(0.22f, flickered.intensity, 4);
+            Assert.Equal(0.04f, flickered.intensity, 4);
             EngineLoop.Frames(39);
             Assert.False(fader);
             Assert.True(faded.intensity <= 0f);
-            Assert.False(flicker);
-            Assert.Equal(2f, flickered.intensity);
+            Assert.Equal(0.196f, flickered.intensity, 4);
             Assert.Equal(2f, curved.intensity, 3);
 
             EngineLoop.Frames(60);
@@ -61,6 +60,9 @@ namespace Tests
             curves.gameObject.SetActive(true);
             EngineLoop.Frame();
             Assert.True(curved.intensity < 0.01f, curved.intensity.ToString());
+            EngineLoop.Frames(400);
+            Assert.False(flicker);
+            Assert.Equal(2f, flickered.intensity);
         }
 
         [Fact]
