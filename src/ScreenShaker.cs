@@ -22,7 +22,7 @@ public class ScreenShaker : MonoBehaviour
     {
         if (shake > 0)
         {
-            cam.transform.localPosition = Random.insideUnitSphere * shakeAmount;
+            cam.transform.localPosition = originalPos + Random.insideUnitSphere * shakeAmount;
             shake -= Time.deltaTime * decreaseFactor;
         }
         else

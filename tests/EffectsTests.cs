@@ -20,13 +20,15 @@ namespace Tests
         public void ScreenShakerOffsetsTheRigCameraForTheShakeAndPutsItBack()
         {
             Scene.Load(example: true, steam: false);
+            var start = new Vector3(0, 1, -2);
+            UnityEngine.Object.FindObjectOfType<GameStart>().DefaultCamera.transform.GetChild(0).localPosition = start;
             EngineLoop.Frames(2);
             var camera = UnityEngine.Object.FindObjectOfType<GameStart>().cameras[0].transform;
             camera.GetComponent<ScreenShaker>().Shake(0.2f);
             EngineLoop.Frames(9);
-            Assert.True(camera.localPosition != Vector3.zero && camera.localPosition.magnitude <= 0.2f, camera.localPosition.ToString());
+            Assert.True(camera.localPosition != start && (camera.localPosition - start).magnitude <= 0.2f, camera.localPosition.ToString());
             EngineLoop.Frames(3);
-            Assert.Equal(Vector3.zero, camera.localPosition);
+            Assert.Equal(start, camera.localPosition);
         }
 
         [Fact]
