@@ -35,7 +35,7 @@ public class AlphaPulse : MonoBehaviour {
             }
 
             if (cg) {
-                cg.alpha = Mathf.PingPong(Time.time * speed, 1);
+                cg.alpha = Mathf.Lerp(minAlpha, maxAlpha, Mathf.PingPong(Time.time * speed, 1));
             }
         }
     }

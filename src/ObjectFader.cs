@@ -88,9 +88,9 @@ public class ObjectFader : MonoBehaviour
                         Color FadedOutColor = new Color(rend.material.color.r, rend.material.color.g, rend.material.color.b, 1);
                         Color NoAlphaColor = new Color(rend.material.color.r, rend.material.color.g, rend.material.color.b, 0);
                         rend.material.color = Color.Lerp(FadedOutColor, NoAlphaColor, FadeValue);
-                        FadeValue += Time.deltaTime * 0.5f;
                     }
                 }
+                FadeValue += Time.deltaTime * 0.5f;
             }
             else
             {
@@ -117,11 +117,11 @@ public class ObjectFader : MonoBehaviour
                         Color FadedOutColor = new Color(rend.material.color.r, rend.material.color.g, rend.material.color.b, 0);
                         Color FullOpacity = new Color(rend.material.color.r, rend.material.color.g, rend.material.color.b, 1);
                         rend.material.color = Color.Lerp(FadedOutColor, FullOpacity, FadeValue);
-                        if (FadeValue < 1.0f)
-                        {
-                            FadeValue += Time.deltaTime * 0.5f;
-                        }
                     }
+                }
+                if (FadeValue < 1.0f)
+                {
+                    FadeValue += Time.deltaTime * 0.5f;
                 }
             }
             else

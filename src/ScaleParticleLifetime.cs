@@ -6,6 +6,7 @@ public class ScaleParticleLifetime : MonoBehaviour
 {
     private ParticleSystem ps;
     private float lifeTimeScale;
+    private float baseLifetime;
 
     public float LifetimeScale
     {
@@ -20,7 +21,7 @@ public class ScaleParticleLifetime : MonoBehaviour
 
             // Change it's start life time
             ParticleSystem.MinMaxCurve maincurve = main.startLifetime;
-            maincurve.constant *= value;
+            maincurve.constant = baseLifetime * value;
             main.startLifetime = maincurve;
         }
     }
@@ -29,6 +30,7 @@ public class ScaleParticleLifetime : MonoBehaviour
     void Awake()
     {
         ps = GetComponent<ParticleSystem>();
+        baseLifetime = ps.main.startLifetime.constant;
     }
 
 

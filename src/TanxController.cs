@@ -207,6 +207,7 @@ public class TanxController : MonoBehaviour
 
     public GameObject LoadoutScene;
     public bool UpdateLoadout;
+    Texture2D loadoutImage;
 
     public WaveSet CurrentWaveSet => map.WaveSets[WaveSetIndex];
     public Wave CurrentWave => map.WaveSets[WaveSetIndex].Waves[tanxContext.CurrentWaveIndex.Value];
@@ -1847,7 +1848,7 @@ public class TanxController : MonoBehaviour
                 }
                 else
                 {
-                    tanxContext.CreateCenterMessage(tanxContext.endlessLevel.Value + " Waves", "Completed!");
+                    tanxContext.CreateCenterMessage(wavesCompleted + " Waves", "Completed!");
                 }
 
             }
@@ -2737,7 +2738,8 @@ public class TanxController : MonoBehaviour
         image.Apply();
         RenderTexture.active = currentRT;
 
-        playerOverlayUI.LoadoutImage.texture = image;
+        Destroy(loadoutImage);
+        playerOverlayUI.LoadoutImage.texture = loadoutImage = image;
     }
 
     public CoreInstance GetCoreInstanceByIndex(int index)

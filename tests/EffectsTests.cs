@@ -86,14 +86,14 @@ namespace Tests
             wave.TextEffect("Wave 2");
             EngineLoop.Frames(14);
             Assert.Equal(0.62f, pulse.GetComponent<Image>().color.a, 4);
-            Assert.Equal(0.3f, pulse.GetComponent<CanvasGroup>().alpha, 4);
+            Assert.Equal(0.38f, pulse.GetComponent<CanvasGroup>().alpha, 4);
             Assert.Equal("Wave 2", wave.GetComponent<Text>().text);
             Assert.Equal(0.28f, wave.transform.localScale.y, 4);
             Assert.Equal(0.28f, wave.GetComponent<Text>().color.a, 4);
 
             EngineLoop.Frames(50);
             Assert.Equal(0.38f, pulse.GetComponent<Image>().color.a, 4);
-            Assert.Equal(0.7f, pulse.GetComponent<CanvasGroup>().alpha, 4);
+            Assert.Equal(0.62f, pulse.GetComponent<CanvasGroup>().alpha, 4);
             Assert.Equal(Vector3.one, wave.transform.localScale);
             Assert.Equal(1f, wave.GetComponent<Text>().color.a);
             pulse.StopPulsing();
