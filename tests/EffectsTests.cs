@@ -20,13 +20,15 @@ namespace Tests
         public void ScreenShakerOffsetsTheRigCameraForTheShakeAndPutsItBack()
         {
             Scene.Load(example: true, steam: false);
+            var start = new Vector3(0, 1, -2);
+            UnityEngine.Object.FindObjectOfType<GameStart>().DefaultCamera.transform.GetChild(0).localPosition = start;
             EngineLoop.Frames(2);
             var camera = UnityEngine.Object.FindObjectOfType<GameStart>().cameras[0].transform;
             camera.GetComponent<ScreenShaker>().Shake(0.2f);
             EngineLoop.Frames(9);
-            Assert.True(camera.localPosition != Vector3.zero && camera.localPosition.magnitude <= 0.2f, camera.localPosition.ToString());
+            Assert.True(camera.localPosition != start && (camera.localPosition - start).magnitude <= 0.2f, camera.localPosition.ToString());
             EngineLoop.Frames(3);
-            Assert.Equal(Vector3.zero, camera.localPosition);
+            Assert.Equal(start, camera.localPosition);
         }
 
         [Fact]
@@ -47,12 +49,11 @@ namespace Tests
             Assert.Equal(0f, flickered.intensity);
             EngineLoop.Frames(10);
             Assert.Equal(0.34f, faded.intensity, 4);
-            Assert.Equal(0.22f, flickered.intensity, 4);
+            Assert.Equal(0.04f, flickered.intensity, 4);
             EngineLoop.Frames(39);
             Assert.False(fader);
             Assert.True(faded.intensity <= 0f);
-            Assert.False(flicker);
-            Assert.Equal(2f, flickered.intensity);
+            Assert.Equal(0.196f, flickered.intensity, 4);
             Assert.Equal(2f, curved.intensity, 3);
 
             EngineLoop.Frames(60);
@@ -61,6 +62,9 @@ namespace Tests
             curves.gameObject.SetActive(true);
             EngineLoop.Frame();
             Assert.True(curved.intensity < 0.01f, curved.intensity.ToString());
+            EngineLoop.Frames(400);
+            Assert.False(flicker);
+            Assert.Equal(2f, flickered.intensity);
         }
 
         [Fact]
@@ -82,14 +86,14 @@ namespace Tests
             wave.TextEffect("Wave 2");
             EngineLoop.Frames(14);
             Assert.Equal(0.62f, pulse.GetComponent<Image>().color.a, 4);
-            Assert.Equal(0.3f, pulse.GetComponent<CanvasGroup>().alpha, 4);
+            Assert.Equal(0.38f, pulse.GetComponent<CanvasGroup>().alpha, 4);
             Assert.Equal("Wave 2", wave.GetComponent<Text>().text);
             Assert.Equal(0.28f, wave.transform.localScale.y, 4);
             Assert.Equal(0.28f, wave.GetComponent<Text>().color.a, 4);
 
             EngineLoop.Frames(50);
             Assert.Equal(0.38f, pulse.GetComponent<Image>().color.a, 4);
-            Assert.Equal(0.7f, pulse.GetComponent<CanvasGroup>().alpha, 4);
+            Assert.Equal(0.62f, pulse.GetComponent<CanvasGroup>().alpha, 4);
             Assert.Equal(Vector3.one, wave.transform.localScale);
             Assert.Equal(1f, wave.GetComponent<Text>().color.a);
             pulse.StopPulsing();
