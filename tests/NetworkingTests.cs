@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Host;
 using PELDADOR.Networking2;
@@ -16,6 +18,9 @@ namespace Tests
         public NFInt Int; public NFBool Bool; public NFString String; public NFQuaternion Rotation;
         public NFVector2Short Short; public NF<PlayerObject> Player; public NFList<NFInt, int> Ints;
         public readonly List<string> Calls = new List<string>();
+        public bool Show = true; public int Destroyed; public object Shown;
+        public override void SetUp() { RenderDestroyers[typeof(List<int>)] = r => Destroyed++; }
+        protected override void RenderBody() { if (Show) Shown = GetOrCreate<List<int>>(null, "shown"); }
         public override void OnClientConnection(int id) { Calls.Add("OnClientConnection " + id); }
         public override void OnConnectedToServer() { Calls.Add("OnConnectedToServer " + ConnectionId); }
         public override void OnClientDisconnection(int id) { Calls.Add("OnClientDisconnection " + id); }
@@ -98,11 +103,11 @@ namespace Tests
             var c = Screens(2);
             Do("click UI 0/Start Server");
             Do("click UI 0/Start Game");
-            c[0].String.Value = new string('x', 300);
+            c[0].String.Value = new string('x', 300) + "ő€";
             Do("click UI 1/Connect Client");
             Assert.True(Run(() => c[1].ThePlayer));
             Assert.Equal(2, On<PELDADOR.Networking2.Example.Map>(c[1]).transform.childCount);
-            Assert.Equal(new string('x', 300), c[1].String.Value);
+            Assert.Equal(new string('x', 300) + "ő€", c[1].String.Value);
             var projectiles = c.Select(On<PELDADOR.Networking2.Example.Projectile>).ToArray();
 
             int changes = 0;
@@ -126,6 +131,8 @@ namespace Tests
             Assert.Equal(new Vector2Short(3, -4), c[1].Short.Value);
             Assert.Same(c[1].ThePlayer, c[1].Player.Value);
             Assert.Equal(new[] { 7 }, c[1].Ints);
+            c[1].Ints[0] = 9;
+            Assert.True(Run(() => c[0].Ints.Single() == 9, 20));
             Assert.Equal(3, projectiles[1].intlist.Fields.Count);
             projectiles[0].intlist.Add(0);
             Assert.True(Run(() => projectiles[1].intlist.Count.Value == 3));
@@ -224,9 +231,34 @@ namespace Tests
         }
 
         [Fact]
-        public void ResetReplacesTheContextWithAFreshOneOfTheSameGameId()
+        public void TypeIdsFollowTheOrdinalOrderOfTheTypeNamesWhateverTheLocale()
         {
+            var names = TypeIds.TypesById.OrderBy(x => x.Key).Select(x => x.Value.FullName).ToList();
+            Assert.Equal(names.OrderBy(x => x, System.StringComparer.Ordinal), names);
+        }
+
+        [Fact]
+        public void AnObjectNoLongerRenderedIsDestroyedOnceAndMadeAnewWhenRenderedAgain()
+        {
+            var c = Screens(1)[0];
+            var shown = c.Shown;
+            c.Show = false;
+            EngineLoop.Frames(3);
+            Assert.Equal(1, c.Destroyed);
+            c.Show = true;
+            EngineLoop.Frames(1);
+            Assert.NotSame(shown, c.Shown);
+        }
+
+        [Fact]
+        public void ResetReplacesTheContextWithAFreshOneOfTheSameGameIdAndSaveSlot()
+        {
+            var game = Path.Combine(Path.GetTempPath(), "tanx");
+            File.Copy("/bin/sleep", game, true);
+            using var otherGame = Process.Start(game, "60");
             var c = Screens(2);
+            otherGame.Kill();
+            Assert.Equal(new[] { 100, 101 }, c.Select(x => x.SaveId));
             Do("click UI 1/Start Server");
             Do("click UI 1/Start Game");
             var player = c[1].ThePlayer;
@@ -236,6 +268,7 @@ namespace Tests
             Assert.False(c[1]);
             Assert.False(player);
             Assert.Equal(LayerMask.NameToLayer("1"), fresh.gameObject.layer);
+            Assert.Equal(101, fresh.SaveId);
             Do("click UI 0/Start Server");
             Assert.True(c[0].Connector.HostId >= 0);
         }

@@ -281,7 +281,7 @@ namespace PELDADOR.Networking2
             Context.OnUpdate(byteBuffer, true);
             if (GlobalSettings.Instance.EnableNetworkLogging)
             {
-                Context.Log("Sending Remove for " + Id + " " + this);
+                Context.Log("Sending Remove for " + id + " " + this);
             }
         }
 
@@ -1417,6 +1417,7 @@ namespace PELDADOR.Networking2
                 {
                     RenderDestroyers[toRemove.Value.GetType()](toRemove);
                 }
+                RenderedObjects[toRemove.Parent][toRemove.Id].Remove(toRemove.Index);
             }
         }
 

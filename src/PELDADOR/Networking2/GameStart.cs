@@ -19,7 +19,6 @@ namespace PELDADOR.Networking2
 
         void Start()
         {
-            AddScreen();
             foreach (Process proc in Process.GetProcesses())
             {
                 try
@@ -35,6 +34,7 @@ namespace PELDADOR.Networking2
                     UnityEngine.Debug.Log(e.StackTrace);
                 }
             }
+            AddScreen();
         }
 
         public void AddScreen()
@@ -62,6 +62,7 @@ namespace PELDADOR.Networking2
             newContext.GameStart = this;
             newContext.GameId = gameId;
             newContext.GlobalNetworkInitiation(newContext.gameObject);
+            newContext.SaveId = (processCount * 100) + gameId;
 
            
         }

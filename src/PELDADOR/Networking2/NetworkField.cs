@@ -48,7 +48,7 @@ namespace PELDADOR.Networking2
                 CheckCanUse();
                 if (!EqualityComparer<U>.Default.Equals(Fields[index].Value, value))
                 {
-                    Fields[index].Value = value;
+                    Fields[index]._Value = value;
                     MarkChanged();
                 }
             }

@@ -77,20 +77,21 @@ namespace PELDADOR.Networking2
         public override string DeserializeVal(ref ByteBuffer byteBuffer)
         {
             int count = byteBuffer.ReadInt();
-            System.Text.StringBuilder str = new System.Text.StringBuilder();
+            byte[] bytes = new byte[count];
             for (int i = 0; i < count; i++)
             {
-                str.Append((char)byteBuffer.ReadByte());
+                bytes[i] = byteBuffer.ReadByte();
             }
-            return str.ToString();
+            return System.Text.Encoding.UTF8.GetString(bytes);
         }
 
         public override void SerializeVal(ref ByteBuffer byteBuffer, string val)
         {
-            byteBuffer.Write(val.Length);
-            for (int i = 0; i < val.Length; i++)
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(val);
+            byteBuffer.Write(bytes.Length);
+            for (int i = 0; i < bytes.Length; i++)
             {
-                byteBuffer.Write((byte)val[i]);
+                byteBuffer.Write(bytes[i]);
             }
         }
     }

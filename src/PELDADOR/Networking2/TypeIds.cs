@@ -42,7 +42,7 @@ namespace PELDADOR.Networking2
             // agree as long as their type sets match.
             types.Sort((a, b) =>
             {
-                return a.FullName.CompareTo(b.FullName);
+                return string.CompareOrdinal(a.FullName, b.FullName);
             });
 
             // sharedtypes on server/client are the same
