@@ -186,6 +186,8 @@ namespace Tests
             var enemies = Actors(context, true);
             Assert.InRange(enemies.Length, 4, 6);
             float health = enemies[0].GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.Health);
+            // The one kind of enemy (10 damage a second) is no stronger than the planet's others: its damage is scaled up.
+            Assert.Equal(250f / 10f * 1.5f * 100f * 1.25f, enemies[0].GetComponent<Attributes>().GetAttributeValue(CharacterAttribute.DamageBoost), 1);
             foreach (var enemy in enemies) Kill(enemy);
 
             Do("wait 20");

@@ -660,12 +660,14 @@ namespace PELDADOR.Networking2 {
                                     if (!countedNames.Contains(enemy.Avatar.RarityNames[0])) {
                                         enemyCount++;
                                         float enemyDamagePerSecond = 0f;
+                                        float enemyDamagingCoreCount = 0f;
                                         foreach (CoreAiSet enemyCore in enemy.Avatar.Cores) {
                                             if (enemyCore.Damage > 0f) {
                                                 enemyDamagePerSecond += enemyCore.Damage / enemyCore.Core.BaseActionInfo.ReloadSpeed;
+                                                enemyDamagingCoreCount++;
                                             }
                                         }
-                                        float relativeDamagePerSecond = enemyDamagePerSecond / damagingEnemyCount;
+                                        float relativeDamagePerSecond = enemyDamagePerSecond / enemyDamagingCoreCount;
                                         if (relativeDamagePerSecond > 0f) {
                                             damagingEnemyCount++;
                                         }
@@ -1058,7 +1060,7 @@ namespace PELDADOR.Networking2 {
                     DirectionalMovementTiming directionalMovement = projectileObject.GetComponent<DirectionalMovementTiming>();
                     if (directionalMovement) {
                         if (actionClone.NovaOverride) {
-                            directionalMovement.Direction.Value = Quaternion.AngleAxis(360 / actionClone.ProjectileAmount * i, Vector3.up) * direction.normalized;
+                            directionalMovement.Direction.Value = Quaternion.AngleAxis(360f / actionClone.ProjectileAmount * i, Vector3.up) * direction.normalized;
                         } else {
                             if (i % 2 == 0) {
                                 directionalMovement.Direction.Value = Quaternion.AngleAxis(halfAngle + actionClone.AngleOffset * angleStep, Vector3.up) * direction.normalized;
@@ -1875,7 +1877,7 @@ namespace PELDADOR.Networking2 {
                     if (BrawlMode.Value) {
                         var indicator = Instantiate(TanxContext.PlayerIndicatorPrefab, actorGameObject.transform);
                         var teamColor = (Team.Value == 0) ? Color.red : Color.cyan;
-                        teamColor = new Color(teamColor.r, teamColor.b, teamColor.g, 0.4f);
+                        teamColor = new Color(teamColor.r, teamColor.g, teamColor.b, 0.4f);
                         indicator.GetComponent<Renderer>().material.color = teamColor;
                         indicator.layer = LayerMask.NameToLayer(TanxContext.GameId.ToString());
                         indicator.transform.localPosition = new Vector3(0f, 0.05f, 0f);
@@ -1883,7 +1885,7 @@ namespace PELDADOR.Networking2 {
                     } else if (!TanxContext.PlayingSingle) {
                         var indicator = Instantiate(TanxContext.PlayerIndicatorPrefab, actorGameObject.transform);
                         var teamColor = TanxContext.PlayerIndicatorColors[ColorIndex.Value];
-                        teamColor = new Color(teamColor.r, teamColor.b, teamColor.g, 0.4f);
+                        teamColor = new Color(teamColor.r, teamColor.g, teamColor.b, 0.4f);
                         indicator.GetComponent<Renderer>().material.color = teamColor;
                         indicator.layer = LayerMask.NameToLayer(TanxContext.GameId.ToString());
                         indicator.transform.localPosition = new Vector3(0f, 0.05f, 0f);
@@ -2224,7 +2226,7 @@ namespace PELDADOR.Networking2 {
                                 shape.skinnedMeshRenderer = renderer as SkinnedMeshRenderer;
                             } else
                             {
-                                Debug.Log("What kind of renderer is on '" + renderer.gameObject + "'?");
+                                Debug.Log("What kind of renderer is on '" + renderer?.gameObject + "'?");
                             }
                         }
                     }
