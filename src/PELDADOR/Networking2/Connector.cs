@@ -257,6 +257,7 @@ namespace PELDADOR.Networking2
                             ByteBuffer clientFull = Context.GetByteBuffer();
                             clientFull.Write(MessageType.Full);
                             SteamSend(friend, clientFull, EP2PSend.k_EP2PSendReliable);
+                            Context.ReleaseByteBuffer(clientFull);
                             continue;
                         }
                         SteamDisconnects.Remove(friend);
@@ -326,6 +327,7 @@ namespace PELDADOR.Networking2
                                 ByteBuffer clientFull = Context.GetByteBuffer();
                                 clientFull.Write(MessageType.Full);
                                 Send(connectionId, clientFull);
+                                Context.ReleaseByteBuffer(clientFull);
                                 continue;
                             }
                             Disconnects.Remove(connectionId);
@@ -337,7 +339,7 @@ namespace PELDADOR.Networking2
                             Disconnects[connectionId] = true;
                             if (!Connections.Keys.Contains(connectionId))
                             {
-                                return;
+                                break;
                             }
                             ConnectionInfo connectionInfo = Connections[connectionId];
                             Connections.Remove(connectionId);
@@ -369,7 +371,8 @@ namespace PELDADOR.Networking2
                         break;
                 }
                 looped++;
-            } while (looped < maxNumber && recData != NetworkEventType.Nothing);
+            } while (looped < maxNumber && recData != NetworkEventType.Nothing
+                && (Context.ConnectionType == ConnectionType.Server || GlobalSettings.Instance.MessagesReceivedPerFixedUpdate == 0 || MessagesToReceive >= 1f));
         }
         public void AfterUpdate()
         {
@@ -412,7 +415,7 @@ namespace PELDADOR.Networking2
                 if (!Disconnected && !SteamDisconnects.ContainsKey(keyValue.Key))
                     SteamSend(keyValue.Key, byteBuffer, EP2PSend.k_EP2PSendReliable);
                 // If the flush failed to send we don't care, since they are getting disconnected
-                byteBuffer.Reset();
+                Context.ReleaseByteBuffer(byteBuffer);
             }
         }
     }
