@@ -11,6 +11,7 @@ namespace PELDADOR.Networking2
             Context.CreatorStack.Push(this);
             T networkObject;
             uint initializeFrom = 0, initializeTo = 0;
+            bool descendantCreate = Context._DescendantCreate;
             try
             {
                 if (!Context._DescendantCreate)
@@ -65,6 +66,7 @@ namespace PELDADOR.Networking2
             catch (Exception e)
             {
                 Context.CreatorStack.Pop();
+                Context._DescendantCreate = descendantCreate;
                 throw e;
             }
             Context.CreatorStack.Pop();

@@ -104,16 +104,24 @@ namespace PELDADOR.Networking2
         public IEnumerator<T> GetEnumerator()
         {
             MatchCount();
-            for (int i = 1; i < Count.Value + 1; i++)
+            enumeratorLock = true;
+            try
             {
-                if (i >= Fields.Count)
+                for (int i = 1; i < Count.Value + 1; i++)
                 {
-                    yield return default(T);
+                    if (i >= Fields.Count)
+                    {
+                        yield return default(T);
+                    }
+                    else
+                    {
+                        yield return (T)Fields[i];
+                    }
                 }
-                else
-                {
-                    yield return (T)Fields[i];
-                }
+            }
+            finally
+            {
+                enumeratorLock = false;
             }
         }
 

@@ -38,7 +38,7 @@ namespace PELDADOR.Networking2.Example
       uiBehaviour.transform.parent = behaviour.transform;
       var rect = uiBehaviour.gameObject.GetComponent<RectTransform>();
       rect.localScale = Vector3.one;
-      rect.localRotation = new Quaternion();
+      rect.localRotation = Quaternion.identity;
       rect.localPosition = Vector3.zero;
     }
 
