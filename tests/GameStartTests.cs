@@ -88,5 +88,13 @@ namespace Tests
             Assert.False(screen.createNewProfileWindow.activeSelf);
             Assert.StartsWith("Alice", screen.currentProfileWindow.GetComponent<ProfileObj>().details.text);
         }
+
+        [Fact]
+        public void TheContextsFieldIndicesFollowTheOrdinalOrderOfTheirNamesWhateverTheLocale()
+        {
+            var context = Start();
+            var names = context.Fields.Select(x => typeof(TanxContext).GetFields().Single(f => f.GetValue(context) == x).Name).ToList();
+            Assert.Equal(names.OrderBy(x => x, StringComparer.Ordinal), names);
+        }
     }
 }

@@ -1177,7 +1177,7 @@ namespace PELDADOR.Networking2
         {
             return type.GetFields()
                 .Where(f => typeof(INetworkField).IsAssignableFrom(f.FieldType))
-                .OrderBy(f => f.Name);
+                .OrderBy(f => f.Name, StringComparer.Ordinal);
         }
 
         public object GetINetworkFieldValue(INetworkObject networkObject, int fieldIndex)
@@ -1215,7 +1215,7 @@ namespace PELDADOR.Networking2
             var type = networkObject.GetType();
             var fieldList = type.GetFields()
                 .Where(f => typeof(INetworkField).IsAssignableFrom(f.FieldType))
-                .OrderBy(f => f.Name);
+                .OrderBy(f => f.Name, StringComparer.Ordinal);
             //Networked CreatorBytesSent happen on the sever and clients in the order that the fields are created
             foreach (var field in fieldList)
             {
