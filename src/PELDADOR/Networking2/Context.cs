@@ -281,7 +281,7 @@ namespace PELDADOR.Networking2
             Context.OnUpdate(byteBuffer, true);
             if (GlobalSettings.Instance.EnableNetworkLogging)
             {
-                Context.Log("Sending Remove for " + Id + " " + this);
+                Context.Log("Sending Remove for " + id + " " + this);
             }
         }
 
@@ -1177,7 +1177,7 @@ namespace PELDADOR.Networking2
         {
             return type.GetFields()
                 .Where(f => typeof(INetworkField).IsAssignableFrom(f.FieldType))
-                .OrderBy(f => f.Name);
+                .OrderBy(f => f.Name, StringComparer.Ordinal);
         }
 
         public object GetINetworkFieldValue(INetworkObject networkObject, int fieldIndex)
@@ -1215,7 +1215,7 @@ namespace PELDADOR.Networking2
             var type = networkObject.GetType();
             var fieldList = type.GetFields()
                 .Where(f => typeof(INetworkField).IsAssignableFrom(f.FieldType))
-                .OrderBy(f => f.Name);
+                .OrderBy(f => f.Name, StringComparer.Ordinal);
             //Networked CreatorBytesSent happen on the sever and clients in the order that the fields are created
             foreach (var field in fieldList)
             {
@@ -1417,6 +1417,7 @@ namespace PELDADOR.Networking2
                 {
                     RenderDestroyers[toRemove.Value.GetType()](toRemove);
                 }
+                RenderedObjects[toRemove.Parent][toRemove.Id].Remove(toRemove.Index);
             }
         }
 
