@@ -57,7 +57,7 @@ namespace PELDADOR.Networking2
             config.MaxSentMessageQueueSize = 65535;
             config.MaxCombinedReliableMessageSize = 1000;
             config.MaxCombinedReliableMessageCount = 65535;
-            config.PacketSize = (ushort)1470;
+            config.PacketSize = 1470;
             config.FragmentSize = 1000;
             ReliableFragmentedChannel = config.AddChannel(QosType.ReliableFragmented);
             HostTopology = new HostTopology(config, 10);
@@ -173,12 +173,11 @@ namespace PELDADOR.Networking2
             }
             QueueMessage(connection, byteBuffer);
         }
-        int max = 0;
+        int largestMessageSize = 0;
         private bool SteamSend(SteamQueuedMessage steamQueuedMessage)
         {
             steamQueuedMessage.ByteBuffer.CopyTo(SendArray);
-            bool result = SteamNetworking.SendP2PPacket(steamQueuedMessage.Friend, SendArray, (uint)steamQueuedMessage.ByteBuffer.Position, steamQueuedMessage.SendType, 0);
-            return result;
+            return SteamNetworking.SendP2PPacket(steamQueuedMessage.Friend, SendArray, (uint)steamQueuedMessage.ByteBuffer.Position, steamQueuedMessage.SendType, 0);
         }
         private bool Send(QueuedMessage queuedMessage)
         {
@@ -196,8 +195,8 @@ namespace PELDADOR.Networking2
             queuedMessage.ByteBuffer.CopyTo(SendArray);
             byte error;
             NetworkTransport.Send(HostId, queuedMessage.Connection, ReliableFragmentedChannel, SendArray, queuedMessage.ByteBuffer.Position, out error);
-            if (max < queuedMessage.ByteBuffer.Position) {
-                max = queuedMessage.ByteBuffer.Position;
+            if (largestMessageSize < queuedMessage.ByteBuffer.Position) {
+                largestMessageSize = queuedMessage.ByteBuffer.Position;
             }
             LogError(error);
             if (error == (byte)NetworkError.WrongConnection)
@@ -292,7 +291,7 @@ namespace PELDADOR.Networking2
                     return;
                 }
             }
-            NetworkEventType recData = NetworkEventType.Nothing;
+            NetworkEventType eventType = NetworkEventType.Nothing;
             int maxNumber = 1000;
             int looped = 0;
             do
@@ -301,7 +300,7 @@ namespace PELDADOR.Networking2
                 int channelId;
                 byte error;
                 int dataSize;
-                recData = NetworkTransport.ReceiveFromHost(HostId, out connectionId, out channelId, ReceiveArray, ReceiveArray.Length, out dataSize, out error);        //Receive networking events
+                eventType = NetworkTransport.ReceiveFromHost(HostId, out connectionId, out channelId, ReceiveArray, ReceiveArray.Length, out dataSize, out error);        //Receive networking events
                 MessagesToReceive--;
                 ByteBuffer byteBuffer = new ByteBuffer();
                 byteBuffer.Load(ReceiveArray, dataSize);
@@ -316,7 +315,7 @@ namespace PELDADOR.Networking2
                 {
                     Context.OnFailedToConnectToHost();
                 }
-                switch (recData)
+                switch (eventType)
                 {
                     case NetworkEventType.ConnectEvent:
                         {
@@ -371,7 +370,7 @@ namespace PELDADOR.Networking2
                         break;
                 }
                 looped++;
-            } while (looped < maxNumber && recData != NetworkEventType.Nothing
+            } while (looped < maxNumber && eventType != NetworkEventType.Nothing
                 && (Context.ConnectionType == ConnectionType.Server || GlobalSettings.Instance.MessagesReceivedPerFixedUpdate == 0 || MessagesToReceive >= 1f));
         }
         public void AfterUpdate()
@@ -382,7 +381,7 @@ namespace PELDADOR.Networking2
         float lastNetworkChangeSend;
         public void SendChanges(bool now = false) {
             Context.CreatedObjectsSinceLastNetworkUpdate.Clear();
-            if (now || Time.time - lastNetworkChangeSend >= 0.05f)
+            if (now || Time.time - lastNetworkChangeSend >= Context.NetworkDeltaTime)
             {
                 lastNetworkChangeSend = Time.time;
                 foreach (var keyValue in Context.ChangedFieldsSinceLastNetworkUpdate)
