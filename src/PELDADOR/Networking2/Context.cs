@@ -373,8 +373,7 @@ namespace PELDADOR.Networking2
                 return;
             }
             _lastTimeSent = _lastFixedTime;
-            var byteBuffer = CreateTimeBuffer();
-            OnUpdate(byteBuffer, true);
+            OnUpdate(CreateTimeBuffer(), true);
         }
 
         private ByteBuffer CreateTimeBuffer()
@@ -389,14 +388,12 @@ namespace PELDADOR.Networking2
 
         public void SendBeginTransaction()
         {
-            var beginTransactionBuffer = CreateBeginTransactionMessage();
-            OnUpdate(beginTransactionBuffer, true);
+            OnUpdate(CreateBeginTransactionMessage(), true);
         }
 
         public void SendEndTransaction()
         {
-            var endTransactionBuffer = CreateEndTransactionMessage();
-            OnUpdate(endTransactionBuffer, true);
+            OnUpdate(CreateEndTransactionMessage(), true);
         }
 
         public IEnumerator AfterPhysics()
@@ -939,8 +936,6 @@ namespace PELDADOR.Networking2
             var fieldIndex = byteBuffer.ReadByte();
             var target = Objects[id];
 
-            var size = byteBuffer.GetUint(byteBuffer.Position);
-
             if (GlobalSettings.Instance.EnableNetworkLogging)
             {
                 Log("Receiving Change for " + id + " field " + fieldIndex + " ");
@@ -963,8 +958,8 @@ namespace PELDADOR.Networking2
 
         public void ConnectToServer(int connectionId)
         {
-            const uint max = 32;
-            if (connectionId >= max)
+            const uint maxConnections = 32;
+            if (connectionId >= maxConnections)
             {
                 throw new Exception("Too many clients have connected");
             }
@@ -993,16 +988,16 @@ namespace PELDADOR.Networking2
 
         public Range getRange(int connectionId)
         {
-            const uint max = 32;
+            const uint maxConnections = 32;
             const uint maxServerId = 3865470561;
             if (connectionId == 0)
             {
                 return new Range() { Min = 0, Max = maxServerId };
             }
 
-            var range = (uint.MaxValue - maxServerId) / max;
-            var min = maxServerId + (uint)connectionId * range;
-            return new Range() { Min = min, Max = min + range };
+            var rangeSize = (uint.MaxValue - maxServerId) / maxConnections;
+            var min = maxServerId + (uint)connectionId * rangeSize;
+            return new Range() { Min = min, Max = min + rangeSize };
         }
 
         public virtual void OnClientConnection(int connectionId)
@@ -1216,7 +1211,7 @@ namespace PELDADOR.Networking2
             var fieldList = type.GetFields()
                 .Where(f => typeof(INetworkField).IsAssignableFrom(f.FieldType))
                 .OrderBy(f => f.Name, StringComparer.Ordinal);
-            //Networked CreatorBytesSent happen on the sever and clients in the order that the fields are created
+            //Network fields are made on the server and the clients in this same order
             foreach (var field in fieldList)
             {
                 //There is an issue where a field can be types of NetworkObjects, but not actually set
