@@ -77,9 +77,9 @@ namespace PELDADOR.Networking2
 
         Camera SetUpCamera()
         {
-            GameObject camera = Instantiate(DefaultCamera);
-            Camera actualCamera = camera.transform.GetChild(0).GetComponent<Camera>();
-            Camera UICamera = camera.transform.GetChild(1).GetComponent<Camera>();
+            GameObject cameraRig = Instantiate(DefaultCamera);
+            Camera actualCamera = cameraRig.transform.GetChild(0).GetComponent<Camera>();
+            Camera uiCamera = cameraRig.transform.GetChild(1).GetComponent<Camera>();
 
  
             if (QualitySettings.GetQualityLevel() < 3)
@@ -88,17 +88,17 @@ namespace PELDADOR.Networking2
                 actualCamera.GetComponent<PostProcessingBehaviour>().enabled = false;
             }
 
-            camera.transform.position = new Vector3(0, 10, 0);
-            camera.transform.rotation = Quaternion.Euler(new Vector3(65, 0, 0));
+            cameraRig.transform.position = new Vector3(0, 10, 0);
+            cameraRig.transform.rotation = Quaternion.Euler(new Vector3(65, 0, 0));
 
-            int layerNumber = LayerMask.NameToLayer(cameras.Count.ToString());
-            int layer = LayerMask.NameToLayer("UI" + cameras.Count.ToString());
+            int gameLayer = LayerMask.NameToLayer(cameras.Count.ToString());
+            int uiLayer = LayerMask.NameToLayer("UI" + cameras.Count.ToString());
             int ragdollLayer = LayerMask.NameToLayer("Ragdoll Part");
             int mapLayer = LayerMask.NameToLayer("Map Objects " + cameras.Count.ToString());
 
-            camera.name = "Camera" + cameras.Count.ToString();
-            actualCamera.cullingMask = (1 << layerNumber) | (1 << ragdollLayer) | (1 << mapLayer);
-            UICamera.cullingMask = 1 << layer;
+            cameraRig.name = "Camera" + cameras.Count.ToString();
+            actualCamera.cullingMask = (1 << gameLayer) | (1 << ragdollLayer) | (1 << mapLayer);
+            uiCamera.cullingMask = 1 << uiLayer;
 
             if (GlobalSettings.Instance.TrailerMode)
             {
@@ -109,11 +109,11 @@ namespace PELDADOR.Networking2
             float height = 1.0f / cameras.Count;
             for (int i = 0; i < cameras.Count; i++)
             {
-                Camera c = cameras[i];
-                Camera UIC = cameras[i].transform.parent.GetChild(1).GetComponent<Camera>();
+                Camera screenCamera = cameras[i];
+                Camera screenUICamera = cameras[i].transform.parent.GetChild(1).GetComponent<Camera>();
 
-                c.rect = new Rect(0, height * (cameras.Count - i - 1), 1, height);
-                UIC.rect = c.rect;
+                screenCamera.rect = new Rect(0, height * (cameras.Count - i - 1), 1, height);
+                screenUICamera.rect = screenCamera.rect;
             }
 
             return actualCamera;
