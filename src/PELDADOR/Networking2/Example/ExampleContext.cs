@@ -18,7 +18,7 @@ namespace PELDADOR.Networking2.Example {
     public class ExampleContext : Context {
         Canvas canvas;
         Image startPanel;
-        Button startGame;
+        Button startGameButton;
         Button startServerButton;
         Button connectClientButton;
         Text timerText;
@@ -41,9 +41,9 @@ namespace PELDADOR.Networking2.Example {
             startPanel.gameObject.AddComponent<VerticalLayoutGroup>();
             startPanel.gameObject.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 300f);
 
-            startGame = CreateButton().AddTo(startPanel);
-            startGame.GetComponentInChildren<Text>().text = "Start Game";
-            startGame.onClick.AddListener(StartGame);
+            startGameButton = CreateButton().AddTo(startPanel);
+            startGameButton.GetComponentInChildren<Text>().text = "Start Game";
+            startGameButton.onClick.AddListener(StartGame);
 
             startServerButton = CreateButton().AddTo(startPanel);
             startServerButton.GetComponentInChildren<Text>().text = "Start Server";

@@ -12,15 +12,15 @@ namespace PELDADOR.Networking2.Example
     {
       Map map = new GameObject("Map").AddComponent<Map>();
 
-      GameObject go = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+      GameObject rightSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
       // The position is set in world space before parenting. The new root sits at the origin, so
       // the local offset ends up the same.
-      go.transform.position = new Vector3(2, 0, 0);
-      go.transform.parent = map.transform;
+      rightSphere.transform.position = new Vector3(2, 0, 0);
+      rightSphere.transform.parent = map.transform;
 
-      GameObject go2 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-      go2.transform.position = new Vector3(-2, 0, 0);
-      go2.transform.parent = map.transform;
+      GameObject leftSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+      leftSphere.transform.position = new Vector3(-2, 0, 0);
+      leftSphere.transform.parent = map.transform;
 
       Context.MatchNetworkBehaviours(map.gameObject);
 

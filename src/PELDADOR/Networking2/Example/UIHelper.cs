@@ -51,9 +51,9 @@ namespace PELDADOR.Networking2.Example
     {
       // The object is named after the component's full type name, for example UnityEngine.UI.Text.
       var go = new GameObject(typeof(T).ToString());
-      var comp = go.AddComponent<T>();
+      var component = go.AddComponent<T>();
       go.layer = LayerMask.NameToLayer("UI");
-      return comp;
+      return component;
     }
     public static Text CreateText()
     {
@@ -84,8 +84,7 @@ namespace PELDADOR.Networking2.Example
     }
     public static Image CreateImage()
     {
-      var image = UIHelper.Create<Image>();
-      return image;
+      return UIHelper.Create<Image>();
     }
   }
 }
