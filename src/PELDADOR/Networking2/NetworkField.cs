@@ -29,10 +29,10 @@ namespace PELDADOR.Networking2
             Fields.Clear();
             for (int i = 0; i < count; ++i)
             {
-                T obj = new T();
-                obj.Owner = Owner;
-                obj.Deserialize(ref byteBuffer);
-                Fields.Add(obj);
+                T field = new T();
+                field.Owner = Owner;
+                field.Deserialize(ref byteBuffer);
+                Fields.Add(field);
             }
         }
 
@@ -282,8 +282,7 @@ namespace PELDADOR.Networking2
 
         public override void Deserialize(ref ByteBuffer byteBuffer)
         {
-            T val = DeserializeVal(ref byteBuffer);
-            _Value = val;
+            _Value = DeserializeVal(ref byteBuffer);
         }
 
         public override void Serialize(ref ByteBuffer byteBuffer)
