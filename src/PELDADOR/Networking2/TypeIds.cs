@@ -94,18 +94,18 @@ namespace PELDADOR.Networking2
             var pending = new Stack<KeyValuePair<Type, List<Type>>>();
             while (true)
             {
-                ushort tid = byteBuffer.ReadUshort();
-                Type tdef;
-                if (!TypesById.TryGetValue(tid, out tdef))
+                ushort typeId = byteBuffer.ReadUshort();
+                Type type;
+                if (!TypesById.TryGetValue(typeId, out type))
                 {
-                    throw new KeyNotFoundException("Unknown type id " + tid);
+                    throw new KeyNotFoundException("Unknown type id " + typeId);
                 }
 
                 // Only open definitions come out of the table as generic, so they wait on the
                 // stack until their arguments arrive.
-                if (tdef.IsGenericType)
+                if (type.IsGenericType)
                 {
-                    pending.Push(new KeyValuePair<Type, List<Type>>(tdef, new List<Type>()));
+                    pending.Push(new KeyValuePair<Type, List<Type>>(type, new List<Type>()));
                     continue;
                 }
 
@@ -116,19 +116,19 @@ namespace PELDADOR.Networking2
                 while (pending.Count > 0)
                 {
                     var top = pending.Peek();
-                    top.Value.Add(tdef);
+                    top.Value.Add(type);
                     if (top.Value.Count < top.Key.GetGenericArguments().Length)
                     {
                         break;
                     }
 
                     pending.Pop();
-                    tdef = top.Key.MakeGenericType(top.Value.ToArray());
+                    type = top.Key.MakeGenericType(top.Value.ToArray());
                 }
 
                 if (pending.Count == 0)
                 {
-                    return tdef;
+                    return type;
                 }
             }
         }
