@@ -298,7 +298,7 @@ namespace PELDADOR.Networking2 {
             ConnectionId = 0;
             StartServer();
             ConnectionType = ConnectionType.Server;
-            CurrentGameMode.Value = 0;
+            CurrentGameMode.Value = (int)GameMode.Campaign;
             this.New<ListInitializer>().Create();
             WaveCompletedValue.Value = -1f;
             startScreen.gameObject.SetActive(false);
@@ -441,7 +441,7 @@ namespace PELDADOR.Networking2 {
             PlayerInfo playerInfo = creator.Create();
             PlayerInfos.Add(playerInfo);
             tanxController.Load(false);
-            if (CurrentGameMode.Value == 0 && GlobalSettings.Instance.GiveAllAvatarsAndCores) {
+            if (CurrentGameMode.Value == (int)GameMode.Campaign && GlobalSettings.Instance.GiveAllAvatarsAndCores) {
                 foreach (var avatar in AvatarHolder.instance.avatars) {
                     foreach (ItemRarity rarity in avatar.Rarities) {
                         AvatarInstance avatarInstance = CreateAvatarInstance(avatar.Guid, rarity);
@@ -464,7 +464,7 @@ namespace PELDADOR.Networking2 {
                     }
                 }
             }
-            if (CurrentGameMode.Value == 1) {
+            if (CurrentGameMode.Value == (int)GameMode.Brawl) {
                 foreach (var core in CoreHolder.instance.cores) {
                     if (!core.OnlyUsableByAI) {
                         CoreInstance coreInstance = CreateCoreInstance(core.Guid, core.Rarities[core.Rarities.Count - 1]);
@@ -1055,7 +1055,7 @@ namespace PELDADOR.Networking2 {
                         }
                     }
                 }
-                if (actionClone.ProjectileInfo.movementOption == 0) {
+                if (actionClone.ProjectileInfo.movementOption == MovementOptions.Directional) {
                     float halfAngle = action.AngleOffset / 2f;
                     DirectionalMovementTiming directionalMovement = projectileObject.GetComponent<DirectionalMovementTiming>();
                     if (directionalMovement) {
@@ -1117,7 +1117,7 @@ namespace PELDADOR.Networking2 {
             creator.Scale.Value = Vector3.one;
             creator.Duration.Value = 5f;
             creator.SetParent.Value = false;
-            creator.SpawnLoc.Value = 0;
+            creator.SpawnLoc.Value = (int)SpawnLocation.Center;
             creator.ParentActor.Value = null;
             creator.MeshName.Value = "";
             VisualEffect effect = creator.Create();
