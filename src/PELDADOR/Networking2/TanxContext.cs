@@ -853,12 +853,12 @@ namespace PELDADOR.Networking2 {
             ContextCamera.GetComponent<ScreenShaker>().Shake(0.2f);
         }
 
-        private static IEnumerator WaitThenExplode(GameObject[] objs, Vector3 force, Vector3 torque) {
+        private static IEnumerator WaitThenExplode(GameObject[] ragdollParts, Vector3 force, Vector3 torque) {
             yield return new WaitForFixedUpdate();
-            foreach (GameObject obj in objs) {
-                if (obj != null) {
-                    obj.GetComponent<Collider>().enabled = true;
-                    Rigidbody body = obj.GetComponent<Rigidbody>();
+            foreach (GameObject part in ragdollParts) {
+                if (part != null) {
+                    part.GetComponent<Collider>().enabled = true;
+                    Rigidbody body = part.GetComponent<Rigidbody>();
                     body.useGravity = true;
                     body.AddForce(force * Random.Range(2f, 3f), ForceMode.Impulse);
                     body.AddTorque(torque);
@@ -1787,18 +1787,18 @@ namespace PELDADOR.Networking2 {
                 foreach (var item in actorGameObject.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                     var origSMR = actorGameObject.GetComponentInChildren<SkinnedMeshRenderer>().gameObject;
                     movement.SkinnedMeshOrig.Add(origSMR);
-                    GameObject mf = new GameObject();
-                    mf.transform.parent = origSMR.transform.parent;
-                    mf.transform.position = origSMR.transform.position;
-                    mf.transform.rotation = origSMR.transform.rotation;
-                    mf.transform.localScale = origSMR.transform.localScale;
-                    mf.layer = origSMR.layer;
-                    var filter = mf.AddComponent<MeshFilter>();
-                    var newRenderer = mf.AddComponent<MeshRenderer>();
+                    GameObject fakeMesh = new GameObject();
+                    fakeMesh.transform.parent = origSMR.transform.parent;
+                    fakeMesh.transform.position = origSMR.transform.position;
+                    fakeMesh.transform.rotation = origSMR.transform.rotation;
+                    fakeMesh.transform.localScale = origSMR.transform.localScale;
+                    fakeMesh.layer = origSMR.layer;
+                    var filter = fakeMesh.AddComponent<MeshFilter>();
+                    var newRenderer = fakeMesh.AddComponent<MeshRenderer>();
 
                     filter.sharedMesh = item.sharedMesh;
                     newRenderer.materials = item.materials;
-                    movement.SkinnedMeshFake.Add(mf);
+                    movement.SkinnedMeshFake.Add(fakeMesh);
                     origSMR.SetActive(false);
                 }
 
@@ -1900,18 +1900,18 @@ namespace PELDADOR.Networking2 {
                 foreach (var item in actorGameObject.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                     var origSMR = actorGameObject.GetComponentInChildren<SkinnedMeshRenderer>().gameObject;
                     movement.SkinnedMeshOrig.Add(origSMR);
-                    GameObject mf = new GameObject();
-                    mf.transform.parent = origSMR.transform.parent;
-                    mf.transform.position = origSMR.transform.position;
-                    mf.transform.rotation = origSMR.transform.rotation;
-                    mf.transform.localScale = origSMR.transform.localScale;
-                    mf.layer = origSMR.layer;
-                    var filter = mf.AddComponent<MeshFilter>();
-                    var newRenderer = mf.AddComponent<MeshRenderer>();
+                    GameObject fakeMesh = new GameObject();
+                    fakeMesh.transform.parent = origSMR.transform.parent;
+                    fakeMesh.transform.position = origSMR.transform.position;
+                    fakeMesh.transform.rotation = origSMR.transform.rotation;
+                    fakeMesh.transform.localScale = origSMR.transform.localScale;
+                    fakeMesh.layer = origSMR.layer;
+                    var filter = fakeMesh.AddComponent<MeshFilter>();
+                    var newRenderer = fakeMesh.AddComponent<MeshRenderer>();
 
                     filter.sharedMesh = item.sharedMesh;
                     newRenderer.materials = item.materials;
-                    movement.SkinnedMeshFake.Add(mf);
+                    movement.SkinnedMeshFake.Add(fakeMesh);
                     origSMR.SetActive(false);
                 }
 
@@ -2213,8 +2213,8 @@ namespace PELDADOR.Networking2 {
                             shape.meshShapeType = ParticleSystemMeshShapeType.Triangle;
                             var main = particle.main;
                             main.maxParticles = ParticleCount.Value;
-                            var em = particle.emission;
-                            em.rateOverTime = ParticleCount.Value;
+                            var emission = particle.emission;
+                            emission.rateOverTime = ParticleCount.Value;
                             if (renderer is MeshRenderer)
                             {
                                 shape.shapeType = ParticleSystemShapeType.MeshRenderer;
@@ -2281,7 +2281,7 @@ namespace PELDADOR.Networking2 {
                     var finalColorSet = item.colorOverLifetime.color;
                     var colorKeys = new List<GradientColorKey>();
                     int lastIndex = finalColorSet.gradient.colorKeys.Length - 1;
-                    var cr = item.colorOverLifetime;
+                    var colorOverLifetime = item.colorOverLifetime;
                     for (int i = 0; i < finalColorSet.gradient.colorKeys.Length; i++) {
                         var cKey = finalColorSet.gradient.colorKeys[i];
                         if (i == lastIndex) {
@@ -2293,7 +2293,7 @@ namespace PELDADOR.Networking2 {
                         
                     }
                     finalColorSet.gradient.SetKeys(colorKeys.ToArray(), finalColorSet.gradient.alphaKeys);
-                    cr.color = finalColorSet;
+                    colorOverLifetime.color = finalColorSet;
                 }
                 if (TanxContext.IsServer) {
                     effect.AddComponent<DestroyAfterDuration>();
@@ -2311,29 +2311,29 @@ namespace PELDADOR.Networking2 {
             public TanxContext TanxContext => (TanxContext)Context;
 
             protected override Map CreateBody() {
-                Map mapGobj = null;
+                Map newMap = null;
                 if (map.Value != null)
                 {
-                    mapGobj = Instantiate(map.Value);
+                    newMap = Instantiate(map.Value);
                 }
                 else
                 {
                     var template = MapHolder.instance.planets[planetIndex.Value].Maps[mapIndex.Value];
-                    mapGobj = Instantiate(template);
+                    newMap = Instantiate(template);
                     TanxContext.SendAnalyticsScreen("Map " + planetIndex.Value + "-" + mapIndex.Value + " " + template.Name);
                     TanxContext.StartCoroutine(TanxContext.SendEquippedAnalytics());
                 }
-                Context.MatchNetworkBehaviours(mapGobj.gameObject);
-                foreach (var item in mapGobj.GetComponentsInChildren<Light>())
+                Context.MatchNetworkBehaviours(newMap.gameObject);
+                foreach (var item in newMap.GetComponentsInChildren<Light>())
                 {
                     item.cullingMask = (1 << LayerMask.NameToLayer(TanxContext.GameId.ToString()) | (1 << LayerMask.NameToLayer("Ragdoll Part")) | 1 << LayerMask.NameToLayer("Map Objects " + TanxContext.GameId.ToString()));
                 }
                 if (GlobalSettings.Instance.DisableLightingEffects)
                 {
-                    TanxContext.DisableObjectLighting(mapGobj.gameObject);
+                    TanxContext.DisableObjectLighting(newMap.gameObject);
                 }
-                TanxContext.ReduceObjectLighting(mapGobj.gameObject);
-                foreach (var mesh in mapGobj.GetComponentsInChildren<CollisionMaterials>()) {
+                TanxContext.ReduceObjectLighting(newMap.gameObject);
+                foreach (var mesh in newMap.GetComponentsInChildren<CollisionMaterials>()) {
                     mesh.gameObject.layer = LayerMask.NameToLayer("Map Objects " + TanxContext.GameId);
                     foreach (var item in mesh.StartingMaterials) {
                         if (item.name == "notTraversable") {
@@ -2342,14 +2342,14 @@ namespace PELDADOR.Networking2 {
                     }
                 }
 
-                foreach (var item in mapGobj.GetComponentsInChildren<AudioSource>())
+                foreach (var item in newMap.GetComponentsInChildren<AudioSource>())
                 {
                     item.outputAudioMixerGroup = AudioClipHolder.instance.SfxGroup;
                 }
 
-                mapGobj.gameObject.AddComponent<MapSpawnEffect>();
+                newMap.gameObject.AddComponent<MapSpawnEffect>();
 
-                return mapGobj;
+                return newMap;
             }
 
         }
@@ -2360,10 +2360,10 @@ namespace PELDADOR.Networking2 {
 
             protected override Map CreateBody() {
                 
-                var mapGobj = Instantiate(MapHolder.instance.TutorialMap);
-                Context.MatchNetworkBehaviours(mapGobj.gameObject);
-                TanxContext.SpawnedObjects.Add(mapGobj.gameObject);
-                return mapGobj;
+                var newMap = Instantiate(MapHolder.instance.TutorialMap);
+                Context.MatchNetworkBehaviours(newMap.gameObject);
+                TanxContext.SpawnedObjects.Add(newMap.gameObject);
+                return newMap;
             }
 
         }
