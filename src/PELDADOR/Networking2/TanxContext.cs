@@ -1707,7 +1707,7 @@ namespace PELDADOR.Networking2 {
                 playerInfo.StatList = TanxContext.New<NList<NF<Stat>, Stat>>();
                 playerInfo.LastUnlockedMap = TanxContext.New<NList<NFInt, int>>();
 
-                foreach (Stats stat in System.Enum.GetValues(typeof(Stats)).Cast<Stats>())
+                foreach (Stats stat in System.Enum.GetValues(typeof(Stats)))
                 {
                     var newStat = TanxContext.New<Stat>();
                     newStat.stat.Value = stat;
@@ -1768,7 +1768,7 @@ namespace PELDADOR.Networking2 {
                     var actionSlot = TanxContext.New<ActionSlot>();
                     actor.ActionSlots.Add(actionSlot);
                 }
-                TanxContext.MatchNetworkBehaviours(actorGameObject.gameObject);
+                TanxContext.MatchNetworkBehaviours(actorGameObject);
                 attributes.Team.Value = Team.Value;
                 actorGameObject.GetComponent<PositionSync>().Vector3Position = SpawnPos.Value;
                 actor.EquippedCoreInstances = Context.New<NList<NF<CoreInstance>, CoreInstance>>();
@@ -1809,11 +1809,9 @@ namespace PELDADOR.Networking2 {
 
                 TanxContext.CreateVisualEffect(SpawnPos.Value, "AI Waiting Effect", 0f, Vector3.one, 3f, false, -1, null, "", 0);
 
-                var health = Health.Value;
-
                 attributes.Effects.Add(TanxContext.CreateAttributeEffectInstance(new AttributeEffect {
                     characterAttribute = CharacterAttribute.Health,
-                    amount = health,
+                    amount = Health.Value,
                     canStack = true
                 }));
 
@@ -1864,7 +1862,7 @@ namespace PELDADOR.Networking2 {
                     var actionSlot = TanxContext.New<ActionSlot>();
                     actor.ActionSlots.Add(actionSlot);
                 }
-                TanxContext.MatchNetworkBehaviours(actorGameObject.gameObject);
+                TanxContext.MatchNetworkBehaviours(actorGameObject);
                 actorGameObject.GetComponent<PositionSync>().Vector3Position = SpawnPos.Value;
                 actor.EquippedCoreInstances = Context.New<NList<NF<CoreInstance>, CoreInstance>>();
                 foreach (var item in EquippedCores) {
@@ -2236,7 +2234,7 @@ namespace PELDADOR.Networking2 {
                 {
                     effect.AddComponent<DestroyAfterDuration>();
                 }
-                TanxContext.MatchNetworkBehaviours(effect.gameObject);
+                TanxContext.MatchNetworkBehaviours(effect);
                 if (TanxContext.IsServer)
                 {
                     effect.GetComponent<DestroyAfterDuration>().SetTimer(Duration.Value);
@@ -2298,7 +2296,7 @@ namespace PELDADOR.Networking2 {
                 if (TanxContext.IsServer) {
                     effect.AddComponent<DestroyAfterDuration>();
                 }
-                TanxContext.MatchNetworkBehaviours(effect.gameObject);
+                TanxContext.MatchNetworkBehaviours(effect);
                 return effect.GetComponent<VisualEffect>();
             }
         }
@@ -2458,7 +2456,7 @@ namespace PELDADOR.Networking2 {
                     newObject.transform.localPosition = Vector3.zero;
                     StaticFunctions.SetGlobalScale(newObject.transform, Vector3.one);
                 }
-                Context.MatchNetworkBehaviours(newObject.gameObject);
+                Context.MatchNetworkBehaviours(newObject);
                 if (!SetParent.Value) {
                     newObject.GetComponent<DirectionalMovementTiming>().StartPosition.Value = new Vector3(Location.Value.x, 0.5f, Location.Value.z);
                 }
