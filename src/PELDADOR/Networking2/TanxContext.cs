@@ -298,7 +298,7 @@ namespace PELDADOR.Networking2 {
             ConnectionId = 0;
             StartServer();
             ConnectionType = ConnectionType.Server;
-            CurrentGameMode.Value = 0;
+            CurrentGameMode.Value = (int)GameMode.Campaign;
             this.New<ListInitializer>().Create();
             WaveCompletedValue.Value = -1f;
             startScreen.gameObject.SetActive(false);
@@ -441,7 +441,7 @@ namespace PELDADOR.Networking2 {
             PlayerInfo playerInfo = creator.Create();
             PlayerInfos.Add(playerInfo);
             tanxController.Load(false);
-            if (CurrentGameMode.Value == 0 && GlobalSettings.Instance.GiveAllAvatarsAndCores) {
+            if (CurrentGameMode.Value == (int)GameMode.Campaign && GlobalSettings.Instance.GiveAllAvatarsAndCores) {
                 foreach (var avatar in AvatarHolder.instance.avatars) {
                     foreach (ItemRarity rarity in avatar.Rarities) {
                         AvatarInstance avatarInstance = CreateAvatarInstance(avatar.Guid, rarity);
@@ -464,7 +464,7 @@ namespace PELDADOR.Networking2 {
                     }
                 }
             }
-            if (CurrentGameMode.Value == 1) {
+            if (CurrentGameMode.Value == (int)GameMode.Brawl) {
                 foreach (var core in CoreHolder.instance.cores) {
                     if (!core.OnlyUsableByAI) {
                         CoreInstance coreInstance = CreateCoreInstance(core.Guid, core.Rarities[core.Rarities.Count - 1]);
@@ -853,12 +853,12 @@ namespace PELDADOR.Networking2 {
             ContextCamera.GetComponent<ScreenShaker>().Shake(0.2f);
         }
 
-        private static IEnumerator WaitThenExplode(GameObject[] objs, Vector3 force, Vector3 torque) {
+        private static IEnumerator WaitThenExplode(GameObject[] ragdollParts, Vector3 force, Vector3 torque) {
             yield return new WaitForFixedUpdate();
-            foreach (GameObject obj in objs) {
-                if (obj != null) {
-                    obj.GetComponent<Collider>().enabled = true;
-                    Rigidbody body = obj.GetComponent<Rigidbody>();
+            foreach (GameObject part in ragdollParts) {
+                if (part != null) {
+                    part.GetComponent<Collider>().enabled = true;
+                    Rigidbody body = part.GetComponent<Rigidbody>();
                     body.useGravity = true;
                     body.AddForce(force * Random.Range(2f, 3f), ForceMode.Impulse);
                     body.AddTorque(torque);
@@ -1055,7 +1055,7 @@ namespace PELDADOR.Networking2 {
                         }
                     }
                 }
-                if (actionClone.ProjectileInfo.movementOption == 0) {
+                if (actionClone.ProjectileInfo.movementOption == MovementOptions.Directional) {
                     float halfAngle = action.AngleOffset / 2f;
                     DirectionalMovementTiming directionalMovement = projectileObject.GetComponent<DirectionalMovementTiming>();
                     if (directionalMovement) {
@@ -1117,7 +1117,7 @@ namespace PELDADOR.Networking2 {
             creator.Scale.Value = Vector3.one;
             creator.Duration.Value = 5f;
             creator.SetParent.Value = false;
-            creator.SpawnLoc.Value = 0;
+            creator.SpawnLoc.Value = (int)SpawnLocation.Center;
             creator.ParentActor.Value = null;
             creator.MeshName.Value = "";
             VisualEffect effect = creator.Create();
@@ -1707,7 +1707,7 @@ namespace PELDADOR.Networking2 {
                 playerInfo.StatList = TanxContext.New<NList<NF<Stat>, Stat>>();
                 playerInfo.LastUnlockedMap = TanxContext.New<NList<NFInt, int>>();
 
-                foreach (Stats stat in System.Enum.GetValues(typeof(Stats)).Cast<Stats>())
+                foreach (Stats stat in System.Enum.GetValues(typeof(Stats)))
                 {
                     var newStat = TanxContext.New<Stat>();
                     newStat.stat.Value = stat;
@@ -1768,7 +1768,7 @@ namespace PELDADOR.Networking2 {
                     var actionSlot = TanxContext.New<ActionSlot>();
                     actor.ActionSlots.Add(actionSlot);
                 }
-                TanxContext.MatchNetworkBehaviours(actorGameObject.gameObject);
+                TanxContext.MatchNetworkBehaviours(actorGameObject);
                 attributes.Team.Value = Team.Value;
                 actorGameObject.GetComponent<PositionSync>().Vector3Position = SpawnPos.Value;
                 actor.EquippedCoreInstances = Context.New<NList<NF<CoreInstance>, CoreInstance>>();
@@ -1787,18 +1787,18 @@ namespace PELDADOR.Networking2 {
                 foreach (var item in actorGameObject.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                     var origSMR = actorGameObject.GetComponentInChildren<SkinnedMeshRenderer>().gameObject;
                     movement.SkinnedMeshOrig.Add(origSMR);
-                    GameObject mf = new GameObject();
-                    mf.transform.parent = origSMR.transform.parent;
-                    mf.transform.position = origSMR.transform.position;
-                    mf.transform.rotation = origSMR.transform.rotation;
-                    mf.transform.localScale = origSMR.transform.localScale;
-                    mf.layer = origSMR.layer;
-                    var filter = mf.AddComponent<MeshFilter>();
-                    var newRenderer = mf.AddComponent<MeshRenderer>();
+                    GameObject fakeMesh = new GameObject();
+                    fakeMesh.transform.parent = origSMR.transform.parent;
+                    fakeMesh.transform.position = origSMR.transform.position;
+                    fakeMesh.transform.rotation = origSMR.transform.rotation;
+                    fakeMesh.transform.localScale = origSMR.transform.localScale;
+                    fakeMesh.layer = origSMR.layer;
+                    var filter = fakeMesh.AddComponent<MeshFilter>();
+                    var newRenderer = fakeMesh.AddComponent<MeshRenderer>();
 
                     filter.sharedMesh = item.sharedMesh;
                     newRenderer.materials = item.materials;
-                    movement.SkinnedMeshFake.Add(mf);
+                    movement.SkinnedMeshFake.Add(fakeMesh);
                     origSMR.SetActive(false);
                 }
 
@@ -1809,11 +1809,9 @@ namespace PELDADOR.Networking2 {
 
                 TanxContext.CreateVisualEffect(SpawnPos.Value, "AI Waiting Effect", 0f, Vector3.one, 3f, false, -1, null, "", 0);
 
-                var health = Health.Value;
-
                 attributes.Effects.Add(TanxContext.CreateAttributeEffectInstance(new AttributeEffect {
                     characterAttribute = CharacterAttribute.Health,
-                    amount = health,
+                    amount = Health.Value,
                     canStack = true
                 }));
 
@@ -1864,7 +1862,7 @@ namespace PELDADOR.Networking2 {
                     var actionSlot = TanxContext.New<ActionSlot>();
                     actor.ActionSlots.Add(actionSlot);
                 }
-                TanxContext.MatchNetworkBehaviours(actorGameObject.gameObject);
+                TanxContext.MatchNetworkBehaviours(actorGameObject);
                 actorGameObject.GetComponent<PositionSync>().Vector3Position = SpawnPos.Value;
                 actor.EquippedCoreInstances = Context.New<NList<NF<CoreInstance>, CoreInstance>>();
                 foreach (var item in EquippedCores) {
@@ -1900,18 +1898,18 @@ namespace PELDADOR.Networking2 {
                 foreach (var item in actorGameObject.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                     var origSMR = actorGameObject.GetComponentInChildren<SkinnedMeshRenderer>().gameObject;
                     movement.SkinnedMeshOrig.Add(origSMR);
-                    GameObject mf = new GameObject();
-                    mf.transform.parent = origSMR.transform.parent;
-                    mf.transform.position = origSMR.transform.position;
-                    mf.transform.rotation = origSMR.transform.rotation;
-                    mf.transform.localScale = origSMR.transform.localScale;
-                    mf.layer = origSMR.layer;
-                    var filter = mf.AddComponent<MeshFilter>();
-                    var newRenderer = mf.AddComponent<MeshRenderer>();
+                    GameObject fakeMesh = new GameObject();
+                    fakeMesh.transform.parent = origSMR.transform.parent;
+                    fakeMesh.transform.position = origSMR.transform.position;
+                    fakeMesh.transform.rotation = origSMR.transform.rotation;
+                    fakeMesh.transform.localScale = origSMR.transform.localScale;
+                    fakeMesh.layer = origSMR.layer;
+                    var filter = fakeMesh.AddComponent<MeshFilter>();
+                    var newRenderer = fakeMesh.AddComponent<MeshRenderer>();
 
                     filter.sharedMesh = item.sharedMesh;
                     newRenderer.materials = item.materials;
-                    movement.SkinnedMeshFake.Add(mf);
+                    movement.SkinnedMeshFake.Add(fakeMesh);
                     origSMR.SetActive(false);
                 }
 
@@ -2213,8 +2211,8 @@ namespace PELDADOR.Networking2 {
                             shape.meshShapeType = ParticleSystemMeshShapeType.Triangle;
                             var main = particle.main;
                             main.maxParticles = ParticleCount.Value;
-                            var em = particle.emission;
-                            em.rateOverTime = ParticleCount.Value;
+                            var emission = particle.emission;
+                            emission.rateOverTime = ParticleCount.Value;
                             if (renderer is MeshRenderer)
                             {
                                 shape.shapeType = ParticleSystemShapeType.MeshRenderer;
@@ -2236,7 +2234,7 @@ namespace PELDADOR.Networking2 {
                 {
                     effect.AddComponent<DestroyAfterDuration>();
                 }
-                TanxContext.MatchNetworkBehaviours(effect.gameObject);
+                TanxContext.MatchNetworkBehaviours(effect);
                 if (TanxContext.IsServer)
                 {
                     effect.GetComponent<DestroyAfterDuration>().SetTimer(Duration.Value);
@@ -2281,7 +2279,7 @@ namespace PELDADOR.Networking2 {
                     var finalColorSet = item.colorOverLifetime.color;
                     var colorKeys = new List<GradientColorKey>();
                     int lastIndex = finalColorSet.gradient.colorKeys.Length - 1;
-                    var cr = item.colorOverLifetime;
+                    var colorOverLifetime = item.colorOverLifetime;
                     for (int i = 0; i < finalColorSet.gradient.colorKeys.Length; i++) {
                         var cKey = finalColorSet.gradient.colorKeys[i];
                         if (i == lastIndex) {
@@ -2293,12 +2291,12 @@ namespace PELDADOR.Networking2 {
                         
                     }
                     finalColorSet.gradient.SetKeys(colorKeys.ToArray(), finalColorSet.gradient.alphaKeys);
-                    cr.color = finalColorSet;
+                    colorOverLifetime.color = finalColorSet;
                 }
                 if (TanxContext.IsServer) {
                     effect.AddComponent<DestroyAfterDuration>();
                 }
-                TanxContext.MatchNetworkBehaviours(effect.gameObject);
+                TanxContext.MatchNetworkBehaviours(effect);
                 return effect.GetComponent<VisualEffect>();
             }
         }
@@ -2311,29 +2309,29 @@ namespace PELDADOR.Networking2 {
             public TanxContext TanxContext => (TanxContext)Context;
 
             protected override Map CreateBody() {
-                Map mapGobj = null;
+                Map newMap = null;
                 if (map.Value != null)
                 {
-                    mapGobj = Instantiate(map.Value);
+                    newMap = Instantiate(map.Value);
                 }
                 else
                 {
                     var template = MapHolder.instance.planets[planetIndex.Value].Maps[mapIndex.Value];
-                    mapGobj = Instantiate(template);
+                    newMap = Instantiate(template);
                     TanxContext.SendAnalyticsScreen("Map " + planetIndex.Value + "-" + mapIndex.Value + " " + template.Name);
                     TanxContext.StartCoroutine(TanxContext.SendEquippedAnalytics());
                 }
-                Context.MatchNetworkBehaviours(mapGobj.gameObject);
-                foreach (var item in mapGobj.GetComponentsInChildren<Light>())
+                Context.MatchNetworkBehaviours(newMap.gameObject);
+                foreach (var item in newMap.GetComponentsInChildren<Light>())
                 {
                     item.cullingMask = (1 << LayerMask.NameToLayer(TanxContext.GameId.ToString()) | (1 << LayerMask.NameToLayer("Ragdoll Part")) | 1 << LayerMask.NameToLayer("Map Objects " + TanxContext.GameId.ToString()));
                 }
                 if (GlobalSettings.Instance.DisableLightingEffects)
                 {
-                    TanxContext.DisableObjectLighting(mapGobj.gameObject);
+                    TanxContext.DisableObjectLighting(newMap.gameObject);
                 }
-                TanxContext.ReduceObjectLighting(mapGobj.gameObject);
-                foreach (var mesh in mapGobj.GetComponentsInChildren<CollisionMaterials>()) {
+                TanxContext.ReduceObjectLighting(newMap.gameObject);
+                foreach (var mesh in newMap.GetComponentsInChildren<CollisionMaterials>()) {
                     mesh.gameObject.layer = LayerMask.NameToLayer("Map Objects " + TanxContext.GameId);
                     foreach (var item in mesh.StartingMaterials) {
                         if (item.name == "notTraversable") {
@@ -2342,14 +2340,14 @@ namespace PELDADOR.Networking2 {
                     }
                 }
 
-                foreach (var item in mapGobj.GetComponentsInChildren<AudioSource>())
+                foreach (var item in newMap.GetComponentsInChildren<AudioSource>())
                 {
                     item.outputAudioMixerGroup = AudioClipHolder.instance.SfxGroup;
                 }
 
-                mapGobj.gameObject.AddComponent<MapSpawnEffect>();
+                newMap.gameObject.AddComponent<MapSpawnEffect>();
 
-                return mapGobj;
+                return newMap;
             }
 
         }
@@ -2360,10 +2358,10 @@ namespace PELDADOR.Networking2 {
 
             protected override Map CreateBody() {
                 
-                var mapGobj = Instantiate(MapHolder.instance.TutorialMap);
-                Context.MatchNetworkBehaviours(mapGobj.gameObject);
-                TanxContext.SpawnedObjects.Add(mapGobj.gameObject);
-                return mapGobj;
+                var newMap = Instantiate(MapHolder.instance.TutorialMap);
+                Context.MatchNetworkBehaviours(newMap.gameObject);
+                TanxContext.SpawnedObjects.Add(newMap.gameObject);
+                return newMap;
             }
 
         }
@@ -2458,7 +2456,7 @@ namespace PELDADOR.Networking2 {
                     newObject.transform.localPosition = Vector3.zero;
                     StaticFunctions.SetGlobalScale(newObject.transform, Vector3.one);
                 }
-                Context.MatchNetworkBehaviours(newObject.gameObject);
+                Context.MatchNetworkBehaviours(newObject);
                 if (!SetParent.Value) {
                     newObject.GetComponent<DirectionalMovementTiming>().StartPosition.Value = new Vector3(Location.Value.x, 0.5f, Location.Value.z);
                 }
