@@ -518,7 +518,7 @@ public class Attributes : NetworkBehaviour {
             }
             ActivateRagdoll();
             List<AI> allEnemies = new List<AI>();
-            List<AI> deadEnemies = new List<AI>();
+            List<AI> livingEnemies = new List<AI>();
             for (int i = 0; i < TanxController.tanxContext.AllPlayerObjects.Count.Value; i++)
             {
                 Actor player = TanxController.tanxContext.AllPlayerObjects[i].Value;
@@ -532,19 +532,19 @@ public class Attributes : NetworkBehaviour {
                 AI enemy = allEnemies[i];
                 if (!enemy.GetComponent<Attributes>().Died.Value)
                 {
-                    deadEnemies.Add(enemy);
+                    livingEnemies.Add(enemy);
                 }
             }
-            float waveCount;
+            float waveEnemyCount;
             if (TanxContext.endlessMode.Value)
             {
-                waveCount = TanxContext.TotalEndlessEnemies.Value;
+                waveEnemyCount = TanxContext.TotalEndlessEnemies.Value;
             }
             else
             {
-                waveCount = TanxContext.CurrentWave.Enemies.Length;
+                waveEnemyCount = TanxContext.CurrentWave.Enemies.Length;
             }
-            TanxContext.WaveCompletedValue.Value = (waveCount - deadEnemies.Count) / waveCount;
+            TanxContext.WaveCompletedValue.Value = (waveEnemyCount - livingEnemies.Count) / waveEnemyCount;
         }
     }
 
