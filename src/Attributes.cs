@@ -172,10 +172,10 @@ public class Attributes : NetworkBehaviour {
         float addedValue = 0;
         float multiplier = 0;
         float setValue = -1;
+        float highestBasePos = 0;
+        float lowestBaseNeg = 0;
         float highestPercentPos = 0;
         float lowestPercentNeg = 0;
-        float highestMultiPos = 0;
-        float lowestMultiNeg = 0;
 
         List<AttributeEffectInstance> effects = new List<AttributeEffectInstance>();
         foreach (var effect in Effects)
@@ -198,16 +198,16 @@ public class Attributes : NetworkBehaviour {
                     {
                         if(effect.effect.Amount > 0)
                         {
-                            if(effect.effect.Amount > highestPercentPos)
+                            if(effect.effect.Amount > highestBasePos)
                             {
-                                highestPercentPos = effect.effect.Amount;
+                                highestBasePos = effect.effect.Amount;
                             }
                         }
                         else
                         {
-                            if(effect.effect.Amount < lowestPercentNeg)
+                            if(effect.effect.Amount < lowestBaseNeg)
                             {
-                                lowestPercentNeg = effect.effect.Amount;
+                                lowestBaseNeg = effect.effect.Amount;
                             }
                         }
                     }
@@ -215,16 +215,16 @@ public class Attributes : NetworkBehaviour {
                     {
                         if (effect.effect.Amount > 0)
                         {
-                            if (effect.effect.Amount > highestMultiPos)
+                            if (effect.effect.Amount > highestPercentPos)
                             {
-                                highestMultiPos = effect.effect.Amount;
+                                highestPercentPos = effect.effect.Amount;
                             }
                         }
                         else
                         {
-                            if (effect.effect.Amount < lowestMultiNeg)
+                            if (effect.effect.Amount < lowestPercentNeg)
                             {
-                                lowestMultiNeg = effect.effect.Amount;
+                                lowestPercentNeg = effect.effect.Amount;
                             }
                         }
                     }
@@ -238,8 +238,8 @@ public class Attributes : NetworkBehaviour {
                 }
             }
         }
-        addedValue = highestPercentPos + lowestPercentNeg;
-        multiplier = highestMultiPos + lowestMultiNeg;
+        addedValue = highestBasePos + lowestBaseNeg;
+        multiplier = highestPercentPos + lowestPercentNeg;
         foreach (AttributeEffectInstance effect in effects)
         {
             if (effect.effect.CanStack)
