@@ -28,11 +28,11 @@ public class AI : MonoBehaviour
 
         nextBeaconTeleport = Time.time + Avatar.TeleportInterval;
 
-        foreach (ActionInfo ai in GetComponent<Actor>().Actions)
+        foreach (ActionInfo action in GetComponent<Actor>().Actions)
         {
-            if (ai.LaserLength > 0)
+            if (action.LaserLength > 0)
             {
-                Avatar.FlamerRange = ai.LaserLength;
+                Avatar.FlamerRange = action.LaserLength;
                 break;
             }
         }
@@ -255,7 +255,7 @@ public class AI : MonoBehaviour
         Vector3 destination = target.transform.position;
 
         int hits = Physics.SphereCastNonAlloc(new Ray(transform.position, target.transform.position - transform.position), 0.5f, rayCollisions, aimVector.magnitude);
-        bool DirectPath = false;
+        bool blockedByMap = false;
 
         for (int i = 0; i < hits; ++i)
         {
@@ -268,7 +268,7 @@ public class AI : MonoBehaviour
                 {
                     if (cm.Materials.Any(m => m.name == "mapCollisionMaterial"))
                     {
-                        DirectPath = true;
+                        blockedByMap = true;
                         break;
                     }
                 }
@@ -276,14 +276,14 @@ public class AI : MonoBehaviour
         }
 
         bool shouldHold = false;
-        for (int ai = 0; ai < actor.Actions.Count; ++ai)
+        for (int i = 0; i < actor.Actions.Count; ++i)
         {
-            ActionSlot slot = actor.ActionSlots[ai].Value;
-            ActionInfo action = actor.Actions[ai];
+            ActionSlot slot = actor.ActionSlots[i].Value;
+            ActionInfo action = actor.Actions[i];
 
             if (action.FlamerMechanics)
             {
-                if (slot.Expending.Value || actor.ShotsRemaining[ai] >= action.ClipSize)
+                if (slot.Expending.Value || actor.ShotsRemaining[i] >= action.ClipSize)
                 {
                     shouldHold = true;
                     break;
@@ -317,7 +317,7 @@ public class AI : MonoBehaviour
 
                 if (InCloseCombat)
                 {
-                    if (Vector3.Distance(transform.position, target.transform.position) < Avatar.FlamerRange && !DirectPath)
+                    if (Vector3.Distance(transform.position, target.transform.position) < Avatar.FlamerRange && !blockedByMap)
                     {
                         agent.isStopped = true;
                         for (int i = 0; i < actor.Actions.Count; ++i)
@@ -409,7 +409,7 @@ public class AI : MonoBehaviour
             agent.isStopped = false;
         }
 
-        if (DirectPath)
+        if (blockedByMap)
         {
             return;
         }
@@ -491,13 +491,13 @@ public class AI : MonoBehaviour
             }
         }
 
-        Transform t = beaconTargets[Random.Range(0, beaconTargets.Count)];
-        currentTeleportBeaconIndex = System.Array.IndexOf(TanxController.map.teleportBeacons, t);
+        Transform beacon = beaconTargets[Random.Range(0, beaconTargets.Count)];
+        currentTeleportBeaconIndex = System.Array.IndexOf(TanxController.map.teleportBeacons, beacon);
 
         TanxController.tanxContext.CreateVisualEffect(transform.position, "Teleport Effect", 0f);
 
-        GetComponent<NavMeshAgent>().Warp(t.position);
-        GetComponent<PositionSync>().Vector3Position = t.position;
+        GetComponent<NavMeshAgent>().Warp(beacon.position);
+        GetComponent<PositionSync>().Vector3Position = beacon.position;
 
         TanxController.tanxContext.CreateVisualEffect(transform.position, "Teleport Effect", 0f);
     }
