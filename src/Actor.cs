@@ -317,24 +317,24 @@ public class Actor : NetworkBehaviour
             if(_Actions == null)
             {
                 List<ActionInfo> actions = new List<ActionInfo>();
-                foreach (NF<CoreInstance> aIndex in EquippedCoreInstances)
+                foreach (NF<CoreInstance> coreInstance in EquippedCoreInstances)
                 {
-                    if(aIndex == null || aIndex.Value == null)
+                    if(coreInstance == null || coreInstance.Value == null)
                     {
                         actions.Add(null);
                     }
                     else
                     {
-                        ActionInfo info = aIndex.Value.GetEnhancedActionInfo();
+                        ActionInfo info = coreInstance.Value.GetEnhancedActionInfo();
                         if (info.ProjectileInfo)
                         {
-                            if (aIndex.Value.Core.AudioVisualSets.Length <= StaticFunctions.GetRarityIndex(aIndex.Value.Core, aIndex.Value.Rarity))
+                            if (coreInstance.Value.Core.AudioVisualSets.Length <= StaticFunctions.GetRarityIndex(coreInstance.Value.Core, coreInstance.Value.Rarity))
                             {
-                                Debug.LogError(aIndex.Value.Core + " with rarity " + aIndex.Value.Rarity + " doesn't have audio visual");
+                                Debug.LogError(coreInstance.Value.Core + " with rarity " + coreInstance.Value.Rarity + " doesn't have audio visual");
                             }
                             else
                             {
-                                info.ProjectileInfo.audioVisualSet = aIndex.Value.Core.AudioVisualSets[StaticFunctions.GetRarityIndex(aIndex.Value.Core, aIndex.Value.Rarity)];
+                                info.ProjectileInfo.audioVisualSet = coreInstance.Value.Core.AudioVisualSets[StaticFunctions.GetRarityIndex(coreInstance.Value.Core, coreInstance.Value.Rarity)];
                             }
                         }
                         actions.Add(info);
@@ -351,8 +351,7 @@ public class Actor : NetworkBehaviour
     public PlayerInfo PlayerInfo {
         get
         {
-            var playerInfo = TanxContext.PlayerInfos.First(x=>x.Value.ConnectionId.Value == Owner.Value).Value;
-            return playerInfo;
+            return TanxContext.PlayerInfos.First(x=>x.Value.ConnectionId.Value == Owner.Value).Value;
         }
     }
     public TanxContext TanxContext
@@ -490,16 +489,16 @@ public class Actor : NetworkBehaviour
         
         ObjectEffects objectEffects = effect.effects;
         
-        foreach (AttributeEffect a_effect in objectEffects.attributeEffects)
+        foreach (AttributeEffect attributeEffect in objectEffects.attributeEffects)
         {
-            if((a_effect.CharacterAttribute == CharacterAttribute.Rooted || a_effect.CharacterAttribute == CharacterAttribute.Silenced) && immune)
+            if((attributeEffect.CharacterAttribute == CharacterAttribute.Rooted || attributeEffect.CharacterAttribute == CharacterAttribute.Silenced) && immune)
             {
                 //Don't apply it
             }
             else
             {
-                a_effect.duration = actionInfo.EffectDuration;
-                AttributeEffectInstance instance = targetAttributes.TanxController.tanxContext.CreateAttributeEffectInstance(a_effect);
+                attributeEffect.duration = actionInfo.EffectDuration;
+                AttributeEffectInstance instance = targetAttributes.TanxController.tanxContext.CreateAttributeEffectInstance(attributeEffect);
                 if(targetAttributes.TanxController.BrawlMode)
                 {
                     if (instance.effect.CharacterAttribute == CharacterAttribute.Rooted ||
@@ -536,20 +535,20 @@ public class Actor : NetworkBehaviour
                     }
                     List<Renderer> clearMeshes = meshrenders.Where(rend => rend is MeshRenderer || rend is SkinnedMeshRenderer).ToList();
 
-                    foreach(Renderer m in clearMeshes)
+                    foreach(Renderer rend in clearMeshes)
                     {
-                        Mesh msh = null;
-                        if(m is MeshRenderer)
+                        Mesh mesh = null;
+                        if(rend is MeshRenderer)
                         {
-                            msh = m.GetComponent<MeshFilter>().mesh;
+                            mesh = rend.GetComponent<MeshFilter>().mesh;
                         }
-                        else if(m is SkinnedMeshRenderer)
+                        else if(rend is SkinnedMeshRenderer)
                         {
-                            msh = (m as SkinnedMeshRenderer).sharedMesh;
+                            mesh = (rend as SkinnedMeshRenderer).sharedMesh;
                         }
-                        if (StaticFunctions.GetVolumeOfMesh(msh) >= 10)
+                        if (StaticFunctions.GetVolumeOfMesh(mesh) >= 10)
                         {
-                            targetAttributes.TanxController.tanxContext.CreateVisualEffect(targetTrans.position, effect.visualPrefabName, targetTrans.rotation.eulerAngles.y, new Vector3(1, 1, 1), actionInfo.EffectDuration, true, (int)effect.visualEffectPos, targetAttributes.GetComponent<Actor>(), m.gameObject.name, (int)(50*StaticFunctions.GetVolumeOfMesh(msh)));
+                            targetAttributes.TanxController.tanxContext.CreateVisualEffect(targetTrans.position, effect.visualPrefabName, targetTrans.rotation.eulerAngles.y, new Vector3(1, 1, 1), actionInfo.EffectDuration, true, (int)effect.visualEffectPos, targetAttributes.GetComponent<Actor>(), rend.gameObject.name, (int)(50*StaticFunctions.GetVolumeOfMesh(mesh)));
                         }
                     }
                 }
@@ -565,11 +564,11 @@ public class Actor : NetworkBehaviour
             targetAttributes.TanxContext.Send2DSound(effect.soundEffectName, 1);
         }
 
-        foreach (ConsumableEffect a_effect in objectEffects.consumableEffects)
+        foreach (ConsumableEffect consumableEffect in objectEffects.consumableEffects)
         {
-            if (a_effect.consumableAttribute == CharacterAttribute.Health)
+            if (consumableEffect.consumableAttribute == CharacterAttribute.Health)
             {
-                float effectAmount = a_effect.amount;
+                float effectAmount = consumableEffect.amount;
 
                 if(DPSDisplay.Instance)
                 {
@@ -588,14 +587,14 @@ public class Actor : NetworkBehaviour
                         effectAmount *= GlobalSettings.Instance.endlessDamageMultiplier;
                     }
 
-                    var tc = actorAttributes.TanxContext;
+                    var actorContext = actorAttributes.TanxContext;
                     if (actorAttributes.GetComponent<AI>())
                     {
                         effectAmount *= actorAttributes.GetAttributeValue(CharacterAttribute.DamageBoost) / 100f;
                     }
-                    if (tc.PlayerInfos.Count.Value > 1)
+                    if (actorContext.PlayerInfos.Count.Value > 1)
                     {
-                        effectAmount *= 1 + (GlobalSettings.Instance.PerPlayerDamageModifier[tc.PlanetIndex.Value] * (tc.PlayerInfos.Count.Value - 1)  / 100f);
+                        effectAmount *= 1 + (GlobalSettings.Instance.PerPlayerDamageModifier[actorContext.PlanetIndex.Value] * (actorContext.PlayerInfos.Count.Value - 1)  / 100f);
                     }
                 }
                 if (actorAttributes != null)
@@ -651,7 +650,7 @@ public class Actor : NetworkBehaviour
 
                 if(!GlobalSettings.Instance.DPSCheckMode)
                 {
-                    targetAttributes.AdjustConsumable(a_effect.consumableAttribute, effectAmount, a_effect.effectMethod);
+                    targetAttributes.AdjustConsumable(consumableEffect.consumableAttribute, effectAmount, consumableEffect.effectMethod);
                 }
                 var newConsumableAmount = targetAttributes.GetConsumableAttributeValue(CharacterAttribute.Health);
 
@@ -670,7 +669,7 @@ public class Actor : NetworkBehaviour
                     targetAttributes.TanxContext.SendSteamStatChange(targetAttributes.GetComponent<Actor>(), "Damage Taken", (int)(-effectAmount));
                 }                
                 targetAttributes.GetComponent<HealthbarGenerator>().HealthValue.Value = targetAttributes.GetConsumableAttributeValue(CharacterAttribute.Health) / targetAttributes.GetAttributeValue(CharacterAttribute.Health);
-                if (a_effect.amount < 0 && canGenerate && actorAttributes != null && !actorAttributes.GetComponent<Actor>().UltimateActive)
+                if (consumableEffect.amount < 0 && canGenerate && actorAttributes != null && !actorAttributes.GetComponent<Actor>().UltimateActive)
                 {
                     float totalAmountGenerated = ((actionInfo.ReloadSpeed / 2f) * (1f / actionInfo.ClipSize)) * 10;
                     if (actionInfo.ClipSize > 3)//apply extra ult bonus to non weapons (sprinkler)
@@ -695,11 +694,11 @@ public class Actor : NetworkBehaviour
                     }
                     if (targetAttributes != null)
                     {
-                        foreach (ActionInfo actionInfo2 in targetAttributes.GetComponent<Actor>().Actions)
+                        foreach (ActionInfo targetAction in targetAttributes.GetComponent<Actor>().Actions)
                         {
-                            if (actionInfo2 != null)
+                            if (targetAction != null)
                             {
-                                if (actionInfo2.GenerateFromGettingHit == true)
+                                if (targetAction.GenerateFromGettingHit == true)
                                 {
                                     targetAttributes.AdjustConsumable(CharacterAttribute.UltimateValue, totalAmountGenerated, ConsumableEffectMethod.Base);
                                 }
@@ -708,11 +707,11 @@ public class Actor : NetworkBehaviour
                     }
                     if (actorAttributes != null)
                     {
-                        foreach (ActionInfo actionInfo2 in actorAttributes.GetComponent<Actor>().Actions)
+                        foreach (ActionInfo actorAction in actorAttributes.GetComponent<Actor>().Actions)
                         {
-                            if (actionInfo2 != null)
+                            if (actorAction != null)
                             {
-                                if (actionInfo2.GenerateFromHitting == true)
+                                if (actorAction.GenerateFromHitting == true)
                                 {
                                     actorAttributes.AdjustConsumable(CharacterAttribute.UltimateValue, totalAmountGenerated, ConsumableEffectMethod.Base);
                                 }
@@ -723,7 +722,7 @@ public class Actor : NetworkBehaviour
             }
             else
             {
-                targetAttributes.AdjustConsumable(a_effect.consumableAttribute, a_effect.amount, a_effect.effectMethod);
+                targetAttributes.AdjustConsumable(consumableEffect.consumableAttribute, consumableEffect.amount, consumableEffect.effectMethod);
             }
         }
         //kill count
