@@ -76,18 +76,16 @@ public class ActionInfo: ScriptableObject
         var clone = Instantiate(this);
         if (clone.ActionOnEnd)
         {
-            var clone2 = Instantiate(clone.ActionOnEnd);
+            var endActionClone = Instantiate(clone.ActionOnEnd);
             if (ActionOnEnd.ProjectileInfo)
             {
-                var projectile = Instantiate(ActionOnEnd.ProjectileInfo);
-                clone2.ProjectileInfo = projectile;
+                endActionClone.ProjectileInfo = Instantiate(ActionOnEnd.ProjectileInfo);
             }
-            clone.ActionOnEnd = clone2;
+            clone.ActionOnEnd = endActionClone;
         }
         if (this.ProjectileInfo)
         {
-            var projectile = Instantiate(this.ProjectileInfo);
-            clone.ProjectileInfo = projectile;
+            clone.ProjectileInfo = Instantiate(this.ProjectileInfo);
         }
         
         return clone;
@@ -95,21 +93,21 @@ public class ActionInfo: ScriptableObject
 
     public static ActionInfo ProcessMods(ActionInfo actionInfo, CoreInstance coreInstance)
     {
-        int count = 0;
+        int enhancementIndex = 0;
         foreach (var enhancement in coreInstance.Core.Enhancements)
         {
-            if (coreInstance.GetEnhancementLevel(count) == 0)
+            if (coreInstance.GetEnhancementLevel(enhancementIndex) == 0)
             {
-                count++;
+                enhancementIndex++;
                 continue;
             }
             
-            var enhancementValue = enhancement.PerLevelValue * coreInstance.GetEnhancementLevel(count);
+            var enhancementValue = enhancement.PerLevelValue * coreInstance.GetEnhancementLevel(enhancementIndex);
 
             
             if (enhancementValue == 0f)
             {
-                count++;
+                enhancementIndex++;
                 continue;
             }
             
@@ -329,7 +327,7 @@ public class ActionInfo: ScriptableObject
                 ChangeChargeEffectSetting(actionInfo.Effects, EnhancementType.Damage, enhancementValue);
             }
             
-            count++;
+            enhancementIndex++;
         }
 
         return actionInfo;
@@ -337,7 +335,6 @@ public class ActionInfo: ScriptableObject
     
     public static ActionInfo ProcessMods(ActionInfo actionInfo, EnhancementMod[] enhancementMods)
     {
-        int count = 0;
         foreach (var enhancementMod in enhancementMods)
         {
             var enhancementValue = enhancementMod.EnhancementValue;
@@ -559,7 +556,6 @@ public class ActionInfo: ScriptableObject
                 ChangeChargeEffectSetting(actionInfo.Effects, EnhancementType.Damage, enhancementValue);
             }
             
-            count++;
         }
 
         return actionInfo;
