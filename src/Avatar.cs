@@ -15,8 +15,7 @@ public class Avatar : AvatarBase {
     {
         get
         {
-            int AvIndex = System.Array.IndexOf(AvatarHolder.instance.avatars, this);
-            return AvIndex;
+            return System.Array.IndexOf(AvatarHolder.instance.avatars, this);
         }
     }
 
