@@ -136,7 +136,7 @@ public class AvatarButton : MonoBehaviour
 				Detail.text += "\nSpeed: " + value.GetModifiedAttributeValue(CharacterAttribute.Speed, false).ToString("0.##");
 				Detail.text += "\nCore Slots: " + avatar.ActionSlots.Length;
 
-				if ((int)value.Rarity > 1)
+				if (value.Rarity > ItemRarity.Rare)
 				{
 					Detail.text += "\nBase Avatar: " + avatar.RarityNames[0];
 				}
