@@ -58,13 +58,13 @@ public class ActableTerrain : NetworkBehaviour
 
         if (IsServer)
         {
-            Collider[] cs = GetComponentsInChildren<Collider>();
+            Collider[] colliders = GetComponentsInChildren<Collider>();
 
-            for (int i = 0; i < cs.Length; ++i)
+            for (int i = 0; i < colliders.Length; ++i)
             {
-                if (!cs[i].gameObject.GetComponent<ActableTerrainCollider>())
+                if (!colliders[i].gameObject.GetComponent<ActableTerrainCollider>())
                 {
-                    cs[i].gameObject.AddComponent<ActableTerrainCollider>();
+                    colliders[i].gameObject.AddComponent<ActableTerrainCollider>();
                 }
             }
 
@@ -87,11 +87,11 @@ public class ActableTerrain : NetworkBehaviour
         }
         else
         {
-            Collider[] cs = GetComponentsInChildren<Collider>();
+            Collider[] colliders = GetComponentsInChildren<Collider>();
 
-            for (int i = 0; i < cs.Length; ++i)
+            for (int i = 0; i < colliders.Length; ++i)
             {
-                cs[i].enabled = false;
+                colliders[i].enabled = false;
             }
         }
     }
