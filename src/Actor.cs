@@ -50,9 +50,9 @@ public class Actor : NetworkBehaviour
     {
         
         RagdollPlane[] planes = FindObjectsOfType<RagdollPlane>();
-        foreach (RagdollPlane r in planes)
+        foreach (RagdollPlane plane in planes)
         {
-            Physics.IgnoreCollision(GetComponentInChildren<Collider>(), r.gameObject.GetComponent<Collider>(),true);
+            Physics.IgnoreCollision(GetComponentInChildren<Collider>(), plane.gameObject.GetComponent<Collider>(),true);
         }
     }
 

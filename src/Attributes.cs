@@ -550,14 +550,14 @@ public class Attributes : NetworkBehaviour {
 
     public void ActivateRagdoll()
     {
-        Vector3 LastHitDirNormal = LastHitDir.normalized;
+        Vector3 lastHitDirNormal = LastHitDir.normalized;
 
         if (GetComponent<CharacterMovement>().OverrideEffect)
         {
             GetComponent<CharacterMovement>().OverrideEffect.GetComponent<DestroyAfterDuration>().SetTimer(0, false);
         }
 
-        TanxController.tanxContext.RagdollExecutor(this, new Vector3(LastHitDirNormal.x * 4, 5, LastHitDirNormal.z * 4) * LastHitIntensity,
+        TanxController.tanxContext.RagdollExecutor(this, new Vector3(lastHitDirNormal.x * 4, 5, lastHitDirNormal.z * 4) * LastHitIntensity,
             new Vector3(Random.Range(-500, 500), Random.Range(-500, 500), Random.Range(-500, 500)));
     }
 
