@@ -172,10 +172,10 @@ public class Attributes : NetworkBehaviour {
         float addedValue = 0;
         float multiplier = 0;
         float setValue = -1;
+        float highestBasePos = 0;
+        float lowestBaseNeg = 0;
         float highestPercentPos = 0;
         float lowestPercentNeg = 0;
-        float highestMultiPos = 0;
-        float lowestMultiNeg = 0;
 
         List<AttributeEffectInstance> effects = new List<AttributeEffectInstance>();
         foreach (var effect in Effects)
@@ -198,16 +198,16 @@ public class Attributes : NetworkBehaviour {
                     {
                         if(effect.effect.Amount > 0)
                         {
-                            if(effect.effect.Amount > highestPercentPos)
+                            if(effect.effect.Amount > highestBasePos)
                             {
-                                highestPercentPos = effect.effect.Amount;
+                                highestBasePos = effect.effect.Amount;
                             }
                         }
                         else
                         {
-                            if(effect.effect.Amount < lowestPercentNeg)
+                            if(effect.effect.Amount < lowestBaseNeg)
                             {
-                                lowestPercentNeg = effect.effect.Amount;
+                                lowestBaseNeg = effect.effect.Amount;
                             }
                         }
                     }
@@ -215,16 +215,16 @@ public class Attributes : NetworkBehaviour {
                     {
                         if (effect.effect.Amount > 0)
                         {
-                            if (effect.effect.Amount > highestMultiPos)
+                            if (effect.effect.Amount > highestPercentPos)
                             {
-                                highestMultiPos = effect.effect.Amount;
+                                highestPercentPos = effect.effect.Amount;
                             }
                         }
                         else
                         {
-                            if (effect.effect.Amount < lowestMultiNeg)
+                            if (effect.effect.Amount < lowestPercentNeg)
                             {
-                                lowestMultiNeg = effect.effect.Amount;
+                                lowestPercentNeg = effect.effect.Amount;
                             }
                         }
                     }
@@ -238,8 +238,8 @@ public class Attributes : NetworkBehaviour {
                 }
             }
         }
-        addedValue = highestPercentPos + lowestPercentNeg;
-        multiplier = highestMultiPos + lowestMultiNeg;
+        addedValue = highestBasePos + lowestBaseNeg;
+        multiplier = highestPercentPos + lowestPercentNeg;
         foreach (AttributeEffectInstance effect in effects)
         {
             if (effect.effect.CanStack)
@@ -518,7 +518,7 @@ public class Attributes : NetworkBehaviour {
             }
             ActivateRagdoll();
             List<AI> allEnemies = new List<AI>();
-            List<AI> deadEnemies = new List<AI>();
+            List<AI> livingEnemies = new List<AI>();
             for (int i = 0; i < TanxController.tanxContext.AllPlayerObjects.Count.Value; i++)
             {
                 Actor player = TanxController.tanxContext.AllPlayerObjects[i].Value;
@@ -532,32 +532,32 @@ public class Attributes : NetworkBehaviour {
                 AI enemy = allEnemies[i];
                 if (!enemy.GetComponent<Attributes>().Died.Value)
                 {
-                    deadEnemies.Add(enemy);
+                    livingEnemies.Add(enemy);
                 }
             }
-            float waveCount;
+            float waveEnemyCount;
             if (TanxContext.endlessMode.Value)
             {
-                waveCount = TanxContext.TotalEndlessEnemies.Value;
+                waveEnemyCount = TanxContext.TotalEndlessEnemies.Value;
             }
             else
             {
-                waveCount = TanxContext.CurrentWave.Enemies.Length;
+                waveEnemyCount = TanxContext.CurrentWave.Enemies.Length;
             }
-            TanxContext.WaveCompletedValue.Value = (waveCount - deadEnemies.Count) / waveCount;
+            TanxContext.WaveCompletedValue.Value = (waveEnemyCount - livingEnemies.Count) / waveEnemyCount;
         }
     }
 
     public void ActivateRagdoll()
     {
-        Vector3 LastHitDirNormal = LastHitDir.normalized;
+        Vector3 lastHitDirNormal = LastHitDir.normalized;
 
         if (GetComponent<CharacterMovement>().OverrideEffect)
         {
             GetComponent<CharacterMovement>().OverrideEffect.GetComponent<DestroyAfterDuration>().SetTimer(0, false);
         }
 
-        TanxController.tanxContext.RagdollExecutor(this, new Vector3(LastHitDirNormal.x * 4, 5, LastHitDirNormal.z * 4) * LastHitIntensity,
+        TanxController.tanxContext.RagdollExecutor(this, new Vector3(lastHitDirNormal.x * 4, 5, lastHitDirNormal.z * 4) * LastHitIntensity,
             new Vector3(Random.Range(-500, 500), Random.Range(-500, 500), Random.Range(-500, 500)));
     }
 
