@@ -64,7 +64,7 @@ public static class CommonColorBuffer
                        (byte)(((color & 0xF00) >> 8) * 16 + ((color & 0xF00) >> 8)),
                        (byte)(((color & 0x0F0) >> 4) * 16 + ((color & 0x0F0) >> 4)),
                        (byte)(((color & 0x00F) >> 0) * 16 + ((color & 0x00F) >> 0)),
-                       (byte)255);
+                       255);
         }
         else
         {
