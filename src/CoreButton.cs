@@ -264,7 +264,6 @@ public class CoreButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
 				}
 
 				float lowestCost = float.PositiveInfinity;
-				var core = CoreInstance.Core;
 				for (int i = 0; i < 3; i++)
 				{
 					if (CoreInstance.GetEnhancementLevel(i) != CoreInstance.Core.Enhancements[i].NumOfLevels)
@@ -320,12 +319,12 @@ public class CoreButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
 		}
 	}
 
-	public void OnPointerEnter(UnityEngine.EventSystems.PointerEventData evd)
+	public void OnPointerEnter(UnityEngine.EventSystems.PointerEventData eventData)
 	{
 		MouseEnter();
 	}
 
-	public void OnPointerExit(UnityEngine.EventSystems.PointerEventData evd)
+	public void OnPointerExit(UnityEngine.EventSystems.PointerEventData eventData)
 	{
 		MouseExit();
 	}
