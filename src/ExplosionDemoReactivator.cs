@@ -13,8 +13,7 @@ public class ExplosionDemoReactivator : MonoBehaviour {
 	}
 
 	private void Reactivate() {
-		foreach (var t in GetComponentsInChildren<Transform>()) {
-			var child = t;
+		foreach (var child in GetComponentsInChildren<Transform>()) {
 			child.gameObject.SetActive(false);
 			child.gameObject.SetActive(true);
 		}
