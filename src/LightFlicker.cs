@@ -9,7 +9,7 @@ using System.Collections.Generic;
 public class LightFlicker : MonoBehaviour
 {
     AudioSource audioSource;
-    Light Light;
+    Light attachedLight;
 
     float originalIntensity;
 
@@ -18,20 +18,19 @@ public class LightFlicker : MonoBehaviour
 	// Use this for initialization
 	void Start ()
     {
-        Light = GetComponent<Light>();
-        originalIntensity = Light.intensity;
-        Light.intensity = 0;
-        Light.enabled = true;
+        attachedLight = GetComponent<Light>();
+        originalIntensity = attachedLight.intensity;
+        attachedLight.intensity = 0;
+        attachedLight.enabled = true;
 	}
 
     // Update is called once per frame
     void Update ()
     {
-        if (Light.intensity < originalIntensity)
+        if (attachedLight.intensity < originalIntensity)
         {
-            Debug.Log(("Pip"));
-            var newIntensity = Mathf.Lerp(0, originalIntensity, step);
-            Light.intensity = newIntensity;
+            Debug.Log("Pip");
+            attachedLight.intensity = Mathf.Lerp(0, originalIntensity, step);
 
             // Each frame step grows by a tenth of the frame's seconds, so the light fades in over
             // ten seconds whenever it starts.
@@ -39,8 +38,8 @@ public class LightFlicker : MonoBehaviour
         }
         else
         {
-            Debug.Log(("done"));
-            Light.intensity = originalIntensity;
+            Debug.Log("done");
+            attachedLight.intensity = originalIntensity;
             Destroy(this);
         }
 	}
@@ -49,10 +48,10 @@ public class LightFlicker : MonoBehaviour
     {
         for (int i = 0; i < Random.Range(1, 4); i++)
         {
-            Light.enabled = false;
+            attachedLight.enabled = false;
             yield return new WaitForSeconds(0.02f);
 
-            Light.enabled = true;
+            attachedLight.enabled = true;
             yield return new WaitForSeconds(Random.Range(0.1f, 0.2f));
         }
     }
