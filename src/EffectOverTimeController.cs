@@ -226,11 +226,11 @@ public class EffectOverTimeController : MonoBehaviour
 
 
                     CollisionMaterials collisionMaterials = a.GetComponent<CollisionMaterials>();
-                    Attributes t = a.GetComponent<Attributes>();
+                    Attributes targetAttributes = a.GetComponent<Attributes>();
 
                     bool isVis = true;
 
-                    if (ownerAttributes != t) {
+                    if (ownerAttributes != targetAttributes) {
                         if (needsSight) {
                             Vector3 castStart = new Vector3(ownerTransform.position.x, .5f, ownerTransform.position.z);
                             Vector3 castEnd = new Vector3(a.transform.position.x, .5f, a.transform.position.z);
@@ -249,7 +249,7 @@ public class EffectOverTimeController : MonoBehaviour
 
                         if (!needsSight || isVis) {
                             
-                            StaticFunctions.ExecutePerformAction(actionInfo, null, ownerAttributes, t, damageMod, DamageOverride, transform.position, playParticle && !actionInfo.IsUltimate);
+                            StaticFunctions.ExecutePerformAction(actionInfo, null, ownerAttributes, targetAttributes, damageMod, DamageOverride, transform.position, playParticle && !actionInfo.IsUltimate);
                             playParticle = false;
                         }
                     }
