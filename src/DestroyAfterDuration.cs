@@ -123,27 +123,27 @@ public class DestroyAfterDuration : MonoBehaviour
 		//Handle ending of projectiles and instance visuals
 		if (GetComponent<Projectile>())
 		{
-			ActionInfo ac = GetComponent<Projectile>().ActionInfo;
+			ActionInfo actionInfo = GetComponent<Projectile>().ActionInfo;
 			Projectile proj = GetComponent<Projectile>();
 			//Instance
-			if (PrefabHolder.instance.CheckVisualIntegrity(ac.ProjectileInfo.audioVisualSet.endPrefabName))
+			if (PrefabHolder.instance.CheckVisualIntegrity(actionInfo.ProjectileInfo.audioVisualSet.endPrefabName))
 			{
-				var endEffect = proj.ActorAttributes.TanxController.tanxContext.CreateVisualEffect(transform.position, ac.ProjectileInfo.audioVisualSet.endPrefabName, transform.rotation.eulerAngles.y);
+				var endEffect = proj.ActorAttributes.TanxController.tanxContext.CreateVisualEffect(transform.position, actionInfo.ProjectileInfo.audioVisualSet.endPrefabName, transform.rotation.eulerAngles.y);
 				
-				if (ac.ProxDuration > 0)
+				if (actionInfo.ProxDuration > 0)
 				{
-					endEffect.GetComponent<DestroyAfterDuration>().SetTimer(ac.ProxDuration, true);
+					endEffect.GetComponent<DestroyAfterDuration>().SetTimer(actionInfo.ProxDuration, true);
 					var eoc = endEffect.AddComponent<EffectOverTimeController>();
-					eoc.actionInfo = ac;
-					eoc.isUltimate = ac.IsUltimate;
-					eoc.needsSight = ac.FlamerMechanics;
-					eoc.interval = ac.Interval;
+					eoc.actionInfo = actionInfo;
+					eoc.isUltimate = actionInfo.IsUltimate;
+					eoc.needsSight = actionInfo.FlamerMechanics;
+					eoc.interval = actionInfo.Interval;
 					eoc.teamIndex = proj.GetComponent<Attributes>().Team.Value;
 					eoc.hasOwner = true;
 					eoc.ownerTransform = proj.ActorAttributes.transform;
-					eoc.OnlyEffectClosest = ac.OnlyEffectClosest;
+					eoc.OnlyEffectClosest = actionInfo.OnlyEffectClosest;
 					eoc.damageMod = proj.DamageMod;
-					foreach (Effect effect in ac.Effects)
+					foreach (Effect effect in actionInfo.Effects)
 					{
 						eoc.effects.Add(effect);
 					}
@@ -154,7 +154,7 @@ public class DestroyAfterDuration : MonoBehaviour
                 float sizeMod = 1;
                 if (proj.GetRawAction() != null && proj.GetRawAction().BlastRadius > 0)
                 {
-                    sizeMod = (ac.BlastRadius) / (proj.GetRawAction().BlastRadius);
+                    sizeMod = (actionInfo.BlastRadius) / (proj.GetRawAction().BlastRadius);
                 }
 
                 endEffect.transform.localScale = new Vector3(endEffect.transform.localScale.x * sizeMod, endEffect.transform.localScale.y * sizeMod, endEffect.transform.localScale.z * sizeMod);
@@ -212,7 +212,7 @@ public class DestroyAfterDuration : MonoBehaviour
 		}
 	}
 
-	private IEnumerator WaitThenStopProjectile(float waitSec)
+	private IEnumerator WaitThenStopAllSounds(float waitSec)
 	{
 		yield return new WaitForSeconds(waitSec);
 		foreach (AudioSource source in GetComponentsInChildren<AudioSource>())
