@@ -87,20 +87,17 @@ public class GameInput
 
 	public bool GetFireDown(int index)
 	{
-		KeyCode key = FireKeys[index];
-		return Input.GetKeyDown(key);
+		return Input.GetKeyDown(FireKeys[index]);
 	}
 
 	public bool GetFireUp(int index)
 	{
-		KeyCode key = FireKeys[index];
-		return Input.GetKeyUp(key);
+		return Input.GetKeyUp(FireKeys[index]);
 	}
 
 	public bool GetFire(int index)
 	{
-		KeyCode key = FireKeys[index];
-		return Input.GetKey(key);
+		return Input.GetKey(FireKeys[index]);
 	}
 }
 
@@ -195,7 +192,7 @@ public class GameInputManager : NetworkBehaviour
 					localActor.GetComponent<FakePlayer>().FakePlayerClicks[index] = false;
 				}
 
-				GameObject go = GetMousedOverObject(GameCamera, GameCamera.cullingMask);
+				GameObject mousedOverObject = GetMousedOverObject(GameCamera, GameCamera.cullingMask);
 
 				Vector3 fireDir = (GetGroundedMousePoint(GameCamera) - localActor.GetNextFirePos()).normalized;
 
@@ -209,9 +206,9 @@ public class GameInputManager : NetworkBehaviour
 
 				NetworkBehaviour netTarget = null;
 
-				if (go != null)
+				if (mousedOverObject != null)
 				{
-					netTarget = go.GetComponent<NetworkBehaviour>();
+					netTarget = mousedOverObject.GetComponent<NetworkBehaviour>();
 				}
 
 				if (localActor.Actions[index].FlamerMechanics)
