@@ -52,9 +52,9 @@ public class HealthbarGenerator : NetworkBehaviour
             generated = true;
             AssignedHealthbarObject = Instantiate(HealthbarPrefab);
             HealthbarFill = AssignedHealthbarObject.transform.Find("Fill").GetComponent<Image>();
-            var TimerBackground = AssignedHealthbarObject.transform.Find("Timer Background").GetComponent<Image>();
+            var timerBackground = AssignedHealthbarObject.transform.Find("Timer Background").GetComponent<Image>();
             TimerFill = AssignedHealthbarObject.transform.Find("Timer Fill").GetComponent<Image>();
-            TimerBackground.enabled = actor.IsSummon.Value;
+            timerBackground.enabled = actor.IsSummon.Value;
             TimerFill.enabled = actor.IsSummon.Value;
             HealthbarFill.color = GetComponent<Attributes>().Team.Value == 0 ? GlobalSettings.Instance.TeamOneHealthBarColor : GlobalSettings.Instance.TeamTwoHealthBarColor;
             AssignedHealthbarObject.GetComponent<Healthbar>().target = transform;
