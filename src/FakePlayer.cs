@@ -7,10 +7,10 @@ public class FakePlayer : MonoBehaviour
     public bool[] FakePlayerClicks;
     public bool activated = true;
 
-    private CharacterMovement cm;
+    private CharacterMovement movement;
 
     void Awake() {
-        cm = GetComponent<CharacterMovement>();
+        movement = GetComponent<CharacterMovement>();
         FakePlayerClicks = new bool[4];
     }
 
@@ -31,7 +31,7 @@ public class FakePlayer : MonoBehaviour
 
     IEnumerator FakePlayerMovement() {
         while (activated) {
-            cm.FakeDirection = new Vector3(Random.Range(-1, 2), 0, Random.Range(-1, 2));
+            movement.FakeDirection = new Vector3(Random.Range(-1, 2), 0, Random.Range(-1, 2));
 
             yield return new WaitForSeconds(Random.Range(0.5f, 3f));
         }
