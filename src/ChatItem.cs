@@ -8,13 +8,13 @@ using UnityEngine;
 
 public class ChatItem : MonoBehaviour
 {
-    private CanvasGroup cg;
+    private CanvasGroup canvasGroup;
     private bool startFade;
 
     // Called at the start of the game
     void Start()
     {
-        cg = GetComponent<CanvasGroup>();
+        canvasGroup = GetComponent<CanvasGroup>();
 
         StartCoroutine(WaitThenStartFade());
     }
@@ -32,10 +32,10 @@ public class ChatItem : MonoBehaviour
     {
         if (startFade)
         {
-            if (cg.alpha > 0)
+            if (canvasGroup.alpha > 0)
             {
                 // From full alpha this takes about one second.
-                cg.alpha -= Time.deltaTime;
+                canvasGroup.alpha -= Time.deltaTime;
             }
             else
             {
