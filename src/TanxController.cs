@@ -424,11 +424,11 @@ public class TanxController : MonoBehaviour
         if (!BrawlMode)
             return;
 
-        int wave = tanxContext.BrawlMapIndex.Value % 2 == 0 ? 0 : 1;
+        int mapIndex = tanxContext.BrawlMapIndex.Value % 2 == 0 ? 0 : 1;
 
         brawlBackward.gameObject.SetActive(tanxContext.IsServer && tanxContext.BrawlMapIndex.Value != 0);
         brawlForward.gameObject.SetActive(tanxContext.IsServer && tanxContext.BrawlMapIndex.Value < MapHolder.instance.planets.Length * 2 - 1);
-        Map map = MapHolder.instance.planets[Mathf.FloorToInt(tanxContext.BrawlMapIndex.Value / 2)].Maps[wave];
+        Map map = MapHolder.instance.planets[Mathf.FloorToInt(tanxContext.BrawlMapIndex.Value / 2)].Maps[mapIndex];
 
         mapName.text = map.Name;
         mapThumbnail.sprite = map.Thumbnail;
@@ -551,11 +551,11 @@ public class TanxController : MonoBehaviour
             {
                 for (int i = 0; i < planet.Maps[j].WaveSets.Length; i++)
                 {
-                    GameObject map = mapBtnHolder.GetChild(j * 4 + i).gameObject;
+                    GameObject mapButton = mapBtnHolder.GetChild(j * 4 + i).gameObject;
 
-                    var mapName = map.transform.GetChild(0).GetComponent<Text>();
-                    mapName.text = (j * 4 + i + 1).ToString();
-                    Toggle toggle = map.GetComponent<Toggle>();
+                    var mapNumber = mapButton.transform.GetChild(0).GetComponent<Text>();
+                    mapNumber.text = (j * 4 + i + 1).ToString();
+                    Toggle toggle = mapButton.GetComponent<Toggle>();
                     if (!tanxContext.IsServer)
                     {
                         Destroy(toggle);
