@@ -1323,19 +1323,19 @@ public class TanxController : MonoBehaviour
             ClearGame(false);
             if (tanxContext.endlessMode.Value)
             {
-                int endlessPlanet = tanxContext.endlessLevel.Value;
-                if (endlessPlanet >= 10)
+                int levelOnPlanet = tanxContext.endlessLevel.Value;
+                if (levelOnPlanet >= 10)
                 {
-                    endlessPlanet %= 10;
+                    levelOnPlanet %= 10;
                 }
 
-                tanxContext.MapIndex.Value = endlessPlanet < 4 ? 0 : 5;
-                int planet = Mathf.FloorToInt(tanxContext.endlessLevel.Value / 10);
-                if (planet >= MapHolder.instance.planets.Length)
+                tanxContext.MapIndex.Value = levelOnPlanet < 4 ? 0 : 5;
+                int planetIndex = Mathf.FloorToInt(tanxContext.endlessLevel.Value / 10);
+                if (planetIndex >= MapHolder.instance.planets.Length)
                 {
-                    planet %= MapHolder.instance.planets.Length;
+                    planetIndex %= MapHolder.instance.planets.Length;
                 }
-                tanxContext.PlanetIndex.Value = planet;
+                tanxContext.PlanetIndex.Value = planetIndex;
 
             }
 
