@@ -2327,25 +2327,25 @@ public class TanxController : MonoBehaviour
 
         foreach (var av in avatarInstances)
         {
-            int loot1 = UnityEngine.Random.Range(1, 101);
-            int loot2 = UnityEngine.Random.Range(1, 101);
-            if (loot1 > 98)
+            int damageRoll = UnityEngine.Random.Range(1, 101);
+            int healthRoll = UnityEngine.Random.Range(1, 101);
+            if (damageRoll > 98)
             {
                 av.AvatarDamageMod.Value = 30;
             }
-            else if (loot1 > 90)
+            else if (damageRoll > 90)
             {
                 av.AvatarDamageMod.Value = 20;
             }
-            else if (loot1 > 70)
+            else if (damageRoll > 70)
             {
                 av.AvatarDamageMod.Value = 10;
             }
-            else if (loot1 > 30)
+            else if (damageRoll > 30)
             {
                 av.AvatarDamageMod.Value = 0;
             }
-            else if (loot1 > 5)
+            else if (damageRoll > 5)
             {
                 av.AvatarDamageMod.Value = -10;
             }
@@ -2366,23 +2366,23 @@ public class TanxController : MonoBehaviour
 
             if (av.AvatarDamageMod.Value < 0)
             {
-                if (loot2 > 98)
+                if (healthRoll > 98)
                 {
                     av.AvatarHealthMod.Value = 30;
                 }
-                else if (loot2 > 80)
+                else if (healthRoll > 80)
                 {
                     av.AvatarHealthMod.Value = 20;
                 }
-                else if (loot2 > 30)
+                else if (healthRoll > 30)
                 {
                     av.AvatarHealthMod.Value = 10;
                 }
-                else if (loot2 > 5)
+                else if (healthRoll > 5)
                 {
                     av.AvatarHealthMod.Value = 0;
                 }
-                else if (loot2 > 2)
+                else if (healthRoll > 2)
                 {
                     av.AvatarHealthMod.Value = -10;
                 }
@@ -2393,23 +2393,23 @@ public class TanxController : MonoBehaviour
             }
             else
             {
-                if (loot2 > 98)
+                if (healthRoll > 98)
                 {
                     av.AvatarHealthMod.Value = 30;
                 }
-                else if (loot2 > 90)
+                else if (healthRoll > 90)
                 {
                     av.AvatarHealthMod.Value = 20;
                 }
-                else if (loot2 > 80)
+                else if (healthRoll > 80)
                 {
                     av.AvatarHealthMod.Value = 10;
                 }
-                else if (loot2 > 30)
+                else if (healthRoll > 30)
                 {
                     av.AvatarHealthMod.Value = 0;
                 }
-                else if (loot2 > 10)
+                else if (healthRoll > 10)
                 {
                     av.AvatarHealthMod.Value = -10;
                 }
@@ -2432,7 +2432,7 @@ public class TanxController : MonoBehaviour
 
         foreach (var ci in coreInstances)
         {
-            int loot3 = UnityEngine.Random.Range(1, 101);
+            int damageRoll = UnityEngine.Random.Range(1, 101);
 
             if (!ci.Core.BaseActionInfo.Effects.Where(eff =>
             eff.effects.consumableEffects.Where(ce => ce.consumableAttribute == CharacterAttribute.Health).Any()).Any())
@@ -2441,19 +2441,19 @@ public class TanxController : MonoBehaviour
             }
             else
             {
-                if (loot3 > 98)
+                if (damageRoll > 98)
                 {
                     ci.CoreDamageMod.Value = 30;
                 }
-                else if (loot3 > 90)
+                else if (damageRoll > 90)
                 {
                     ci.CoreDamageMod.Value = 20;
                 }
-                else if (loot3 > 70)
+                else if (damageRoll > 70)
                 {
                     ci.CoreDamageMod.Value = 10;
                 }
-                else if (loot3 > 20)
+                else if (damageRoll > 20)
                 {
                     ci.CoreDamageMod.Value = 0;
                 }
