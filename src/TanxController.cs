@@ -754,16 +754,16 @@ public class TanxController : MonoBehaviour
         if (tanxContext.GameState.Value == 0)
         {
             playerOverlayUI.MenusChatTextHolder.text = "";
-            for (int o = 0; o < playerOverlayUI.MenusChatMessages.Count; o++)
+            for (int i = 0; i < playerOverlayUI.MenusChatMessages.Count; i++)
             {
-                string s = playerOverlayUI.MenusChatMessages[o];
-                if (o == 0)
+                string message = playerOverlayUI.MenusChatMessages[i];
+                if (i == 0)
                 {
-                    playerOverlayUI.MenusChatTextHolder.text = s;
+                    playerOverlayUI.MenusChatTextHolder.text = message;
                 }
                 else
                 {
-                    playerOverlayUI.MenusChatTextHolder.text += "\n" + s;
+                    playerOverlayUI.MenusChatTextHolder.text += "\n" + message;
                 }
             }
             if (playerOverlayUI.MenusChatMessages.Count > 15)
@@ -1134,9 +1134,9 @@ public class TanxController : MonoBehaviour
             playerOverlayUI.InGamePanels.gameObject.SetActive(MyPlayerGameObject);
             playerOverlayUI.MenuPanels.gameObject.SetActive(false);
 
-            var lastImage = playerOverlayUI.GameController.inGameBGCanvas.transform.GetChild(0).GetComponent<Image>();
+            var backgroundImage = playerOverlayUI.GameController.inGameBGCanvas.transform.GetChild(0).GetComponent<Image>();
 
-            if (lastImage.sprite != null)
+            if (backgroundImage.sprite != null)
                 playerOverlayUI.GameController.inGameBGCanvas.SetActive(true);
 
             if (MyPlayerGameObject)
@@ -2727,14 +2727,14 @@ public class TanxController : MonoBehaviour
     public void UpdateLoadoutImage()
     {
         // Make a new texture and read the active Render Texture into it.
-        var thiscam = tanxContext.loadoutCam;
+        var loadoutCam = tanxContext.loadoutCam;
         RenderTexture currentRT = RenderTexture.active;
-        RenderTexture.active = thiscam.targetTexture;
+        RenderTexture.active = loadoutCam.targetTexture;
 
-        thiscam.Render();
+        loadoutCam.Render();
 
-        Texture2D image = new Texture2D(thiscam.targetTexture.width, thiscam.targetTexture.height);
-        image.ReadPixels(new Rect(0, 0, thiscam.targetTexture.width, thiscam.targetTexture.height), 0, 0);
+        Texture2D image = new Texture2D(loadoutCam.targetTexture.width, loadoutCam.targetTexture.height);
+        image.ReadPixels(new Rect(0, 0, loadoutCam.targetTexture.width, loadoutCam.targetTexture.height), 0, 0);
         image.Apply();
         RenderTexture.active = currentRT;
 
