@@ -2117,7 +2117,7 @@ public class TanxController : MonoBehaviour
             return;
         var go = Instantiate(playerOverlayUI.CreditDetailItem);
         go.transform.SetParent(playerOverlayUI.WorldCanvas.transform);
-        go.transform.position = new Vector3(pos.x, pos.y, pos.z);
+        go.transform.position = pos;
 
         go.GetComponent<CreditDetailItem>().primaryText.color = playerOverlayUI.creditDisplayColor;
         go.GetComponent<CreditDetailItem>().subText.color = playerOverlayUI.creditDisplayColor;
