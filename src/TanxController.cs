@@ -424,11 +424,11 @@ public class TanxController : MonoBehaviour
         if (!BrawlMode)
             return;
 
-        int wave = tanxContext.BrawlMapIndex.Value % 2 == 0 ? 0 : 1;
+        int mapIndex = tanxContext.BrawlMapIndex.Value % 2 == 0 ? 0 : 1;
 
         brawlBackward.gameObject.SetActive(tanxContext.IsServer && tanxContext.BrawlMapIndex.Value != 0);
         brawlForward.gameObject.SetActive(tanxContext.IsServer && tanxContext.BrawlMapIndex.Value < MapHolder.instance.planets.Length * 2 - 1);
-        Map map = MapHolder.instance.planets[Mathf.FloorToInt(tanxContext.BrawlMapIndex.Value / 2)].Maps[wave];
+        Map map = MapHolder.instance.planets[Mathf.FloorToInt(tanxContext.BrawlMapIndex.Value / 2)].Maps[mapIndex];
 
         mapName.text = map.Name;
         mapThumbnail.sprite = map.Thumbnail;
@@ -551,11 +551,11 @@ public class TanxController : MonoBehaviour
             {
                 for (int i = 0; i < planet.Maps[j].WaveSets.Length; i++)
                 {
-                    GameObject map = mapBtnHolder.GetChild(j * 4 + i).gameObject;
+                    GameObject mapButton = mapBtnHolder.GetChild(j * 4 + i).gameObject;
 
-                    var mapName = map.transform.GetChild(0).GetComponent<Text>();
-                    mapName.text = (j * 4 + i + 1).ToString();
-                    Toggle toggle = map.GetComponent<Toggle>();
+                    var mapNumber = mapButton.transform.GetChild(0).GetComponent<Text>();
+                    mapNumber.text = (j * 4 + i + 1).ToString();
+                    Toggle toggle = mapButton.GetComponent<Toggle>();
                     if (!tanxContext.IsServer)
                     {
                         Destroy(toggle);
@@ -754,16 +754,16 @@ public class TanxController : MonoBehaviour
         if (tanxContext.GameState.Value == 0)
         {
             playerOverlayUI.MenusChatTextHolder.text = "";
-            for (int o = 0; o < playerOverlayUI.MenusChatMessages.Count; o++)
+            for (int i = 0; i < playerOverlayUI.MenusChatMessages.Count; i++)
             {
-                string s = playerOverlayUI.MenusChatMessages[o];
-                if (o == 0)
+                string message = playerOverlayUI.MenusChatMessages[i];
+                if (i == 0)
                 {
-                    playerOverlayUI.MenusChatTextHolder.text = s;
+                    playerOverlayUI.MenusChatTextHolder.text = message;
                 }
                 else
                 {
-                    playerOverlayUI.MenusChatTextHolder.text += "\n" + s;
+                    playerOverlayUI.MenusChatTextHolder.text += "\n" + message;
                 }
             }
             if (playerOverlayUI.MenusChatMessages.Count > 15)
@@ -1134,9 +1134,9 @@ public class TanxController : MonoBehaviour
             playerOverlayUI.InGamePanels.gameObject.SetActive(MyPlayerGameObject);
             playerOverlayUI.MenuPanels.gameObject.SetActive(false);
 
-            var lastImage = playerOverlayUI.GameController.inGameBGCanvas.transform.GetChild(0).GetComponent<Image>();
+            var backgroundImage = playerOverlayUI.GameController.inGameBGCanvas.transform.GetChild(0).GetComponent<Image>();
 
-            if (lastImage.sprite != null)
+            if (backgroundImage.sprite != null)
                 playerOverlayUI.GameController.inGameBGCanvas.SetActive(true);
 
             if (MyPlayerGameObject)
@@ -1323,19 +1323,19 @@ public class TanxController : MonoBehaviour
             ClearGame(false);
             if (tanxContext.endlessMode.Value)
             {
-                int endlessPlanet = tanxContext.endlessLevel.Value;
-                if (endlessPlanet >= 10)
+                int levelOnPlanet = tanxContext.endlessLevel.Value;
+                if (levelOnPlanet >= 10)
                 {
-                    endlessPlanet %= 10;
+                    levelOnPlanet %= 10;
                 }
 
-                tanxContext.MapIndex.Value = endlessPlanet < 4 ? 0 : 5;
-                int planet = Mathf.FloorToInt(tanxContext.endlessLevel.Value / 10);
-                if (planet >= MapHolder.instance.planets.Length)
+                tanxContext.MapIndex.Value = levelOnPlanet < 4 ? 0 : 5;
+                int planetIndex = Mathf.FloorToInt(tanxContext.endlessLevel.Value / 10);
+                if (planetIndex >= MapHolder.instance.planets.Length)
                 {
-                    planet %= MapHolder.instance.planets.Length;
+                    planetIndex %= MapHolder.instance.planets.Length;
                 }
-                tanxContext.PlanetIndex.Value = planet;
+                tanxContext.PlanetIndex.Value = planetIndex;
 
             }
 
@@ -2117,7 +2117,7 @@ public class TanxController : MonoBehaviour
             return;
         var go = Instantiate(playerOverlayUI.CreditDetailItem);
         go.transform.SetParent(playerOverlayUI.WorldCanvas.transform);
-        go.transform.position = new Vector3(pos.x, pos.y, pos.z);
+        go.transform.position = pos;
 
         go.GetComponent<CreditDetailItem>().primaryText.color = playerOverlayUI.creditDisplayColor;
         go.GetComponent<CreditDetailItem>().subText.color = playerOverlayUI.creditDisplayColor;
@@ -2327,25 +2327,25 @@ public class TanxController : MonoBehaviour
 
         foreach (var av in avatarInstances)
         {
-            int loot1 = UnityEngine.Random.Range(1, 101);
-            int loot2 = UnityEngine.Random.Range(1, 101);
-            if (loot1 > 98)
+            int damageRoll = UnityEngine.Random.Range(1, 101);
+            int healthRoll = UnityEngine.Random.Range(1, 101);
+            if (damageRoll > 98)
             {
                 av.AvatarDamageMod.Value = 30;
             }
-            else if (loot1 > 90)
+            else if (damageRoll > 90)
             {
                 av.AvatarDamageMod.Value = 20;
             }
-            else if (loot1 > 70)
+            else if (damageRoll > 70)
             {
                 av.AvatarDamageMod.Value = 10;
             }
-            else if (loot1 > 30)
+            else if (damageRoll > 30)
             {
                 av.AvatarDamageMod.Value = 0;
             }
-            else if (loot1 > 5)
+            else if (damageRoll > 5)
             {
                 av.AvatarDamageMod.Value = -10;
             }
@@ -2366,23 +2366,23 @@ public class TanxController : MonoBehaviour
 
             if (av.AvatarDamageMod.Value < 0)
             {
-                if (loot2 > 98)
+                if (healthRoll > 98)
                 {
                     av.AvatarHealthMod.Value = 30;
                 }
-                else if (loot2 > 80)
+                else if (healthRoll > 80)
                 {
                     av.AvatarHealthMod.Value = 20;
                 }
-                else if (loot2 > 30)
+                else if (healthRoll > 30)
                 {
                     av.AvatarHealthMod.Value = 10;
                 }
-                else if (loot2 > 5)
+                else if (healthRoll > 5)
                 {
                     av.AvatarHealthMod.Value = 0;
                 }
-                else if (loot2 > 2)
+                else if (healthRoll > 2)
                 {
                     av.AvatarHealthMod.Value = -10;
                 }
@@ -2393,23 +2393,23 @@ public class TanxController : MonoBehaviour
             }
             else
             {
-                if (loot2 > 98)
+                if (healthRoll > 98)
                 {
                     av.AvatarHealthMod.Value = 30;
                 }
-                else if (loot2 > 90)
+                else if (healthRoll > 90)
                 {
                     av.AvatarHealthMod.Value = 20;
                 }
-                else if (loot2 > 80)
+                else if (healthRoll > 80)
                 {
                     av.AvatarHealthMod.Value = 10;
                 }
-                else if (loot2 > 30)
+                else if (healthRoll > 30)
                 {
                     av.AvatarHealthMod.Value = 0;
                 }
-                else if (loot2 > 10)
+                else if (healthRoll > 10)
                 {
                     av.AvatarHealthMod.Value = -10;
                 }
@@ -2432,7 +2432,7 @@ public class TanxController : MonoBehaviour
 
         foreach (var ci in coreInstances)
         {
-            int loot3 = UnityEngine.Random.Range(1, 101);
+            int damageRoll = UnityEngine.Random.Range(1, 101);
 
             if (!ci.Core.BaseActionInfo.Effects.Where(eff =>
             eff.effects.consumableEffects.Where(ce => ce.consumableAttribute == CharacterAttribute.Health).Any()).Any())
@@ -2441,19 +2441,19 @@ public class TanxController : MonoBehaviour
             }
             else
             {
-                if (loot3 > 98)
+                if (damageRoll > 98)
                 {
                     ci.CoreDamageMod.Value = 30;
                 }
-                else if (loot3 > 90)
+                else if (damageRoll > 90)
                 {
                     ci.CoreDamageMod.Value = 20;
                 }
-                else if (loot3 > 70)
+                else if (damageRoll > 70)
                 {
                     ci.CoreDamageMod.Value = 10;
                 }
-                else if (loot3 > 20)
+                else if (damageRoll > 20)
                 {
                     ci.CoreDamageMod.Value = 0;
                 }
@@ -2727,14 +2727,14 @@ public class TanxController : MonoBehaviour
     public void UpdateLoadoutImage()
     {
         // Make a new texture and read the active Render Texture into it.
-        var thiscam = tanxContext.loadoutCam;
+        var loadoutCam = tanxContext.loadoutCam;
         RenderTexture currentRT = RenderTexture.active;
-        RenderTexture.active = thiscam.targetTexture;
+        RenderTexture.active = loadoutCam.targetTexture;
 
-        thiscam.Render();
+        loadoutCam.Render();
 
-        Texture2D image = new Texture2D(thiscam.targetTexture.width, thiscam.targetTexture.height);
-        image.ReadPixels(new Rect(0, 0, thiscam.targetTexture.width, thiscam.targetTexture.height), 0, 0);
+        Texture2D image = new Texture2D(loadoutCam.targetTexture.width, loadoutCam.targetTexture.height);
+        image.ReadPixels(new Rect(0, 0, loadoutCam.targetTexture.width, loadoutCam.targetTexture.height), 0, 0);
         image.Apply();
         RenderTexture.active = currentRT;
 
