@@ -223,32 +223,32 @@ public class PlayerOverlayUI : MonoBehaviour
 
     public void UpdateProgressViewer()
     {
-        float num = (float)(MapHolder.instance.planets.Length * 8);
-        float num2 = (MyPlayerInfo.LastUnlockedMap[1].Value * 8 + MyPlayerInfo.LastUnlockedMap[2].Value) / num * 100f;
+        float totalMaps = MapHolder.instance.planets.Length * 8;
+        float progressPercent = (MyPlayerInfo.LastUnlockedMap[1].Value * 8 + MyPlayerInfo.LastUnlockedMap[2].Value) / totalMaps * 100f;
         string hardcoreString = "";
         if (MyPlayerInfo.GameCompleted.Value)
         {
-            num2 = 100f;
+            progressPercent = 100f;
         }
         if (TanxContext.playerSaves.Where((PlayerSave ps) => { return ps.SaveIndex == TanxContext.selectedSaveIndex; }).FirstOrDefault().IsHardcore)
         {
             hardcoreString = "<color=#FF0000>" + " (Hardcore)" + "</color>";
         }
-        string text;
+        string bestRunText;
 
         if(MyPlayerInfo.EndlessLevel.Value == 1)
         {
-            text = (MyPlayerInfo.EndlessLevel.Value + " Wave");
+            bestRunText = (MyPlayerInfo.EndlessLevel.Value + " Wave");
 
         }
         else
         {
-            text = (MyPlayerInfo.EndlessLevel.Value + " Waves");
+            bestRunText = (MyPlayerInfo.EndlessLevel.Value + " Waves");
         }
 
         if (TanxContext.endlessMode.Value)
         {
-            this.progressText.text = "Profile: " + TanxContext.playerSaves.Where((PlayerSave ps) => { return ps.SaveIndex == TanxContext.selectedSaveIndex; }).FirstOrDefault().PlayerName + "\n" + "Best Endless Run: " + text + "\n" + "Difficulty: Endless";
+            this.progressText.text = "Profile: " + TanxContext.playerSaves.Where((PlayerSave ps) => { return ps.SaveIndex == TanxContext.selectedSaveIndex; }).FirstOrDefault().PlayerName + "\n" + "Best Endless Run: " + bestRunText + "\n" + "Difficulty: Endless";
         }
         else
         {
@@ -258,7 +258,7 @@ public class PlayerOverlayUI : MonoBehaviour
                 TanxContext.playerSaves.Where((PlayerSave ps) => { return ps.SaveIndex == TanxContext.selectedSaveIndex; }).FirstOrDefault().PlayerName,
                 "\n",
                 "Progress: ",
-                num2.ToString("F1"),
+                progressPercent.ToString("F1"),
                 "%\n",
                 "Last Map Unlocked: W",
                 MyPlayerInfo.LastUnlockedMap[1].Value + 1,
