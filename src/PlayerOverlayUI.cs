@@ -635,7 +635,7 @@ public class PlayerOverlayUI : MonoBehaviour
 
     public void ShowCoreSelectPanel(int selectedIndex)
     {
-        var ccc = GameController.MyPlayerInfo.AvailableCores.Where(ac => ac.Value.Core.CoreType == GameController.SelectedAvatar.Avatar.ActionSlots[selectedIndex]).Any();
+        var hasCoreForSlot = GameController.MyPlayerInfo.AvailableCores.Where(ac => ac.Value.Core.CoreType == GameController.SelectedAvatar.Avatar.ActionSlots[selectedIndex]).Any();
         
         UpgradeTracker.OpenCoreMenu();
 
@@ -779,8 +779,7 @@ public class PlayerOverlayUI : MonoBehaviour
     public void PopluateAvatarButtons()
     {
         PlayerInfo mpi = GameController.MyPlayerInfo;
-        var vv = SelectedAvatar;
-        AvatarInstance sai = vv;
+        AvatarInstance sai = SelectedAvatar;
         List<Transform> allChildren =
             AvatarSelection.AvatarHolder.GetComponentsInChildren<Transform>().ToList();
         if (allChildren.Contains(AvatarSelection.AvatarHolder))
