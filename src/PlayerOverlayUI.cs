@@ -1195,15 +1195,15 @@ public class PlayerOverlayUI : MonoBehaviour
     public void RefreshSquadDisplay()
     {
         List<PlayerInfo> pis = new List<PlayerInfo>();
-        foreach (NF<PlayerInfo> OASO in GameController.tanxContext.PlayerInfos)
+        foreach (NF<PlayerInfo> playerInfoField in GameController.tanxContext.PlayerInfos)
         {
-            if (OASO != null)
+            if (playerInfoField != null)
             {
-                if (OASO.Value != null)
+                if (playerInfoField.Value != null)
                 {
-                    if (!OASO.Value.Disconnected.Value)
+                    if (!playerInfoField.Value.Disconnected.Value)
                     {
-                        pis.Add(OASO.Value);
+                        pis.Add(playerInfoField.Value);
                     }
                 }
             }
@@ -1295,8 +1295,8 @@ public class PlayerOverlayUI : MonoBehaviour
         }
         else
         {
-            int pis1 = 0;
-            int pis2 = 0;
+            int team1Count = 0;
+            int team2Count = 0;
             for (int i = 0; i < pis.Count; i++)
             {
                 PlayerInfo pi = pis[i];
@@ -1305,13 +1305,13 @@ public class PlayerOverlayUI : MonoBehaviour
                 AvatarInstance sai = pi.AvailableAvatars[pi.SelectedAvatarIndex.Value].Value;
                 if (pi.Team.Value == 0)
                 {
-                    pis1++;
-                    bpi = TeamViewer.transform.GetChild(0).GetChild(pis1 - 1).GetComponent<BrawlPlayerItem>();
+                    team1Count++;
+                    bpi = TeamViewer.transform.GetChild(0).GetChild(team1Count - 1).GetComponent<BrawlPlayerItem>();
                 }
                 else
                 {
-                    pis2++;
-                    bpi = TeamViewer.transform.GetChild(1).GetChild(pis2 - 1).GetComponent<BrawlPlayerItem>();
+                    team2Count++;
+                    bpi = TeamViewer.transform.GetChild(1).GetChild(team2Count - 1).GetComponent<BrawlPlayerItem>();
                 }
                 if (pi.Team.Value == GameController.MyPlayerInfo.Team.Value)
                 {
@@ -1446,31 +1446,31 @@ public class PlayerOverlayUI : MonoBehaviour
         for (int j = 0; j < ActionCooldownPanel.transform.childCount; j++)
         {
             CooldownDisplay cd = ActionCooldownPanel.transform.GetChild(j).GetComponent<CooldownDisplay>();
-            var r = GameController.MyPlayerGameObject.GetComponent<Actor>();
-            var p = r.ActionSlots[j];
+            var actor = GameController.MyPlayerGameObject.GetComponent<Actor>();
+            var actionSlot = actor.ActionSlots[j];
 
-            if (r.Actions.Count <= j)
+            if (actor.Actions.Count <= j)
             {
                 cd.chargesText.text = "";
                 continue;
             }
 
-            if (r.Actions[j] == null)
+            if (actor.Actions[j] == null)
                 continue;
 
-            if (r.Actions[j].ClipSize > 1)
+            if (actor.Actions[j].ClipSize > 1)
             {
-                cd.chargesText.text = r.ShotsRemaining[j].ToString("F0");
+                cd.chargesText.text = actor.ShotsRemaining[j].ToString("F0");
             }
 
-            if (r.Actions[j].GenerateFromHitting || r.Actions[j].GenerateFromGettingHit)
+            if (actor.Actions[j].GenerateFromHitting || actor.Actions[j].GenerateFromGettingHit)
             {
-                float progress = r.GetComponent<Attributes>().GetConsumableAttributeValue(CharacterAttribute.UltimateValue) / r.Actions[j].GoalValue;
+                float progress = actor.GetComponent<Attributes>().GetConsumableAttributeValue(CharacterAttribute.UltimateValue) / actor.Actions[j].GoalValue;
                 cd.overlay.fillAmount = (1f - progress);
             }
-            else if (r.ShotsRemaining[j] < r.Actions[j].ClipSize)
+            else if (actor.ShotsRemaining[j] < actor.Actions[j].ClipSize)
             {
-                cd.overlay.fillAmount = r.ReloadTimers[j] / r.Actions[j].ReloadSpeed;
+                cd.overlay.fillAmount = actor.ReloadTimers[j] / actor.Actions[j].ReloadSpeed;
             }
             else
             {
