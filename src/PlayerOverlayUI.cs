@@ -1604,20 +1604,20 @@ public class PlayerOverlayUI : MonoBehaviour
         {
             UpgradeTracker.AddTrackedEnhancement(MyPlayerInfo.AvailableAvatars.IndexOf(avatarInstance), enhancementIndex, cost);
             LoadoutAvatarButton.Refresh();
-            AvatarButton cb = AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>().Where(ab => ab.AvatarInstance == avatarInstance).FirstOrDefault();
-            if (cb)
+            AvatarButton avatarButton = AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>().Where(ab => ab.AvatarInstance == avatarInstance).FirstOrDefault();
+            if (avatarButton)
             {
-                Instantiate(BtnEnhancementPrefab, cb.BtnEnhancementLevels.GetChild(enhancementIndex));
+                Instantiate(BtnEnhancementPrefab, avatarButton.BtnEnhancementLevels.GetChild(enhancementIndex));
             }
         }
         else if (pi.Credits.Value - UpgradeTracker.TotalSpent >= cost)
         {
             UpgradeTracker.AddTrackedEnhancement(MyPlayerInfo.AvailableAvatars.IndexOf(avatarInstance), enhancementIndex, cost);
             LoadoutAvatarButton.Refresh();
-            AvatarButton cb = AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>().Where(ab => ab.AvatarInstance == avatarInstance).FirstOrDefault();
-            if (cb)
+            AvatarButton avatarButton = AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>().Where(ab => ab.AvatarInstance == avatarInstance).FirstOrDefault();
+            if (avatarButton)
             {
-                Instantiate(BtnEnhancementPrefab, cb.BtnEnhancementLevels.GetChild(enhancementIndex));
+                Instantiate(BtnEnhancementPrefab, avatarButton.BtnEnhancementLevels.GetChild(enhancementIndex));
             }
         }
     }
@@ -2256,7 +2256,7 @@ public class PlayerOverlayUI : MonoBehaviour
                         cb.UpgradableIcon.SetActive(false);
                         continue;
                     }
-                    float num = Mathf.Infinity;
+                    float cheapestCost = Mathf.Infinity;
                     CoreInstance coreInstance = cb.CoreInstance;
                     if (coreInstance != null)
                     {
@@ -2266,15 +2266,15 @@ public class PlayerOverlayUI : MonoBehaviour
                             if (coreInstance.GetEnhancementLevel(i) != coreInstance.Core.Enhancements[i].NumOfLevels)
                             {
                                 float cost = GetEnhancementCost(coreInstance.Core, i, coreInstance.GetEnhancementLevel(i), coreInstance.Rarity, StaticFunctions.GetCostModifier(coreInstance));
-                                if (num > cost)
+                                if (cheapestCost > cost)
                                 {
-                                    num = cost;
+                                    cheapestCost = cost;
                                 }
                             }
                         }
                         if (cb.MasteredIcon)
                         {
-                            if (num == Mathf.Infinity && !GameController.BrawlMode)
+                            if (cheapestCost == Mathf.Infinity && !GameController.BrawlMode)
                             {
                                 cb.MasteredIcon.SetActive(true);
                             }
@@ -2283,7 +2283,7 @@ public class PlayerOverlayUI : MonoBehaviour
                                 cb.MasteredIcon.SetActive(false);
                             }
                         }
-                        cb.UpgradableIcon.SetActive(num <= GameController.MyPlayerInfo.Credits.Value);
+                        cb.UpgradableIcon.SetActive(cheapestCost <= GameController.MyPlayerInfo.Credits.Value);
                     }
                     else
                     {
@@ -2308,7 +2308,7 @@ public class PlayerOverlayUI : MonoBehaviour
 
                 if (ab.UpgradableIcon)
                 {
-                    float num = Mathf.Infinity;
+                    float cheapestCost = Mathf.Infinity;
                     AvatarInstance avatarInstance = ab.AvatarInstance;
                     if (avatarInstance != null)
                     {
@@ -2318,15 +2318,15 @@ public class PlayerOverlayUI : MonoBehaviour
                             if (avatarInstance.EnhancementLevels[i].Value != avatarInstance.Avatar.Enhancements[i].NumOfLevels)
                             {
                                 float cost = GetEnhancementCost(avatarInstance.Avatar, i, avatarInstance.EnhancementLevels[i].Value, avatarInstance.Rarity, StaticFunctions.GetCostModifier(avatarInstance));
-                                if (num > cost)
+                                if (cheapestCost > cost)
                                 {
-                                    num = cost;
+                                    cheapestCost = cost;
                                 }
                             }
                         }
                         if (ab.MasteredIcon)
                         {
-                            if (num == Mathf.Infinity)
+                            if (cheapestCost == Mathf.Infinity)
                             {
                                 ab.MasteredIcon.SetActive(true);
                             }
@@ -2335,7 +2335,7 @@ public class PlayerOverlayUI : MonoBehaviour
                                 ab.MasteredIcon.SetActive(false);
                             }
                         }
-                        ab.UpgradableIcon.SetActive(num <= GameController.MyPlayerInfo.Credits.Value);
+                        ab.UpgradableIcon.SetActive(cheapestCost <= GameController.MyPlayerInfo.Credits.Value);
                     }
                 }
             }
