@@ -2073,7 +2073,7 @@ public class PlayerOverlayUI : MonoBehaviour
 
     public Color GetRarityColor(ItemRarity rarity)
     {
-        if (rarity == 0)
+        if (rarity == ItemRarity.Basic)
         {
             return basicColor;
         }
