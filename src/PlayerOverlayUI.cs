@@ -687,23 +687,23 @@ public class PlayerOverlayUI : MonoBehaviour
         Avatar avatar;
         avatar = AvatarHolder.instance.GetAvatar(mpi.AvailableAvatars[mpi.SelectedAvatarIndex.Value].Value.Guid);
         CoreSelection.CoreTypeTitle.text = avatar.ActionSlots[selectingIndex].ToString() + " Cores";
-        List<CoreInstance> LCI = new List<CoreInstance>();
-        foreach (NF<CoreInstance> NFC in mpi.AvailableCores)
+        List<CoreInstance> coreInstances = new List<CoreInstance>();
+        foreach (NF<CoreInstance> coreField in mpi.AvailableCores)
         {
-            if (NFC.Value.Core.CoreType == avatar.ActionSlots[selectingIndex])
+            if (coreField.Value.Core.CoreType == avatar.ActionSlots[selectingIndex])
             {
-                LCI.Add(NFC.Value);
+                coreInstances.Add(coreField.Value);
             }
         }
-        LCI = LCI.OrderByDescending(ci => ci.Rarity).ToList();
+        coreInstances = coreInstances.OrderByDescending(ci => ci.Rarity).ToList();
 
-        for (int i = 0; i < LCI.Count; i++)
+        for (int i = 0; i < coreInstances.Count; i++)
         {
-            if (LCI.Count <= i)
+            if (coreInstances.Count <= i)
             {
                 break;
             }
-            CoreInstance ci = LCI[i];
+            CoreInstance ci = coreInstances[i];
             for (int j = 0; j < mpi.AvailableCores.Count.Value; j++)
             {
                 if (mpi.AvailableCores[j].Value.CoreName == ci.CoreName)
@@ -797,26 +797,26 @@ public class PlayerOverlayUI : MonoBehaviour
             Destroy(item.gameObject);
         }
 
-        List<AvatarInstance> LAI = new List<AvatarInstance>();
-        foreach (NF<AvatarInstance> NFA in GameController.MyPlayerInfo.AvailableAvatars)
+        List<AvatarInstance> avatarInstances = new List<AvatarInstance>();
+        foreach (NF<AvatarInstance> avatarField in GameController.MyPlayerInfo.AvailableAvatars)
         {
-            LAI.Add(NFA.Value);
+            avatarInstances.Add(avatarField.Value);
         }
-        LAI = LAI.OrderByDescending(aa => aa.Rarity).ToList();
+        avatarInstances = avatarInstances.OrderByDescending(aa => aa.Rarity).ToList();
 
 
         int j = 0;
 
 
-        for (int i = 0; i < LAI.Count; i++)
+        for (int i = 0; i < avatarInstances.Count; i++)
         {
 
-            if (LAI.Count <= i)
+            if (avatarInstances.Count <= i)
             {
                 break;
             }
 
-            AvatarInstance ai = LAI[i];
+            AvatarInstance ai = avatarInstances[i];
             Avatar avatar = ai.Avatar;
 
             GameObject newAvatarBtn;
@@ -1224,17 +1224,17 @@ public class PlayerOverlayUI : MonoBehaviour
                 if (!pi)
                     continue;
 
-                List<AvatarInstance> LAI = new List<AvatarInstance>();
+                List<AvatarInstance> avatarInstances = new List<AvatarInstance>();
 
-                foreach (NF<AvatarInstance> NFA in pi.AvailableAvatars)
+                foreach (NF<AvatarInstance> avatarField in pi.AvailableAvatars)
                 {
-                    LAI.Add(NFA.Value);
+                    avatarInstances.Add(avatarField.Value);
                 }
-                if (pi.SelectedAvatarIndex.Value >= LAI.Count)
+                if (pi.SelectedAvatarIndex.Value >= avatarInstances.Count)
                 {
                     continue;
                 }
-                AvatarInstance selectedAvatarInstance = LAI[pi.SelectedAvatarIndex.Value];
+                AvatarInstance selectedAvatarInstance = avatarInstances[pi.SelectedAvatarIndex.Value];
 
                 if (selectedAvatarInstance == null)
                     continue;
