@@ -1643,9 +1643,9 @@ public class PlayerOverlayUI : MonoBehaviour
 
         if (GameController.tanxContext.LastCompletedWasNew.Value)
         {
-            int newIndex = MyPlayerInfo.LastUnlockedMap[1].Value;
+            int newPlanetIndex = MyPlayerInfo.LastUnlockedMap[1].Value;
             int newMapIndex = MyPlayerInfo.LastUnlockedMap[2].Value;
-            if ((newIndex == 1 && newMapIndex == 0) || (newIndex == 2 && newMapIndex == 4) || (newIndex == 4 && newMapIndex == 0) || (newIndex == 5 && newMapIndex == 4))
+            if ((newPlanetIndex == 1 && newMapIndex == 0) || (newPlanetIndex == 2 && newMapIndex == 4) || (newPlanetIndex == 4 && newMapIndex == 0) || (newPlanetIndex == 5 && newMapIndex == 4))
             {
                 ShowErrorPopup("store items have been updated!");
             }
