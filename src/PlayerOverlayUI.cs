@@ -1406,18 +1406,18 @@ public class PlayerOverlayUI : MonoBehaviour
 
     public void StartTutorial()
     {
-        foreach (Button g in GameController.selectedCoreButtons)
+        foreach (Button coreButton in GameController.selectedCoreButtons)
         {
-            g.interactable = false;
+            coreButton.interactable = false;
         }
         GameController.ChangeAvatarButton.interactable = false;
     }
 
     public void EndCombatTutorial()
     {
-        foreach (Button g in GameController.selectedCoreButtons)
+        foreach (Button coreButton in GameController.selectedCoreButtons)
         {
-            g.interactable = true;
+            coreButton.interactable = true;
         }
         GameController.ChangeAvatarButton.interactable = true;
         CoreSelection.transform.SetAsLastSibling();
