@@ -223,32 +223,32 @@ public class PlayerOverlayUI : MonoBehaviour
 
     public void UpdateProgressViewer()
     {
-        float num = (float)(MapHolder.instance.planets.Length * 8);
-        float num2 = (MyPlayerInfo.LastUnlockedMap[1].Value * 8 + MyPlayerInfo.LastUnlockedMap[2].Value) / num * 100f;
+        float totalMaps = MapHolder.instance.planets.Length * 8;
+        float progressPercent = (MyPlayerInfo.LastUnlockedMap[1].Value * 8 + MyPlayerInfo.LastUnlockedMap[2].Value) / totalMaps * 100f;
         string hardcoreString = "";
         if (MyPlayerInfo.GameCompleted.Value)
         {
-            num2 = 100f;
+            progressPercent = 100f;
         }
         if (TanxContext.playerSaves.Where((PlayerSave ps) => { return ps.SaveIndex == TanxContext.selectedSaveIndex; }).FirstOrDefault().IsHardcore)
         {
             hardcoreString = "<color=#FF0000>" + " (Hardcore)" + "</color>";
         }
-        string text;
+        string bestRunText;
 
         if(MyPlayerInfo.EndlessLevel.Value == 1)
         {
-            text = (MyPlayerInfo.EndlessLevel.Value + " Wave");
+            bestRunText = (MyPlayerInfo.EndlessLevel.Value + " Wave");
 
         }
         else
         {
-            text = (MyPlayerInfo.EndlessLevel.Value + " Waves");
+            bestRunText = (MyPlayerInfo.EndlessLevel.Value + " Waves");
         }
 
         if (TanxContext.endlessMode.Value)
         {
-            this.progressText.text = "Profile: " + TanxContext.playerSaves.Where((PlayerSave ps) => { return ps.SaveIndex == TanxContext.selectedSaveIndex; }).FirstOrDefault().PlayerName + "\n" + "Best Endless Run: " + text + "\n" + "Difficulty: Endless";
+            this.progressText.text = "Profile: " + TanxContext.playerSaves.Where((PlayerSave ps) => { return ps.SaveIndex == TanxContext.selectedSaveIndex; }).FirstOrDefault().PlayerName + "\n" + "Best Endless Run: " + bestRunText + "\n" + "Difficulty: Endless";
         }
         else
         {
@@ -258,7 +258,7 @@ public class PlayerOverlayUI : MonoBehaviour
                 TanxContext.playerSaves.Where((PlayerSave ps) => { return ps.SaveIndex == TanxContext.selectedSaveIndex; }).FirstOrDefault().PlayerName,
                 "\n",
                 "Progress: ",
-                num2.ToString("F1"),
+                progressPercent.ToString("F1"),
                 "%\n",
                 "Last Map Unlocked: W",
                 MyPlayerInfo.LastUnlockedMap[1].Value + 1,
@@ -635,7 +635,7 @@ public class PlayerOverlayUI : MonoBehaviour
 
     public void ShowCoreSelectPanel(int selectedIndex)
     {
-        var ccc = GameController.MyPlayerInfo.AvailableCores.Where(ac => ac.Value.Core.CoreType == GameController.SelectedAvatar.Avatar.ActionSlots[selectedIndex]).Any();
+        var hasCoreForSlot = GameController.MyPlayerInfo.AvailableCores.Where(ac => ac.Value.Core.CoreType == GameController.SelectedAvatar.Avatar.ActionSlots[selectedIndex]).Any();
         
         UpgradeTracker.OpenCoreMenu();
 
@@ -687,23 +687,23 @@ public class PlayerOverlayUI : MonoBehaviour
         Avatar avatar;
         avatar = AvatarHolder.instance.GetAvatar(mpi.AvailableAvatars[mpi.SelectedAvatarIndex.Value].Value.Guid);
         CoreSelection.CoreTypeTitle.text = avatar.ActionSlots[selectingIndex].ToString() + " Cores";
-        List<CoreInstance> LCI = new List<CoreInstance>();
-        foreach (NF<CoreInstance> NFC in mpi.AvailableCores)
+        List<CoreInstance> coreInstances = new List<CoreInstance>();
+        foreach (NF<CoreInstance> coreField in mpi.AvailableCores)
         {
-            if (NFC.Value.Core.CoreType == avatar.ActionSlots[selectingIndex])
+            if (coreField.Value.Core.CoreType == avatar.ActionSlots[selectingIndex])
             {
-                LCI.Add(NFC.Value);
+                coreInstances.Add(coreField.Value);
             }
         }
-        LCI = LCI.OrderByDescending(ci => ci.Rarity).ToList();
+        coreInstances = coreInstances.OrderByDescending(ci => ci.Rarity).ToList();
 
-        for (int i = 0; i < LCI.Count; i++)
+        for (int i = 0; i < coreInstances.Count; i++)
         {
-            if (LCI.Count <= i)
+            if (coreInstances.Count <= i)
             {
                 break;
             }
-            CoreInstance ci = LCI[i];
+            CoreInstance ci = coreInstances[i];
             for (int j = 0; j < mpi.AvailableCores.Count.Value; j++)
             {
                 if (mpi.AvailableCores[j].Value.CoreName == ci.CoreName)
@@ -779,8 +779,7 @@ public class PlayerOverlayUI : MonoBehaviour
     public void PopluateAvatarButtons()
     {
         PlayerInfo mpi = GameController.MyPlayerInfo;
-        var vv = SelectedAvatar;
-        AvatarInstance sai = vv;
+        AvatarInstance sai = SelectedAvatar;
         List<Transform> allChildren =
             AvatarSelection.AvatarHolder.GetComponentsInChildren<Transform>().ToList();
         if (allChildren.Contains(AvatarSelection.AvatarHolder))
@@ -798,26 +797,26 @@ public class PlayerOverlayUI : MonoBehaviour
             Destroy(item.gameObject);
         }
 
-        List<AvatarInstance> LAI = new List<AvatarInstance>();
-        foreach (NF<AvatarInstance> NFA in GameController.MyPlayerInfo.AvailableAvatars)
+        List<AvatarInstance> avatarInstances = new List<AvatarInstance>();
+        foreach (NF<AvatarInstance> avatarField in GameController.MyPlayerInfo.AvailableAvatars)
         {
-            LAI.Add(NFA.Value);
+            avatarInstances.Add(avatarField.Value);
         }
-        LAI = LAI.OrderByDescending(aa => aa.Rarity).ToList();
+        avatarInstances = avatarInstances.OrderByDescending(aa => aa.Rarity).ToList();
 
 
         int j = 0;
 
 
-        for (int i = 0; i < LAI.Count; i++)
+        for (int i = 0; i < avatarInstances.Count; i++)
         {
 
-            if (LAI.Count <= i)
+            if (avatarInstances.Count <= i)
             {
                 break;
             }
 
-            AvatarInstance ai = LAI[i];
+            AvatarInstance ai = avatarInstances[i];
             Avatar avatar = ai.Avatar;
 
             GameObject newAvatarBtn;
@@ -1196,15 +1195,15 @@ public class PlayerOverlayUI : MonoBehaviour
     public void RefreshSquadDisplay()
     {
         List<PlayerInfo> pis = new List<PlayerInfo>();
-        foreach (NF<PlayerInfo> OASO in GameController.tanxContext.PlayerInfos)
+        foreach (NF<PlayerInfo> playerInfoField in GameController.tanxContext.PlayerInfos)
         {
-            if (OASO != null)
+            if (playerInfoField != null)
             {
-                if (OASO.Value != null)
+                if (playerInfoField.Value != null)
                 {
-                    if (!OASO.Value.Disconnected.Value)
+                    if (!playerInfoField.Value.Disconnected.Value)
                     {
-                        pis.Add(OASO.Value);
+                        pis.Add(playerInfoField.Value);
                     }
                 }
             }
@@ -1225,17 +1224,17 @@ public class PlayerOverlayUI : MonoBehaviour
                 if (!pi)
                     continue;
 
-                List<AvatarInstance> LAI = new List<AvatarInstance>();
+                List<AvatarInstance> avatarInstances = new List<AvatarInstance>();
 
-                foreach (NF<AvatarInstance> NFA in pi.AvailableAvatars)
+                foreach (NF<AvatarInstance> avatarField in pi.AvailableAvatars)
                 {
-                    LAI.Add(NFA.Value);
+                    avatarInstances.Add(avatarField.Value);
                 }
-                if (pi.SelectedAvatarIndex.Value >= LAI.Count)
+                if (pi.SelectedAvatarIndex.Value >= avatarInstances.Count)
                 {
                     continue;
                 }
-                AvatarInstance selectedAvatarInstance = LAI[pi.SelectedAvatarIndex.Value];
+                AvatarInstance selectedAvatarInstance = avatarInstances[pi.SelectedAvatarIndex.Value];
 
                 if (selectedAvatarInstance == null)
                     continue;
@@ -1296,8 +1295,8 @@ public class PlayerOverlayUI : MonoBehaviour
         }
         else
         {
-            int pis1 = 0;
-            int pis2 = 0;
+            int team1Count = 0;
+            int team2Count = 0;
             for (int i = 0; i < pis.Count; i++)
             {
                 PlayerInfo pi = pis[i];
@@ -1306,13 +1305,13 @@ public class PlayerOverlayUI : MonoBehaviour
                 AvatarInstance sai = pi.AvailableAvatars[pi.SelectedAvatarIndex.Value].Value;
                 if (pi.Team.Value == 0)
                 {
-                    pis1++;
-                    bpi = TeamViewer.transform.GetChild(0).GetChild(pis1 - 1).GetComponent<BrawlPlayerItem>();
+                    team1Count++;
+                    bpi = TeamViewer.transform.GetChild(0).GetChild(team1Count - 1).GetComponent<BrawlPlayerItem>();
                 }
                 else
                 {
-                    pis2++;
-                    bpi = TeamViewer.transform.GetChild(1).GetChild(pis2 - 1).GetComponent<BrawlPlayerItem>();
+                    team2Count++;
+                    bpi = TeamViewer.transform.GetChild(1).GetChild(team2Count - 1).GetComponent<BrawlPlayerItem>();
                 }
                 if (pi.Team.Value == GameController.MyPlayerInfo.Team.Value)
                 {
@@ -1407,18 +1406,18 @@ public class PlayerOverlayUI : MonoBehaviour
 
     public void StartTutorial()
     {
-        foreach (Button g in GameController.selectedCoreButtons)
+        foreach (Button coreButton in GameController.selectedCoreButtons)
         {
-            g.interactable = false;
+            coreButton.interactable = false;
         }
         GameController.ChangeAvatarButton.interactable = false;
     }
 
     public void EndCombatTutorial()
     {
-        foreach (Button g in GameController.selectedCoreButtons)
+        foreach (Button coreButton in GameController.selectedCoreButtons)
         {
-            g.interactable = true;
+            coreButton.interactable = true;
         }
         GameController.ChangeAvatarButton.interactable = true;
         CoreSelection.transform.SetAsLastSibling();
@@ -1447,31 +1446,31 @@ public class PlayerOverlayUI : MonoBehaviour
         for (int j = 0; j < ActionCooldownPanel.transform.childCount; j++)
         {
             CooldownDisplay cd = ActionCooldownPanel.transform.GetChild(j).GetComponent<CooldownDisplay>();
-            var r = GameController.MyPlayerGameObject.GetComponent<Actor>();
-            var p = r.ActionSlots[j];
+            var actor = GameController.MyPlayerGameObject.GetComponent<Actor>();
+            var actionSlot = actor.ActionSlots[j];
 
-            if (r.Actions.Count <= j)
+            if (actor.Actions.Count <= j)
             {
                 cd.chargesText.text = "";
                 continue;
             }
 
-            if (r.Actions[j] == null)
+            if (actor.Actions[j] == null)
                 continue;
 
-            if (r.Actions[j].ClipSize > 1)
+            if (actor.Actions[j].ClipSize > 1)
             {
-                cd.chargesText.text = r.ShotsRemaining[j].ToString("F0");
+                cd.chargesText.text = actor.ShotsRemaining[j].ToString("F0");
             }
 
-            if (r.Actions[j].GenerateFromHitting || r.Actions[j].GenerateFromGettingHit)
+            if (actor.Actions[j].GenerateFromHitting || actor.Actions[j].GenerateFromGettingHit)
             {
-                float progress = r.GetComponent<Attributes>().GetConsumableAttributeValue(CharacterAttribute.UltimateValue) / r.Actions[j].GoalValue;
+                float progress = actor.GetComponent<Attributes>().GetConsumableAttributeValue(CharacterAttribute.UltimateValue) / actor.Actions[j].GoalValue;
                 cd.overlay.fillAmount = (1f - progress);
             }
-            else if (r.ShotsRemaining[j] < r.Actions[j].ClipSize)
+            else if (actor.ShotsRemaining[j] < actor.Actions[j].ClipSize)
             {
-                cd.overlay.fillAmount = r.ReloadTimers[j] / r.Actions[j].ReloadSpeed;
+                cd.overlay.fillAmount = actor.ReloadTimers[j] / actor.Actions[j].ReloadSpeed;
             }
             else
             {
@@ -1605,20 +1604,20 @@ public class PlayerOverlayUI : MonoBehaviour
         {
             UpgradeTracker.AddTrackedEnhancement(MyPlayerInfo.AvailableAvatars.IndexOf(avatarInstance), enhancementIndex, cost);
             LoadoutAvatarButton.Refresh();
-            AvatarButton cb = AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>().Where(ab => ab.AvatarInstance == avatarInstance).FirstOrDefault();
-            if (cb)
+            AvatarButton avatarButton = AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>().Where(ab => ab.AvatarInstance == avatarInstance).FirstOrDefault();
+            if (avatarButton)
             {
-                Instantiate(BtnEnhancementPrefab, cb.BtnEnhancementLevels.GetChild(enhancementIndex));
+                Instantiate(BtnEnhancementPrefab, avatarButton.BtnEnhancementLevels.GetChild(enhancementIndex));
             }
         }
         else if (pi.Credits.Value - UpgradeTracker.TotalSpent >= cost)
         {
             UpgradeTracker.AddTrackedEnhancement(MyPlayerInfo.AvailableAvatars.IndexOf(avatarInstance), enhancementIndex, cost);
             LoadoutAvatarButton.Refresh();
-            AvatarButton cb = AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>().Where(ab => ab.AvatarInstance == avatarInstance).FirstOrDefault();
-            if (cb)
+            AvatarButton avatarButton = AvatarSelection.AvatarHolder.GetComponentsInChildren<AvatarButton>().Where(ab => ab.AvatarInstance == avatarInstance).FirstOrDefault();
+            if (avatarButton)
             {
-                Instantiate(BtnEnhancementPrefab, cb.BtnEnhancementLevels.GetChild(enhancementIndex));
+                Instantiate(BtnEnhancementPrefab, avatarButton.BtnEnhancementLevels.GetChild(enhancementIndex));
             }
         }
     }
@@ -1644,9 +1643,9 @@ public class PlayerOverlayUI : MonoBehaviour
 
         if (GameController.tanxContext.LastCompletedWasNew.Value)
         {
-            int newIndex = MyPlayerInfo.LastUnlockedMap[1].Value;
+            int newPlanetIndex = MyPlayerInfo.LastUnlockedMap[1].Value;
             int newMapIndex = MyPlayerInfo.LastUnlockedMap[2].Value;
-            if ((newIndex == 1 && newMapIndex == 0) || (newIndex == 2 && newMapIndex == 4) || (newIndex == 4 && newMapIndex == 0) || (newIndex == 5 && newMapIndex == 4))
+            if ((newPlanetIndex == 1 && newMapIndex == 0) || (newPlanetIndex == 2 && newMapIndex == 4) || (newPlanetIndex == 4 && newMapIndex == 0) || (newPlanetIndex == 5 && newMapIndex == 4))
             {
                 ShowErrorPopup("store items have been updated!");
             }
@@ -2074,7 +2073,7 @@ public class PlayerOverlayUI : MonoBehaviour
 
     public Color GetRarityColor(ItemRarity rarity)
     {
-        if (rarity == 0)
+        if (rarity == ItemRarity.Basic)
         {
             return basicColor;
         }
@@ -2257,7 +2256,7 @@ public class PlayerOverlayUI : MonoBehaviour
                         cb.UpgradableIcon.SetActive(false);
                         continue;
                     }
-                    float num = Mathf.Infinity;
+                    float cheapestCost = Mathf.Infinity;
                     CoreInstance coreInstance = cb.CoreInstance;
                     if (coreInstance != null)
                     {
@@ -2267,15 +2266,15 @@ public class PlayerOverlayUI : MonoBehaviour
                             if (coreInstance.GetEnhancementLevel(i) != coreInstance.Core.Enhancements[i].NumOfLevels)
                             {
                                 float cost = GetEnhancementCost(coreInstance.Core, i, coreInstance.GetEnhancementLevel(i), coreInstance.Rarity, StaticFunctions.GetCostModifier(coreInstance));
-                                if (num > cost)
+                                if (cheapestCost > cost)
                                 {
-                                    num = cost;
+                                    cheapestCost = cost;
                                 }
                             }
                         }
                         if (cb.MasteredIcon)
                         {
-                            if (num == Mathf.Infinity && !GameController.BrawlMode)
+                            if (cheapestCost == Mathf.Infinity && !GameController.BrawlMode)
                             {
                                 cb.MasteredIcon.SetActive(true);
                             }
@@ -2284,7 +2283,7 @@ public class PlayerOverlayUI : MonoBehaviour
                                 cb.MasteredIcon.SetActive(false);
                             }
                         }
-                        cb.UpgradableIcon.SetActive(num <= GameController.MyPlayerInfo.Credits.Value);
+                        cb.UpgradableIcon.SetActive(cheapestCost <= GameController.MyPlayerInfo.Credits.Value);
                     }
                     else
                     {
@@ -2309,7 +2308,7 @@ public class PlayerOverlayUI : MonoBehaviour
 
                 if (ab.UpgradableIcon)
                 {
-                    float num = Mathf.Infinity;
+                    float cheapestCost = Mathf.Infinity;
                     AvatarInstance avatarInstance = ab.AvatarInstance;
                     if (avatarInstance != null)
                     {
@@ -2319,15 +2318,15 @@ public class PlayerOverlayUI : MonoBehaviour
                             if (avatarInstance.EnhancementLevels[i].Value != avatarInstance.Avatar.Enhancements[i].NumOfLevels)
                             {
                                 float cost = GetEnhancementCost(avatarInstance.Avatar, i, avatarInstance.EnhancementLevels[i].Value, avatarInstance.Rarity, StaticFunctions.GetCostModifier(avatarInstance));
-                                if (num > cost)
+                                if (cheapestCost > cost)
                                 {
-                                    num = cost;
+                                    cheapestCost = cost;
                                 }
                             }
                         }
                         if (ab.MasteredIcon)
                         {
-                            if (num == Mathf.Infinity)
+                            if (cheapestCost == Mathf.Infinity)
                             {
                                 ab.MasteredIcon.SetActive(true);
                             }
@@ -2336,7 +2335,7 @@ public class PlayerOverlayUI : MonoBehaviour
                                 ab.MasteredIcon.SetActive(false);
                             }
                         }
-                        ab.UpgradableIcon.SetActive(num <= GameController.MyPlayerInfo.Credits.Value);
+                        ab.UpgradableIcon.SetActive(cheapestCost <= GameController.MyPlayerInfo.Credits.Value);
                     }
                 }
             }
