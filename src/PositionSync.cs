@@ -42,7 +42,7 @@ public class PositionSync : NetworkBehaviour
         }
     }
 
-    private void Position_OnOriginatorChange(Vector2Short arg1, Vector2Short arg2)
+    private void Position_OnOriginatorChange(Vector2Short oldValue, Vector2Short newValue)
     {
         Context.SendTime();
     }
@@ -55,8 +55,7 @@ public class PositionSync : NetworkBehaviour
         if (!this.Owned() && Context.ServerTimeCalculators.ContainsKey(this.Owner()))
         { 
             var vector3Position = Vector2ShortToPosition(newValue, transform.position.y);
-            var lastTime = Context.ServerTimeCalculators[this.Owner()].LastServerTime;
-            Interpolater.AddValue(vector3Position, lastTime);
+            Interpolater.AddValue(vector3Position, Context.ServerTimeCalculators[this.Owner()].LastServerTime);
         }
     }
 

@@ -30,9 +30,9 @@ public class RotationSync : NetworkBehaviour
     {
         return (byte)Mathf.RoundToInt(degrees / 360f * 255f);
     }
-    public static float ByteToDegrees(byte degrees)
+    public static float ByteToDegrees(byte rotation)
     {
-        return degrees * 1f / 255f * 360f;
+        return rotation * 1f / 255f * 360f;
     }
 
     public void Start()
@@ -44,7 +44,7 @@ public class RotationSync : NetworkBehaviour
         Rotation.OnOriginatorChange += Rotation_OnOriginatorChange;
     }
 
-    void Rotation_OnOriginatorChange(byte arg1, byte arg2)
+    void Rotation_OnOriginatorChange(byte oldValue, byte newValue)
     {
         //send actual time as it is important for interpolation
         Context.SendTime();
