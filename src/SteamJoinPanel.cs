@@ -48,7 +48,7 @@ public class SteamJoinPanel : MonoBehaviour
         {
             var steamIDFriend = SteamFriends.GetFriendByIndex(i, EFriendFlags.k_EFriendFlagImmediate);
 
-            if (SteamFriends.GetFriendGamePlayed(steamIDFriend, out friendGameInfo) && friendGameInfo.m_gameID == new CGameID(778840ul) && friendGameInfo.m_steamIDLobby.IsValid())
+            if (SteamFriends.GetFriendGamePlayed(steamIDFriend, out friendGameInfo) && friendGameInfo.m_gameID == new CGameID(GlobalSettings.SteamAppId) && friendGameInfo.m_steamIDLobby.IsValid())
             {
                 var button = Instantiate(ButtonTemplate);
                 var buttonText = "Join " + SteamFriends.GetFriendPersonaName(steamIDFriend);
@@ -84,7 +84,7 @@ public class SteamJoinPanel : MonoBehaviour
     {
         Debug.Log("Found " + result.m_nLobbiesMatching + " lobbies!");
 
-        for (int i = 0; i < (long)result.m_nLobbiesMatching; i++)
+        for (int i = 0; i < result.m_nLobbiesMatching; i++)
         {
             CSteamID lobbyID = SteamMatchmaking.GetLobbyByIndex(i);
             lobbyIDS.Add(lobbyID);

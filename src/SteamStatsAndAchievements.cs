@@ -686,7 +686,7 @@ internal class SteamStatsAndAchievements : MonoBehaviour
 	{
 		// Adds to the current game's distance. The sum reaches the totals only when
 		// OnGameStateChange sees a win or a loss.
-		m_flGameFeetTraveled += (int)flDistance;
+		m_flGameFeetTraveled += flDistance;
 	}
 
 	//-----------------------------------------------------------------------------
