@@ -170,10 +170,10 @@ public class StaticFunctions
     }
     public static int GetCreditLootValue(float planetIndex, float waveSetIndex)
     {
-        float planetfloat = planetIndex + 1;
-        float sftfloat = waveSetIndex + 1f;
-        float f = 1f + planetfloat / 45f;
-        return (int)(Mathf.Floor(Mathf.Pow((planetfloat * 8f + (sftfloat - 8f)) * 500f, f) * GlobalSettings.Instance.WorldCreditModifiers[(int)planetIndex] / 100f) * 100);
+        float planetNumber = planetIndex + 1;
+        float waveSetNumber = waveSetIndex + 1f;
+        float exponent = 1f + planetNumber / 45f;
+        return (int)(Mathf.Floor(Mathf.Pow((planetNumber * 8f + (waveSetNumber - 8f)) * 500f, exponent) * GlobalSettings.Instance.WorldCreditModifiers[(int)planetIndex] / 100f) * 100);
     }
     public static int GetCreditLootValue(int endlessLevel)
     {
@@ -201,7 +201,6 @@ public class StaticFunctions
         {
             if (info.EquippedCoreIndexes[i].Value <= -1)
             {
-                int valueReplace = -1;
                 int index = -1;
                 foreach (var item in info.AvailableCores)
                 {
@@ -216,8 +215,7 @@ public class StaticFunctions
 
                         if (!indices.Contains(index))
                         {
-                            valueReplace = index;
-                            info.EquippedCoreIndexes[i].Value = valueReplace;
+                            info.EquippedCoreIndexes[i].Value = index;
                         }
                     }
                 }
@@ -232,7 +230,7 @@ public class StaticFunctions
         int segments = 8;
         for (int i = 0; i < segments; i++)
         {
-            Vector3 direction = Quaternion.AngleAxis((float)i*((float)360/(float)segments), Vector3.up) * Vector3.forward;
+            Vector3 direction = Quaternion.AngleAxis(i * (360f / segments), Vector3.up) * Vector3.forward;
             Vector3 targetPos = origin + direction * radius;
 
 
@@ -307,8 +305,7 @@ public class StaticFunctions
             CoreInstance coreInstance = targetPlayerInfo.AvailableCores[targetPlayerInfo.EquippedCoreIndexes[actionIndex].Value].Value;
             rarityIndex = GetRarityIndex(coreInstance.Core, coreInstance.Rarity);
         }
-        float damageMod = 1;
-        damageMod = actorCaster.ActionSlots[actionIndex].Value.DamageModifier.Value;
+        float damageMod = actorCaster.ActionSlots[actionIndex].Value.DamageModifier.Value;
 
         if (targetAttributes != null)
         {
@@ -407,19 +404,19 @@ public class StaticFunctions
         }
         if (info.AvatarsToSummon.Length > 0)
         {
-            List<Vector3> randomPositions = StaticFunctions.GetSummonSpawnLocations(info.SummonRadius, castingOrigin, info.AvatarsToSummon.Where(avatar => avatar.NavMeshType == NavMeshAreaType.Flyer).Any());
+            List<Vector3> spawnPositions = StaticFunctions.GetSummonSpawnLocations(info.SummonRadius, castingOrigin, info.AvatarsToSummon.Where(avatar => avatar.NavMeshType == NavMeshAreaType.Flyer).Any());
 
             int summonAmount = Random.Range(info.SummonAmtMin, info.SummonAmtMax + 1);
             int avatarToSpawnIndex = 0;
-            if (summonAmount > randomPositions.Count)
+            if (summonAmount > spawnPositions.Count)
             {
-                summonAmount = randomPositions.Count;
+                summonAmount = spawnPositions.Count;
             }
-            for (int i2 = 0; i2 < summonAmount; i2++)
+            for (int i = 0; i < summonAmount; i++)
             {
-                Vector3 guardSpawn = randomPositions[i2];
-                GameObject random = casterAttributes.TanxContext.CreateSummon(actorCaster, guardSpawn, actionIndex, avatarToSpawnIndex);
-                random.transform.position = guardSpawn;
+                Vector3 spawnPosition = spawnPositions[i];
+                GameObject summon = casterAttributes.TanxContext.CreateSummon(actorCaster, spawnPosition, actionIndex, avatarToSpawnIndex);
+                summon.transform.position = spawnPosition;
 
                 if (avatarToSpawnIndex + 1 == info.AvatarsToSummon.Length)
                 {
