@@ -146,10 +146,10 @@ public class SendPanel : MonoBehaviour
 
         yield return new WaitForEndOfFrame();
 
-        NF<CoreInstance>[] coreTypes = tanxController.MyPlayerInfo.AvailableCores.OrderByDescending(ab => ab.Value.Rarity).ToArray();
-        NF<AvatarInstance>[] avatarTypes = tanxController.MyPlayerInfo.AvailableAvatars.OrderByDescending(ab => ab.Value.Rarity).ToArray();
+        NF<CoreInstance>[] sortedCores = tanxController.MyPlayerInfo.AvailableCores.OrderByDescending(core => core.Value.Rarity).ToArray();
+        NF<AvatarInstance>[] sortedAvatars = tanxController.MyPlayerInfo.AvailableAvatars.OrderByDescending(avatar => avatar.Value.Rarity).ToArray();
 
-        if (!coreTypes.Where(c => c.Value.Core.CoreType == coreType).Any())
+        if (!sortedCores.Where(c => c.Value.Core.CoreType == coreType).Any())
         {
             ProcessCoreClick(null);
         }
@@ -160,7 +160,7 @@ public class SendPanel : MonoBehaviour
             selectedCoreButton.CoreIcon.transform.localScale = new Vector3(.85f, .85f, .85f);
 
             bool coreFound = false;
-            foreach (var core in coreTypes.Where(c => c.Value.Core.CoreType == coreType))
+            foreach (var core in sortedCores.Where(c => c.Value.Core.CoreType == coreType))
             {
                 //Instantiate a core button in the inventory panel
                 CoreButton coreBtnClone = Instantiate(tanxController.coreBtnPrefab, inventoryContents).GetComponent<CoreButton>();
@@ -182,7 +182,7 @@ public class SendPanel : MonoBehaviour
             selectedAvatarButton.AvatarIcon.transform.localScale = new Vector3(1.2f, 1.2f, 1.2f);
 
             bool avatarFound = false;
-            foreach (var avatar in avatarTypes)
+            foreach (var avatar in sortedAvatars)
             {
                 //Instantiate an avatar button in the inventory panel
                 AvatarButton avatarBtnClone = Instantiate(tanxController.avatarBtnPrefab, inventoryContents).GetComponent<AvatarButton>();
@@ -255,10 +255,9 @@ public class SendPanel : MonoBehaviour
         int fromIndex = 0;
         for (int i = 0; i < tanxController.tanxContext.PlayerInfos.Count.Value; i++)
         {
-            int capture = i;
-            if (tanxController.tanxContext.PlayerInfos[capture].Value == tanxController.MyPlayerInfo)
+            if (tanxController.tanxContext.PlayerInfos[i].Value == tanxController.MyPlayerInfo)
             {
-                fromIndex = capture;
+                fromIndex = i;
                 break;
             }
         }
