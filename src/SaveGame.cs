@@ -152,7 +152,7 @@ public class PlayerSave
         }
         foreach (Core c in GlobalSettings.Instance.startingCores)
         {
-            newSave.Cores.Add(ConvertToCoreSet((context.CreateCoreInstance(c.Guid, ItemRarity.Basic))));
+            newSave.Cores.Add(ConvertToCoreSet(context.CreateCoreInstance(c.Guid, ItemRarity.Basic)));
         }
         for (uint id = firstInstanceId; id < context.NextCreatingId; id++) { context.RemoveObject(id); }
         newSave.SelectedAvatar = newSave.Avatars[0];
@@ -215,9 +215,9 @@ public class PlayerSave
             save.Cores.Add(ConvertToCoreSet(core.Value));
         }
 
-        foreach (NFInt core in playerInfo.EquippedCoreIndexes)
+        foreach (NFInt coreIndex in playerInfo.EquippedCoreIndexes)
         {
-            save.EquippedCoreIndexes.Add(core.Value);
+            save.EquippedCoreIndexes.Add(coreIndex.Value);
         }
 
         save.SelectedAvatar = ConvertToAvatarSet(playerInfo.AvailableAvatars[playerInfo.SelectedAvatarIndex.Value].Value);
