@@ -6,7 +6,7 @@ using UnityEngine;
 public class ObjectFader : MonoBehaviour
 {
     public delegate void OnFadedInAction();
-    public event OnFadedOutAction OnFadedIn;
+    public event OnFadedInAction OnFadedIn;
 
     public delegate void OnFadedOutAction();
     public event OnFadedOutAction OnFadedOut;
