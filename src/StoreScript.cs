@@ -289,33 +289,33 @@ public class StoreScript : MonoBehaviour
 
 		Core[] cores = CoreHolder.instance.cores.Where(c => !c.OnlyUsableByAI && !c.RemoveFromStore).ToArray();
 		Avatar[] avatars = AvatarHolder.instance.avatars.Where( a => !a.RemoveFromStore).ToArray();
-		int excludeHighestRarities = 0;
+		int highestRarityIndex = 0;
 		PlayerInfo info = TanxController.tanxContext.PlayerInfos[0].Value;
 		if ((info.LastUnlockedMap[1].Value >= 5 && info.LastUnlockedMap[2].Value > 3) || info.LastUnlockedMap[1].Value >= 6)
 		{
-			excludeHighestRarities = 4;
+			highestRarityIndex = 4;
 		}
 		else if (info.LastUnlockedMap[1].Value >= 4)
 		{
-			excludeHighestRarities = 3;
+			highestRarityIndex = 3;
 		}
 		else if ((info.LastUnlockedMap[1].Value >= 2 && info.LastUnlockedMap[2].Value > 3)||info.LastUnlockedMap[1].Value >= 3)
 		{
-			excludeHighestRarities = 2;
+			highestRarityIndex = 2;
 		}
 		else if(info.LastUnlockedMap[1].Value >= 1)
 		{
-			excludeHighestRarities = 1;
+			highestRarityIndex = 1;
 		}
 		if (GlobalSettings.Instance.UnrestrictedStore)
-			excludeHighestRarities = 4;
+			highestRarityIndex = 4;
 		if (coreType != CoreType.None)
 		{
 			AvatarInfo.SetActive(false);
 			SelectedCoreButton.CoreIcon.transform.localScale = new Vector3(.85f, .85f, .85f);
 
 			
-			for (int rarityIndex = excludeHighestRarities; rarityIndex>=0; rarityIndex--)
+			for (int rarityIndex = highestRarityIndex; rarityIndex>=0; rarityIndex--)
 			{
 				foreach (Core core in cores.Where(c => c.CoreType == coreType))
 				{
@@ -356,7 +356,7 @@ public class StoreScript : MonoBehaviour
 
 
 
-			for (int rarityIndex = excludeHighestRarities; rarityIndex >= 0; rarityIndex--)
+			for (int rarityIndex = highestRarityIndex; rarityIndex >= 0; rarityIndex--)
 			{
 				foreach (Avatar avatar in avatars)
 				{
