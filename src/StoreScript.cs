@@ -571,15 +571,14 @@ public class StoreScript : MonoBehaviour
 				return;
 			}
 				
-			AvatarInstance equippedAvatarInstance = TanxController.SelectedAvatar;
 			AvatarInstance soldInstance = SelectedStoreAvatar;
-			AvatarButton actionButton = FindAvatarButton(soldInstance);
+			AvatarButton soldButton = FindAvatarButton(soldInstance);
 
 			RemoveItemFromList(soldInstance);
 			
 
 			TanxController.GiveCreditsToSelf(TanxController.playerOverlayUI.GetSellPrice(CalculateStoreItemCost(soldInstance), TanxController.playerOverlayUI.GetInvestedCredits(soldInstance), soldInstance.IsStoreItem.Value, GetModTotal(soldInstance)));
-			DestroyImmediate(actionButton.gameObject);
+			DestroyImmediate(soldButton.gameObject);
 			
 			ProcessStoreAvatarClick(StoreContent.GetComponentsInChildren<AvatarButton>()[0].AvatarInstance);
 			FindAvatarButton(StoreContent.GetComponentsInChildren<AvatarButton>()[0].AvatarInstance).GetComponent<Button>().Select();
@@ -591,7 +590,7 @@ public class StoreScript : MonoBehaviour
 
 			CoreInstance soldInstance = SelectedStoreCore;
 			int index = MyPlayerInfo.AvailableCores.IndexOf(SelectedStoreCore);
-			CoreButton actionButton = FindCoreButton(soldInstance);
+			CoreButton soldButton = FindCoreButton(soldInstance);
 
 			TanxController.playerOverlayUI.UpgradeTracker.UpdateSoldItem(index);
 
@@ -599,7 +598,7 @@ public class StoreScript : MonoBehaviour
 
 
 				TanxController.GiveCreditsToSelf(TanxController.playerOverlayUI.GetSellPrice(CalculateStoreItemCost(soldInstance), TanxController.playerOverlayUI.GetInvestedCredits(soldInstance), soldInstance.IsStoreItem.Value, GetModTotal(soldInstance)));
-			DestroyImmediate(actionButton.gameObject);
+			DestroyImmediate(soldButton.gameObject);
 
 	
 			if (StoreContent.transform.childCount == 0)
