@@ -181,7 +181,7 @@ public class StoreScript : MonoBehaviour
 		yield return new WaitForEndOfFrame();
 
 
-		NF<CoreInstance>[] OrderedInventoryCores = MyPlayerInfo.AvailableCores.OrderByDescending(ab => ab.Value.Rarity).ToArray();
+		NF<CoreInstance>[] OrderedInventoryCores = MyPlayerInfo.AvailableCores.OrderByDescending(c => c.Value.Rarity).ToArray();
 		NF<AvatarInstance>[] OrderedInventoryAvatars = MyPlayerInfo.AvailableAvatars.OrderByDescending(ab => ab.Value.Rarity).ToArray();
 
 
@@ -697,12 +697,12 @@ public class StoreScript : MonoBehaviour
 
 	public static float GetModTotal(AvatarInstance avatarInstance)
 	{
-		return 1 + (float)avatarInstance.AvatarDamageMod.Value / 100 + (float)avatarInstance.AvatarHealthMod.Value / 100;
+		return 1 + avatarInstance.AvatarDamageMod.Value / 100 + avatarInstance.AvatarHealthMod.Value / 100;
 	}
 
 	public static float GetModTotal(CoreInstance coreInstance)
 	{
-		return 1 + (float)coreInstance.CoreDamageMod.Value / 100;
+		return 1 + coreInstance.CoreDamageMod.Value / 100;
 	}
 
 
