@@ -86,14 +86,13 @@ public class TanxScreenStart : MonoBehaviour
             currentProfileWindow.GetComponent<ProfileObj>().PlayerSave = tanxContext.CurrentSave;
         }
 
-        var buttons = GetComponentsInChildren<Button>(true);
-        foreach (var b in buttons)
+        foreach (var button in GetComponentsInChildren<Button>(true))
         {
-            if (b.interactable)
+            if (button.interactable)
             {
-                b.onClick.AddListener(() => { GUISoundPlayer.Instance.PlayClickSound(); });
+                button.onClick.AddListener(() => { GUISoundPlayer.Instance.PlayClickSound(); });
 
-                EventTrigger trigger = b.gameObject.AddComponent<EventTrigger>();
+                EventTrigger trigger = button.gameObject.AddComponent<EventTrigger>();
                 EventTrigger.Entry entry = new EventTrigger.Entry();
                 entry.eventID = EventTriggerType.PointerEnter;
                 entry.callback.AddListener((eventData) => { GUISoundPlayer.Instance.PlayMouseOverSound(); });
@@ -101,8 +100,7 @@ public class TanxScreenStart : MonoBehaviour
             }
         }
 
-        Canvas cnvs = GetComponent<Canvas>();
-        cnvs.planeDistance = 3;
+        GetComponent<Canvas>().planeDistance = 3;
 
         ExitGame.onClick.AddListener(
             () => {
@@ -111,18 +109,17 @@ public class TanxScreenStart : MonoBehaviour
         );
 
         difficultyDropdown.ClearOptions();
-        var list = new List<Dropdown.OptionData>();
+        var options = new List<Dropdown.OptionData>();
 
         foreach (var set in GlobalSettings.Instance.difficultySets)
         {
             var option = new Dropdown.OptionData();
-            string optionText = set.difficultyName + "<size=10> (" + set.enemyHealthMod * 100f + "% Health / " + set.enemyDamageMod * 100f + "% Dmg)</size>";
-            option.text = optionText;
+            option.text = set.difficultyName + "<size=10> (" + set.enemyHealthMod * 100f + "% Health / " + set.enemyDamageMod * 100f + "% Dmg)</size>";
 
-            list.Add(option);
+            options.Add(option);
         }
 
-        difficultyDropdown.AddOptions(list);
+        difficultyDropdown.AddOptions(options);
     }
 
     private void Update()
