@@ -200,12 +200,12 @@ public class TanxScreenStart : MonoBehaviour
     public void DeleteProfile()
     {
         // get delete index
-        int delInd = 0;
+        int deleteIndex = 0;
         for (int i = 0; i < profileHolder.childCount; i++)
         {
             if (profileHolder.GetChild(i).GetComponent<ProfileObj>().PlayerSave.SaveIndex == tanxContext.selectedSaveIndex)
             {
-                delInd = i;
+                deleteIndex = i;
                 break;
             }
         }
@@ -219,7 +219,7 @@ public class TanxScreenStart : MonoBehaviour
         else
         {
             // if first profile deleted, go to next profile
-            if (delInd == 0)
+            if (deleteIndex == 0)
             {
                 tanxContext.selectedSaveIndex = profileHolder.GetChild(1).GetComponent<ProfileObj>().PlayerSave.SaveIndex;
                 PlayerPrefs.SetInt("SelectedSaveIndex", tanxContext.selectedSaveIndex);
@@ -233,8 +233,8 @@ public class TanxScreenStart : MonoBehaviour
             }
         }
 
-        tanxContext.playerSaves.RemoveAt(delInd);
-        Destroy(profileHolder.GetChild(delInd).gameObject);
+        tanxContext.playerSaves.RemoveAt(deleteIndex);
+        Destroy(profileHolder.GetChild(deleteIndex).gameObject);
 
         CloseDeleteProfile();
 
