@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class TestingBoxing : MonoBehaviour
 {
-    private int something;
+    private int count;
 
     private void Start()
     {
@@ -16,7 +16,7 @@ public class TestingBoxing : MonoBehaviour
     {
         for (int i = 0; i < 100; i++)
         {
-            something++;
+            count++;
         }
     }
 }
