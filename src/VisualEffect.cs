@@ -12,14 +12,12 @@ public class VisualEffect : PELDADOR.Networking2.NetworkBehaviour {
 	void Start () {
 		psList = new List<ParticleSystem>();
 
-		ParticleSystem[] systems = GetComponentsInChildren<ParticleSystem>();
-		foreach(ParticleSystem item in systems) {
+		foreach(ParticleSystem item in GetComponentsInChildren<ParticleSystem>()) {
 			psList.Add(item);
 		}
 
 		if(!IsServer) {
-			Collider[] colliders = GetComponentsInChildren<Collider>();
-			foreach(Collider item in colliders) {
+			foreach(Collider item in GetComponentsInChildren<Collider>()) {
 				Destroy(item);
 			}
 		}
