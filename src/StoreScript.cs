@@ -181,7 +181,7 @@ public class StoreScript : MonoBehaviour
 		yield return new WaitForEndOfFrame();
 
 
-		NF<CoreInstance>[] OrderedInventoryCores = MyPlayerInfo.AvailableCores.OrderByDescending(ab => ab.Value.Rarity).ToArray();
+		NF<CoreInstance>[] OrderedInventoryCores = MyPlayerInfo.AvailableCores.OrderByDescending(c => c.Value.Rarity).ToArray();
 		NF<AvatarInstance>[] OrderedInventoryAvatars = MyPlayerInfo.AvailableAvatars.OrderByDescending(ab => ab.Value.Rarity).ToArray();
 
 
@@ -289,33 +289,33 @@ public class StoreScript : MonoBehaviour
 
 		Core[] cores = CoreHolder.instance.cores.Where(c => !c.OnlyUsableByAI && !c.RemoveFromStore).ToArray();
 		Avatar[] avatars = AvatarHolder.instance.avatars.Where( a => !a.RemoveFromStore).ToArray();
-		int excludeHighestRarities = 0;
+		int highestRarityIndex = 0;
 		PlayerInfo info = TanxController.tanxContext.PlayerInfos[0].Value;
 		if ((info.LastUnlockedMap[1].Value >= 5 && info.LastUnlockedMap[2].Value > 3) || info.LastUnlockedMap[1].Value >= 6)
 		{
-			excludeHighestRarities = 4;
+			highestRarityIndex = 4;
 		}
 		else if (info.LastUnlockedMap[1].Value >= 4)
 		{
-			excludeHighestRarities = 3;
+			highestRarityIndex = 3;
 		}
 		else if ((info.LastUnlockedMap[1].Value >= 2 && info.LastUnlockedMap[2].Value > 3)||info.LastUnlockedMap[1].Value >= 3)
 		{
-			excludeHighestRarities = 2;
+			highestRarityIndex = 2;
 		}
 		else if(info.LastUnlockedMap[1].Value >= 1)
 		{
-			excludeHighestRarities = 1;
+			highestRarityIndex = 1;
 		}
 		if (GlobalSettings.Instance.UnrestrictedStore)
-			excludeHighestRarities = 4;
+			highestRarityIndex = 4;
 		if (coreType != CoreType.None)
 		{
 			AvatarInfo.SetActive(false);
 			SelectedCoreButton.CoreIcon.transform.localScale = new Vector3(.85f, .85f, .85f);
 
 			
-			for (int rarityIndex = excludeHighestRarities; rarityIndex>=0; rarityIndex--)
+			for (int rarityIndex = highestRarityIndex; rarityIndex>=0; rarityIndex--)
 			{
 				foreach (Core core in cores.Where(c => c.CoreType == coreType))
 				{
@@ -356,7 +356,7 @@ public class StoreScript : MonoBehaviour
 
 
 
-			for (int rarityIndex = excludeHighestRarities; rarityIndex >= 0; rarityIndex--)
+			for (int rarityIndex = highestRarityIndex; rarityIndex >= 0; rarityIndex--)
 			{
 				foreach (Avatar avatar in avatars)
 				{
@@ -571,15 +571,14 @@ public class StoreScript : MonoBehaviour
 				return;
 			}
 				
-			AvatarInstance equippedAvatarInstance = TanxController.SelectedAvatar;
 			AvatarInstance soldInstance = SelectedStoreAvatar;
-			AvatarButton actionButton = FindAvatarButton(soldInstance);
+			AvatarButton soldButton = FindAvatarButton(soldInstance);
 
 			RemoveItemFromList(soldInstance);
 			
 
 			TanxController.GiveCreditsToSelf(TanxController.playerOverlayUI.GetSellPrice(CalculateStoreItemCost(soldInstance), TanxController.playerOverlayUI.GetInvestedCredits(soldInstance), soldInstance.IsStoreItem.Value, GetModTotal(soldInstance)));
-			DestroyImmediate(actionButton.gameObject);
+			DestroyImmediate(soldButton.gameObject);
 			
 			ProcessStoreAvatarClick(StoreContent.GetComponentsInChildren<AvatarButton>()[0].AvatarInstance);
 			FindAvatarButton(StoreContent.GetComponentsInChildren<AvatarButton>()[0].AvatarInstance).GetComponent<Button>().Select();
@@ -591,7 +590,7 @@ public class StoreScript : MonoBehaviour
 
 			CoreInstance soldInstance = SelectedStoreCore;
 			int index = MyPlayerInfo.AvailableCores.IndexOf(SelectedStoreCore);
-			CoreButton actionButton = FindCoreButton(soldInstance);
+			CoreButton soldButton = FindCoreButton(soldInstance);
 
 			TanxController.playerOverlayUI.UpgradeTracker.UpdateSoldItem(index);
 
@@ -599,7 +598,7 @@ public class StoreScript : MonoBehaviour
 
 
 				TanxController.GiveCreditsToSelf(TanxController.playerOverlayUI.GetSellPrice(CalculateStoreItemCost(soldInstance), TanxController.playerOverlayUI.GetInvestedCredits(soldInstance), soldInstance.IsStoreItem.Value, GetModTotal(soldInstance)));
-			DestroyImmediate(actionButton.gameObject);
+			DestroyImmediate(soldButton.gameObject);
 
 	
 			if (StoreContent.transform.childCount == 0)
@@ -698,12 +697,12 @@ public class StoreScript : MonoBehaviour
 
 	public static float GetModTotal(AvatarInstance avatarInstance)
 	{
-		return 1 + (float)avatarInstance.AvatarDamageMod.Value / 100 + (float)avatarInstance.AvatarHealthMod.Value / 100;
+		return 1 + avatarInstance.AvatarDamageMod.Value / 100 + avatarInstance.AvatarHealthMod.Value / 100;
 	}
 
 	public static float GetModTotal(CoreInstance coreInstance)
 	{
-		return 1 + (float)coreInstance.CoreDamageMod.Value / 100;
+		return 1 + coreInstance.CoreDamageMod.Value / 100;
 	}
 
 
